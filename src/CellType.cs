@@ -1,0 +1,9 @@
+/// <summary>
+/// default(CellType) is THUMBNAIL, the zero value, not NULL.
+/// </summary>
+public enum CellType
+{
+    THUMBNAIL,
+    MUSIC,
+    NULL,
+}
