@@ -1,0 +1,108 @@
+// The scene, built in code because Unity scenes are not written: the objects and components the
+// program's classes expect, named as the code looks them up, their serialized fields set to
+// objects made for them. Each area of the program adds its part in a Scene.*.cs file.
+using System;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static partial class Scene
+    {
+        public static Camera MainCamera { get; private set; }
+        public static Canvas Canvas { get; private set; }
+
+        public static void Build()
+        {
+            Engine.BuildScene(() =>
+            {
+                var cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
+                cameraObject.transform.position = new Vector3(0, 0, -10);
+                MainCamera = cameraObject.AddComponent<Camera>();
+                MainCamera.orthographic = true;
+                MainCamera.orthographicSize = 5;
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                Canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+                Canvas.gameObject.AddComponent<GraphicRaycaster>();
+                Canvas.gameObject.layer = LayerMask.NameToLayer("UI");
+            });
+        }
+
+        // Builders of the widgets the scene's parts are made of.
+        public static GameObject Node(string name, Transform parent, params Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            go.layer = LayerMask.NameToLayer("UI");
+            foreach (var type in components) go.AddComponent(type);
+            return go;
+        }
+
+        public static T Node<T>(string name, Transform parent) where T : Component => Node(name, parent, typeof(T)).GetComponent<T>();
+
+        public static Text Label(string name, Transform parent, string text = "")
+        {
+            var label = Node<Text>(name, parent);
+            label.text = text;
+            return label;
+        }
+
+        public static Button Button(string name, Transform parent, string caption = null)
+        {
+            var button = Node(name, parent, typeof(Image), typeof(Button)).GetComponent<Button>();
+            if (caption != null) Label("Text", button.transform, caption);
+            return button;
+        }
+
+        public static Toggle Toggle(string name, Transform parent, string caption = null, bool on = false)
+        {
+            var toggle = Node(name, parent, typeof(Toggle)).GetComponent<Toggle>();
+            toggle.graphic = Node<Image>("Checkmark", toggle.transform);
+            if (caption != null) Label("Label", toggle.transform, caption);
+            toggle.isOn = on;
+            return toggle;
+        }
+
+        public static Slider Slider(string name, Transform parent, float min = 0, float max = 1, float value = 0)
+        {
+            var slider = Node<Slider>(name, parent);
+            slider.minValue = min;
+            slider.maxValue = max;
+            slider.value = value;
+            return slider;
+        }
+
+        public static InputField Input(string name, Transform parent, string text = "")
+        {
+            var field = Node(name, parent, typeof(Image), typeof(InputField)).GetComponent<InputField>();
+            field.textComponent = Label("Text", field.transform);
+            field.placeholder = Label("Placeholder", field.transform);
+            field.text = text;
+            return field;
+        }
+
+        public static Dropdown Dropdown(string name, Transform parent)
+        {
+            var dropdown = Node(name, parent, typeof(Image), typeof(Dropdown)).GetComponent<Dropdown>();
+            dropdown.captionText = Label("Label", dropdown.transform);
+            return dropdown;
+        }
+
+        /// <summary>A scroll view whose "Viewport/Content" holds the list's rows.</summary>
+        public static ScrollRect ScrollView(string name, Transform parent)
+        {
+            var scroll = Node(name, parent, typeof(Image), typeof(ScrollRect)).GetComponent<ScrollRect>();
+            scroll.viewport = Node("Viewport", scroll.transform).GetComponent<RectTransform>();
+            scroll.content = Node("Content", scroll.viewport).GetComponent<RectTransform>();
+            return scroll;
+        }
+
+        /// <summary>A list row template: an inactive child, as list code clones it.</summary>
+        public static GameObject Template(GameObject template)
+        {
+            template.SetActive(false);
+            return template;
+        }
+    }
+}

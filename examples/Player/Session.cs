@@ -1,0 +1,288 @@
+// The Player's session: the scene and the frame loop, driven by typed input commands, each what a
+// user does on the screen (see README).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using B83.Win32;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    public class Session
+    {
+        public const float FrameTime = 1f / 30f;
+        readonly TextWriter output;
+
+        public Session(TextWriter output) { this.output = output; }
+
+        /// <summary>A fresh scene, with one frame run so that every Start has run.</summary>
+        public void Start()
+        {
+            Engine.Reset();
+            Scene.Build();
+            Engine.Frame(FrameTime);
+        }
+
+        public static void PutStubsOnPath()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                var bin = Path.Combine(dir.FullName, "stubs", "bin");
+                if (!Directory.Exists(bin)) continue;
+                var path = Environment.GetEnvironmentVariable("PATH") ?? "";
+                if (!path.Split(Path.PathSeparator).Contains(bin))
+                    Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+                return;
+            }
+        }
+
+        public void RunFrames(float seconds)
+        {
+            int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime));
+            for (int i = 0; i < frames && !Engine.QuitRequested; i++) Engine.Frame(FrameTime);
+        }
+
+        /// <summary>Plays one input line; false once the program has ended.</summary>
+        public bool Execute(string line)
+        {
+            var words = Split(line);
+            if (words.Count == 0 || words[0].StartsWith("#")) return !Engine.QuitRequested;
+            try
+            {
+                switch (words[0])
+                {
+                    case "wait": RunFrames(Number(words, 1)); break;
+                    case "call": Act(() => Call(Find(words[1]), words[2], words.Skip(3).ToList())); break;
+                    case "click": Act(() => Click(Find(words[1]), words.Count > 2 && words[2] == "right")); break;
+                    case "toggle": Act(() => Find(words[1]).GetComponent<Toggle>().isOn = words[2] == "on"); break;
+                    case "type":
+                        Act(() =>
+                        {
+                            var field = Find(words[1]).GetComponent<InputField>();
+                            var text = string.Join(" ", words.Skip(2));
+                            field.text = text;
+                            field.onEndEdit.Invoke(text);
+                        });
+                        break;
+                    case "slide": Act(() => Find(words[1]).GetComponent<Slider>().value = Number(words, 2)); break;
+                    case "choose": Act(() => Find(words[1]).GetComponent<Dropdown>().value = (int)Number(words, 2)); break;
+                    case "key": Act(() => HostInput.Press(Enum.Parse<KeyCode>(words[1], true))); break;
+                    case "drop":
+                        Act(() =>
+                        {
+                            var files = words.Skip(1).Select(Path.GetFullPath).ToList();
+                            if (UnityDragAndDropHook.DropFiles(files, new POINT((int)Input.mousePosition.x, (int)Input.mousePosition.y)) == 0)
+                                output.WriteLine("drop: nothing takes dropped files");
+                        });
+                        break;
+                    case "show": Show(words.Count > 1 ? Find(words[1]) : null); break;
+                    case "quit": Application.Quit(); break;
+                    default: output.WriteLine($"unknown command: {words[0]}"); break;
+                }
+            }
+            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is NullReferenceException || e is FormatException || e is IndexOutOfRangeException || e is MissingMethodException)
+            {
+                output.WriteLine($"error: {e.Message}");
+            }
+            return !Engine.QuitRequested;
+        }
+
+        // A user's action happens inside a frame; its effects show from the next one.
+        void Act(Action action)
+        {
+            action();
+            Engine.Frame(FrameTime);
+        }
+
+        static float Number(List<string> words, int i) => float.Parse(words[i], CultureInfo.InvariantCulture);
+
+        static List<string> Split(string line)
+        {
+            var words = new List<string>();
+            var word = new StringBuilder();
+            bool quoted = false, any = false;
+            foreach (char c in line.Trim())
+            {
+                if (c == '"') { quoted = !quoted; any = true; continue; }
+                if (char.IsWhiteSpace(c) && !quoted)
+                {
+                    if (any) words.Add(word.ToString());
+                    word.Clear(); any = false;
+                    continue;
+                }
+                word.Append(c); any = true;
+            }
+            if (any) words.Add(word.ToString());
+            return words;
+        }
+
+        /// <summary>The object at PATH ("a/b/c", matched from the end as GameObject.Find does),
+        /// active ones first; inactive ones too, as an editor binding reaches them.</summary>
+        public static GameObject Find(string path)
+        {
+            var parts = path.Trim('/').Split('/');
+            GameObject found = null;
+            foreach (var t in Object.FindObjectsOfType<Transform>(true))
+            {
+                if (t.name != parts[^1]) continue;
+                var p = t;
+                bool match = true;
+                for (int i = parts.Length - 2; i >= 0 && match; i--)
+                {
+                    p = p.parent;
+                    match = p != null && p.name == parts[i];
+                }
+                if (!match) continue;
+                if (t.gameObject.activeInHierarchy) return t.gameObject;
+                found ??= t.gameObject;
+            }
+            return found ?? throw new ArgumentException($"no object at {path}");
+        }
+
+        void Call(GameObject go, string target, List<string> args)
+        {
+            var dot = target.LastIndexOf('.');
+            var component = go.GetComponent(target.Substring(0, dot)) ?? throw new ArgumentException($"no {target.Substring(0, dot)} on {go.name}");
+            var name = target.Substring(dot + 1);
+            foreach (var method in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name))
+            {
+                var values = Convert(method.GetParameters(), args);
+                if (values == null) continue;
+                var result = method.Invoke(component, values);
+                if (method.ReturnType != typeof(void)) output.WriteLine($"{target}: {Describe(result)}");
+                return;
+            }
+            throw new MissingMethodException($"no {target} taking {args.Count} argument(s)");
+        }
+
+        static object[] Convert(ParameterInfo[] parameters, List<string> args)
+        {
+            var values = new object[parameters.Length];
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                var type = parameters[i].ParameterType;
+                bool last = i == parameters.Length - 1;
+                if (last && type.IsArray && type != typeof(string) && args.Count >= i)
+                {
+                    var rest = args.Skip(i).ToList();
+                    if (rest.Count == 1 && rest[0] == "null") { values[i] = null; return values; }
+                    var array = Array.CreateInstance(type.GetElementType(), rest.Count);
+                    for (int j = 0; j < rest.Count; j++)
+                        if (!TryConvert(rest[j], type.GetElementType(), out var v)) return null; else array.SetValue(v, j);
+                    values[i] = array;
+                    return values;
+                }
+                if (i >= args.Count)
+                {
+                    if (!parameters[i].IsOptional) return null;
+                    values[i] = parameters[i].DefaultValue;
+                    continue;
+                }
+                if (!TryConvert(args[i], type, out values[i])) return null;
+            }
+            return args.Count <= parameters.Length ? values : null;
+        }
+
+        static bool TryConvert(string text, Type type, out object value)
+        {
+            value = null;
+            var inv = CultureInfo.InvariantCulture;
+            if (text == "null" && !type.IsValueType) return true;
+            if (text.StartsWith("@") && typeof(Object).IsAssignableFrom(type))
+            {
+                var go = Find(text.Substring(1));
+                value = type == typeof(GameObject) ? go : (object)go.GetComponent(type);
+                return value != null;
+            }
+            if (type == typeof(string) || type == typeof(object)) { value = text; return true; }
+            if (type == typeof(bool) && bool.TryParse(text, out var b)) { value = b; return true; }
+            if (type == typeof(int) && int.TryParse(text, NumberStyles.Integer, inv, out var n)) { value = n; return true; }
+            if (type == typeof(float) && float.TryParse(text, NumberStyles.Float, inv, out var f)) { value = f; return true; }
+            if (type == typeof(double) && double.TryParse(text, NumberStyles.Float, inv, out var d)) { value = d; return true; }
+            if (type.IsEnum && Enum.TryParse(type, text, true, out var e)) { value = e; return true; }
+            if (type == typeof(Vector2) || type == typeof(Vector3))
+            {
+                var p = text.Split(',').Select(s => float.Parse(s, inv)).ToArray();
+                value = type == typeof(Vector2) ? (object)new Vector2(p[0], p[1]) : new Vector3(p[0], p[1], p.Length > 2 ? p[2] : 0);
+                return true;
+            }
+            if (type == typeof(List<string>)) { value = text.Split(',').ToList(); return true; }
+            return false;
+        }
+
+        static string Describe(object value) => value switch
+        {
+            null => "null",
+            string s => $"\"{s}\"",
+            System.Collections.IEnumerable list => "[" + string.Join(", ", list.Cast<object>().Select(Describe)) + "]",
+            _ => value.ToString(),
+        };
+
+        // A click: pointer down, up and click, each to the nearest object up the hierarchy that
+        // handles it, as the event system sends them.
+        static void Click(GameObject go, bool right)
+        {
+            if (!go.activeInHierarchy) throw new InvalidOperationException($"{go.name} is not shown");
+            var data = new PointerEventData(EventSystem.current)
+            {
+                button = right ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left,
+                position = Input.mousePosition,
+                clickCount = 1,
+                pointerPress = go,
+            };
+            Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+            Send<IPointerUpHandler>(go, h => h.OnPointerUp(data));
+            Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+        }
+
+        static void Send<T>(GameObject go, Action<T> send) where T : class
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                var handlers = t.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
+                if (handlers.Count == 0) continue;
+                foreach (var h in handlers) send(h);
+                return;
+            }
+        }
+
+        void Show(GameObject root)
+        {
+            if (root != null) { Print(root, 0); return; }
+            foreach (var t in Object.FindObjectsOfType<Transform>())
+                if (t.parent == null) Print(t.gameObject, 0);
+        }
+
+        void Print(GameObject go, int depth)
+        {
+            if (!go.activeInHierarchy) return;
+            output.WriteLine(new string(' ', depth * 2) + go.name + Details(go));
+            foreach (Transform child in go.transform) Print(child.gameObject, depth + 1);
+        }
+
+        static string Details(GameObject go)
+        {
+            var s = new StringBuilder();
+            foreach (var c in go.GetComponents<Component>())
+                switch (c)
+                {
+                    case Text t: s.Append($" \"{t.text?.Replace("\n", "\\n")}\""); break;
+                    case InputField f: s.Append($" [input \"{f.text}\"]"); break;
+                    case Toggle t: s.Append(t.isOn ? " [on]" : " [off]"); break;
+                    case Slider sl: s.Append($" [slider {sl.value.ToString(CultureInfo.InvariantCulture)}]"); break;
+                    case Dropdown d: s.Append($" [choice {d.value}: \"{(d.value < d.options.Count ? d.options[d.value].text : "")}\"]"); break;
+                    case Button _: s.Append(" [button]"); break;
+                    case Image i when i.sprite != null: s.Append($" <{i.sprite.name}>"); break;
+                    case RawImage r when r.texture != null: s.Append($" <{r.texture.width}x{r.texture.height}>"); break;
+                }
+            return s.ToString();
+        }
+    }
+}
