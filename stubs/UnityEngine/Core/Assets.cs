@@ -12,4 +12,5 @@ namespace UnityEngine
     public partial class Font : Object { }
     public partial class TextAsset : Object { }
     public partial class AudioClip : Object { }
+    public partial class Camera : Behaviour { }
 }
