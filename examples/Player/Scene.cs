@@ -76,7 +76,7 @@ namespace Player
         public static InputField Input(string name, Transform parent, string text = "")
         {
             var field = Node(name, parent, typeof(Image), typeof(InputField)).GetComponent<InputField>();
-            field.textComponent = Label("Text", field.transform);
+            Label("Text", field.transform);
             field.placeholder = Label("Placeholder", field.transform);
             field.text = text;
             return field;
@@ -87,15 +87,6 @@ namespace Player
             var dropdown = Node(name, parent, typeof(Image), typeof(Dropdown)).GetComponent<Dropdown>();
             dropdown.captionText = Label("Label", dropdown.transform);
             return dropdown;
-        }
-
-        /// <summary>A scroll view whose "Viewport/Content" holds the list's rows.</summary>
-        public static ScrollRect ScrollView(string name, Transform parent)
-        {
-            var scroll = Node(name, parent, typeof(Image), typeof(ScrollRect)).GetComponent<ScrollRect>();
-            scroll.viewport = Node("Viewport", scroll.transform).GetComponent<RectTransform>();
-            scroll.content = Node("Content", scroll.viewport).GetComponent<RectTransform>();
-            return scroll;
         }
 
         /// <summary>A list row template: an inactive child, as list code clones it.</summary>

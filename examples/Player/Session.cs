@@ -61,19 +61,19 @@ namespace Player
                     case "wait": RunFrames(Number(words, 1)); break;
                     case "call": Act(() => Call(Find(words[1]), words[2], words.Skip(3).ToList())); break;
                     case "click": Act(() => Click(Find(words[1]), words.Count > 2 && words[2] == "right")); break;
-                    case "toggle": Act(() => Find(words[1]).GetComponent<Toggle>().isOn = words[2] == "on"); break;
+                    case "toggle": Act(() => Widget<Toggle>(words[1]).isOn = words[2] == "on"); break;
                     case "type":
                         Act(() =>
                         {
-                            var field = Find(words[1]).GetComponent<InputField>();
+                            var field = Widget<InputField>(words[1]);
                             var text = string.Join(" ", words.Skip(2));
                             field.text = text;
                             field.onEndEdit.Invoke(text);
                         });
                         break;
-                    case "slide": Act(() => Find(words[1]).GetComponent<Slider>().value = Number(words, 2)); break;
-                    case "choose": Act(() => Find(words[1]).GetComponent<Dropdown>().value = (int)Number(words, 2)); break;
-                    case "key": Act(() => HostInput.Press(Enum.Parse<KeyCode>(words[1], true))); break;
+                    case "slide": Act(() => Widget<Slider>(words[1]).value = Number(words, 2)); break;
+                    case "choose": Act(() => Widget<Dropdown>(words[1]).value = (int)Number(words, 2)); break;
+                    case "key": Act(() => HostInput.Press(Enum.TryParse<KeyCode>(words[1], true, out var key) ? key : throw new InputError($"no key {words[1]}"))); break;
                     case "drop":
                         Act(() =>
                         {
@@ -87,9 +87,14 @@ namespace Player
                     default: output.WriteLine($"unknown command: {words[0]}"); break;
                 }
             }
-            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is NullReferenceException || e is FormatException || e is IndexOutOfRangeException || e is MissingMethodException)
+            catch (InputError e)
             {
                 output.WriteLine($"error: {e.Message}");
+            }
+            catch (Exception e)
+            {
+                // What the program's own code throws, the engine logs, and the program goes on.
+                Debug.LogException(e is TargetInvocationException t ? t.InnerException : e);
             }
             return !Engine.QuitRequested;
         }
@@ -101,7 +106,8 @@ namespace Player
             Engine.Frame(FrameTime);
         }
 
-        static float Number(List<string> words, int i) => float.Parse(words[i], CultureInfo.InvariantCulture);
+        static float Number(List<string> words, int i)
+            => i < words.Count && float.TryParse(words[i], NumberStyles.Float, CultureInfo.InvariantCulture, out var n) ? n : throw new InputError($"{words[0]} needs a number");
 
         static List<string> Split(string line)
         {
@@ -143,13 +149,16 @@ namespace Player
                 if (t.gameObject.activeInHierarchy) return t.gameObject;
                 found ??= t.gameObject;
             }
-            return found ?? throw new ArgumentException($"no object at {path}");
+            return found ?? throw new InputError($"no object at {path}");
         }
+
+        static T Widget<T>(string path) where T : Component
+            => Find(path).GetComponent<T>() ?? throw new InputError($"no {typeof(T).Name} at {path}");
 
         void Call(GameObject go, string target, List<string> args)
         {
             var dot = target.LastIndexOf('.');
-            var component = go.GetComponent(target.Substring(0, dot)) ?? throw new ArgumentException($"no {target.Substring(0, dot)} on {go.name}");
+            var component = go.GetComponent(target.Substring(0, dot)) ?? throw new InputError($"no {target.Substring(0, dot)} on {go.name}");
             var name = target.Substring(dot + 1);
             foreach (var method in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name))
             {
@@ -159,7 +168,7 @@ namespace Player
                 if (method.ReturnType != typeof(void)) output.WriteLine($"{target}: {Describe(result)}");
                 return;
             }
-            throw new MissingMethodException($"no {target} taking {args.Count} argument(s)");
+            throw new InputError($"no {target} taking {args.Count} argument(s) of those kinds");
         }
 
         static object[] Convert(ParameterInfo[] parameters, List<string> args)
@@ -225,20 +234,18 @@ namespace Player
             _ => value.ToString(),
         };
 
-        // A click: pointer down, up and click, each to the nearest object up the hierarchy that
+        // A click: pointer down, then click, each to the nearest object up the hierarchy that
         // handles it, as the event system sends them.
         static void Click(GameObject go, bool right)
         {
-            if (!go.activeInHierarchy) throw new InvalidOperationException($"{go.name} is not shown");
+            if (!go.activeInHierarchy) throw new InputError($"{go.name} is not shown");
             var data = new PointerEventData(EventSystem.current)
             {
                 button = right ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left,
                 position = Input.mousePosition,
                 clickCount = 1,
-                pointerPress = go,
             };
             Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
-            Send<IPointerUpHandler>(go, h => h.OnPointerUp(data));
             Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
         }
 
@@ -284,5 +291,11 @@ namespace Player
                 }
             return s.ToString();
         }
+    }
+
+    /// <summary>An input line that does not fit the scene: the Player says so and goes on.</summary>
+    public class InputError : Exception
+    {
+        public InputError(string message) : base(message) { }
     }
 }
