@@ -6,8 +6,6 @@ using Spine42;
 using Spine42.Unity;
 using Spine42.Unity.AttachmentTools;
 
-using LeoLuz.PlatformSelector.Runtime;
-using LeoLuz.PlatformSelector.Runtime.Enumerators;
 using System.Collections.Concurrent;
 
 /// <summary>

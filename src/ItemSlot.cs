@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using TMPro;
 
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
-using pb;
 
 public class LAppModelProxy5 : MonoSingleton<LAppModelProxy5>
 {

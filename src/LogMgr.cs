@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Newtonsoft.Json;
-using Live2D.Cubism.Framework.Json;
-using Live2D.Cubism.Framework;
-using Live2D.Cubism.Core;
 
 /// <summary>
 /// Shows captions that fade out and a list of status entries that fade out and then remove

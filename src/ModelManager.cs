@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Spine.Unity;
 using System.Collections.Generic;
-using static UnityEngine.Rendering.RenderPipelineGlobalSettings;
 using System.Linq;
 using Spine;
 

@@ -6,8 +6,6 @@ using UnityEngine.Experimental.Rendering;
 using Spine42.Unity;
 using Spine42.Unity.AttachmentTools;
 using Spine42;
-using StringReplaceTool;
-using SpineViewer;
 using System.Diagnostics.CodeAnalysis;
 
 

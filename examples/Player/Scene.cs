@@ -58,7 +58,7 @@ namespace Player
         public static Toggle Toggle(string name, Transform parent, string caption = null, bool on = false)
         {
             var toggle = Node(name, parent, typeof(Toggle)).GetComponent<Toggle>();
-            toggle.graphic = Node<Image>("Checkmark", toggle.transform);
+            Node<Image>("Checkmark", toggle.transform);
             if (caption != null) Label("Label", toggle.transform, caption);
             toggle.isOn = on;
             return toggle;

@@ -113,72 +113,10 @@ namespace UnityEngine
             }
         }
 
-        // Frames are found by NAudio and decoded one by one by NLayer: NLayer 1.14's own reader
-        // miscounts the frame length of MPEG-2/2.5 Layer III (22.05/24 kHz) files.
         static AudioClip DecodeMp3(byte[] data, string name)
         {
-            var stream = new MemoryStream(data);
-            if (data.Length >= 10 && data[0] == 'I' && data[1] == 'D' && data[2] == '3')
-                stream.Position = 10 + ((data[6] & 0x7F) << 21 | (data[7] & 0x7F) << 14 | (data[8] & 0x7F) << 7 | (data[9] & 0x7F)) + ((data[5] & 0x10) != 0 ? 10 : 0);
-            var decoder = new NLayer.MpegFrameDecoder();
-            var all = new List<float>();
-            var buffer = new float[1152 * 2];
-            int channels = 0, rate = 0;
-            while (true)
-            {
-                Mp3Frame frame;
-                try { frame = Mp3Frame.LoadFromStream(stream); }
-                catch (EndOfStreamException) { break; }
-                if (frame == null) break;
-                int ch = frame.ChannelMode == ChannelMode.Mono ? 1 : 2;
-                if (rate == 0)
-                {
-                    rate = frame.SampleRate;
-                    channels = ch;
-                    if (XingHeader.LoadXingHeader(frame) != null) continue;
-                }
-                if (frame.SampleRate != rate || ch != channels) continue;
-                int n = decoder.DecodeFrame(new FrameBits(frame), buffer, 0);
-                for (int i = 0; i < n; i++) all.Add(buffer[i]);
-            }
-            return FromList(name, all, channels, rate);
-        }
-
-        // One NAudio frame as NLayer reads it: header fields and the bits after the header.
-        sealed class FrameBits : NLayer.IMpegFrame
-        {
-            readonly Mp3Frame f;
-            int offset, bit;
-            public FrameBits(Mp3Frame frame) { f = frame; Reset(); }
-            public int SampleRate => f.SampleRate;
-            public int SampleRateIndex => (f.RawData[2] >> 2) & 3;
-            public int FrameLength => f.FrameLength;
-            public int BitRate => f.BitRate;
-            public NLayer.MpegVersion Version => f.MpegVersion == MpegVersion.Version1 ? NLayer.MpegVersion.Version1
-                : f.MpegVersion == MpegVersion.Version2 ? NLayer.MpegVersion.Version2
-                : f.MpegVersion == MpegVersion.Version25 ? NLayer.MpegVersion.Version25 : NLayer.MpegVersion.Unknown;
-            public NLayer.MpegLayer Layer => f.MpegLayer == MpegLayer.Layer1 ? NLayer.MpegLayer.LayerI
-                : f.MpegLayer == MpegLayer.Layer2 ? NLayer.MpegLayer.LayerII
-                : f.MpegLayer == MpegLayer.Layer3 ? NLayer.MpegLayer.LayerIII : NLayer.MpegLayer.Unknown;
-            public NLayer.MpegChannelMode ChannelMode => (NLayer.MpegChannelMode)(int)f.ChannelMode;
-            public int ChannelModeExtension => f.ChannelExtension;
-            public int SampleCount => f.SampleCount;
-            public int BitRateIndex => f.BitRateIndex;
-            public bool IsCopyrighted => f.Copyright;
-            public bool HasCrc => f.CrcPresent;
-            public bool IsCorrupted => false;
-            public void Reset() { offset = HasCrc ? 6 : 4; bit = 0; }
-            public int ReadBits(int count)
-            {
-                int value = 0;
-                for (int i = 0; i < count; i++)
-                {
-                    int b = offset < f.RawData.Length ? (f.RawData[offset] >> (7 - bit)) & 1 : 0;
-                    value = (value << 1) | b;
-                    if (++bit == 8) { bit = 0; offset++; }
-                }
-                return value;
-            }
+            using (var mp3 = new NLayer.MpegFile(new MemoryStream(data)))
+                return Build(name, mp3.ReadSamples, mp3.Channels, mp3.SampleRate);
         }
 
         static AudioClip DecodeOgg(byte[] data, string name)

@@ -28,6 +28,7 @@ namespace UnityEngine
             Serializer.ApplyDefaults(t);
             components.Insert(0, t);
             transform = t;
+            Engine.ComponentAdded(t);
         }
 
         public Transform transform { get; private set; }
