@@ -6,4 +6,5 @@ public enum CellType
     THUMBNAIL,
     MUSIC,
     NULL,
+    NONE,
 }

@@ -98,7 +98,7 @@ public class FileCtrl : MonoSingleton<FileCtrl>
         }
         catch (Exception e)
         {
-            Debug.LogException(e);
+            UnityEngine.Debug.LogException(e);
         }
     }
 

@@ -146,7 +146,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         DestroyTextures();
     }
 
-    public void LoadSpine(string skelFile, string atlasFile, string[] pngFiles, bool isAdd = false)
+    public void LoadSpine(string skelFile, string atlasFile = null, string[] pngFiles = null, bool isAdd = false)
     {
         if (!isAdd)
         {

@@ -357,7 +357,7 @@ public class SpineCreateControl37 : SpineControlBase
         // Any previous separator is removed first so parts are not added twice.
         var skeletonSeparator = spineAnimation.gameObject.GetComponent<SkeletonRenderSeparator>();
         if (skeletonSeparator)
-            Destroy(skeletonSeparator);
+            UnityEngine.Object.Destroy(skeletonSeparator);
 
         spineAnimation.separatorSlots.Clear();
 
@@ -438,7 +438,7 @@ public class SpineCreateControl37 : SpineControlBase
     {
         var skeletonSeparator = spineAnimation.gameObject.GetComponent<SkeletonRenderSeparator>();
         if (skeletonSeparator)
-            Destroy(skeletonSeparator);
+            UnityEngine.Object.Destroy(skeletonSeparator);
 
         SpineCreateControl.Instance.DelayedClearChild();
     }

@@ -328,7 +328,7 @@ public class SpineCreateControl38 : SpineControlBase
         // Old separator removed so parts are not duplicated.
         var skeletonSeparator = spineAnimation.gameObject.GetComponent<SkeletonRenderSeparator>();
         if (skeletonSeparator)
-            Destroy(skeletonSeparator);
+            UnityEngine.Object.Destroy(skeletonSeparator);
 
         spineAnimation.separatorSlots.Clear();
 
@@ -405,7 +405,7 @@ public class SpineCreateControl38 : SpineControlBase
     {
         var skeletonSeparator = spineAnimation.gameObject.GetComponent<SkeletonRenderSeparator>();
         if (skeletonSeparator)
-            Destroy(skeletonSeparator);
+            UnityEngine.Object.Destroy(skeletonSeparator);
 
         SpineCreateControl.Instance.DelayedClearChild();
     }

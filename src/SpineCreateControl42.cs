@@ -288,10 +288,10 @@ public class SpineCreateControl42 : SpineControlBase
         Skin skin = spineAnimation.Skeleton.Skin;
 
         // 2 Clear Asset Texture
-        if (runtimeMaterial) { Destroy(runtimeMaterial); }
+        if (runtimeMaterial) { UnityEngine.Object.Destroy(runtimeMaterial); }
         // The old repack results are destroyed first, because the out parameters below replace
         // these references.
-        if (runtimeAtlas) { Destroy(runtimeAtlas); }
+        if (runtimeAtlas) { UnityEngine.Object.Destroy(runtimeAtlas); }
         var repackedSkin = AtlasUtilities.GetRepackedSkin(skin, "Repacked skin", spineAnimation.SkeletonDataAsset.atlasAssets[0].PrimaryMaterial, out runtimeMaterial, out runtimeAtlas, maxAtlasSize: 1024, clearCache: false);
 
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 public class Test_Shader : MonoBehaviour
 {
     public Material material;
-    public Image Image;
+    public UnityEngine.UI.Image Image;
     public Icon Icon;
     public string outputFolder = @"D:\temp\__UnpakerLpk";
     public Texture2D text;

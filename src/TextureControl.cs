@@ -933,7 +933,7 @@ public class TextureControl : MonoSingleton<TextureControl>
                     // texture names must equal the page file names without the extension.
                     if (textures[j].name == currentImage.Replace(".png", ""))
                     {
-                        textures[j] = textures[j].ScaleTexture(width, height);
+                        textures[j] = TextureUtils.ScaleTexture(textures[j], width, height);
                         textures[j].name = currentImage.Replace(".png", "");
                     }
 
@@ -993,7 +993,7 @@ public class TextureControl : MonoSingleton<TextureControl>
             await stream.WriteAsync(bytes, 0, bytes.Length);
         }
     }
-    public Texture2D CreateThumbnail(Mesh mesh, Material[] materials, int height)
+    public Texture2D CreateThumbnail(Mesh mesh, Material[] materials, int height = 100)
     {
         if (goForThumbnail == null)
         {
