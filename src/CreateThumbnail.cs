@@ -7,6 +7,9 @@ using static UnityEngine.UI.Image;
 public class CreateThumbnail : MonoBehaviour
 {
     private bool isDebug = true;
+    // Size of the thumbnail texture; Init alone makes a 100 x 100 one.
+    private int width = 100;
+    private int height = 100;
     public void Init(string model)
     {
         if (isDebug) Debug.Log("CreateThumbnail. Init_____");
@@ -18,6 +21,27 @@ public class CreateThumbnail : MonoBehaviour
             self.CreateAndSetThumbnail();
         }, true);
     }
+    /// <summary>
+    /// Init at the given size. b is the callers' flag; nothing here depends on it.
+    /// </summary>
+    public void UpdataData(string path, int w, int h, bool b = false)
+    {
+        width = w;
+        height = h;
+        Init(path);
+    }
+
+    /// <summary>
+    /// Hides the given title text; null leaves the title as it is.
+    /// </summary>
+    public void HideTitleText(Text t)
+    {
+        if (t != null)
+        {
+            t.gameObject.SetActive(false);
+        }
+    }
+
     private void CreateAndSetThumbnail()
     {
         // Requires at least one child. The first Image under that child receives the sprite.
@@ -38,7 +62,9 @@ public class CreateThumbnail : MonoBehaviour
         tmpGo.transform.position = new Vector3(80, 0, 0);
         Mesh mesh = tmpGo.GetComponent<MeshFilter>().mesh;
         Material[] materials = tmpGo.GetComponent<MeshRenderer>().materials;
-        Texture2D renderedTexture = TextureControl.Instance.CreateThumbnail(mesh, materials, 100);
+        GameObject copy = TextureControl.Instance.CopyMeshToNewGameObject(null, mesh, materials);
+        Texture2D renderedTexture = TextureControl.Instance.CreateThumbnailForGameObject(copy, width, height);
+        Destroy(copy);
         // The temporary controller is removed after capture, so the mesh and materials must be
         // read before this call.
         SpineCreateControl.Instance.DelTmpController();
