@@ -112,8 +112,8 @@ namespace Spine42
         public AnimationStateData Data => data;
         public float TimeScale { get; set; } = 1;
 
-        /// <summary>Advances every track by delta seconds (times the state's and the track's time scale), then
-        /// raises Complete for the tracks that passed the end of their animation.</summary>
+        // Advances every track by delta seconds (times the state's and the track's time scale), then
+        // raises Complete for the tracks that passed the end of their animation.
         public void Update(float delta)
         {
             delta *= TimeScale;
@@ -152,15 +152,15 @@ namespace Spine42
             }
         }
 
-        /// <summary>Poses the skeleton for the tracks' current times. In this stand-in the skeleton stays in its
-        /// setup pose, so there is nothing to apply.</summary>
+        // Poses the skeleton for the tracks' current times. In this stand-in the skeleton stays in its
+        // setup pose, so there is nothing to apply.
         public void Apply(Skeleton skeleton)
         {
             if (skeleton == null) throw new ArgumentNullException(nameof(skeleton), "skeleton cannot be null.");
         }
 
-        /// <summary>Plays the named animation from its start on the track. An empty name clears the track and
-        /// returns null; an unknown name throws.</summary>
+        // Plays the named animation from its start on the track. An empty name clears the track and
+        // returns null; an unknown name throws.
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
             if (string.IsNullOrEmpty(animationName))

@@ -171,8 +171,8 @@ namespace Spine42
         public object rendererObject;
     }
 
-    /// <summary>A region of a page. x, y, u, v count from the page's top-left corner as in the atlas text;
-    /// width and height are the region's size before packing rotation.</summary>
+    // A region of a page. x, y, u, v count from the page's top-left corner as in the atlas text;
+    // width and height are the region's size before packing rotation.
     public class AtlasRegion
     {
         public string name;
@@ -197,8 +197,8 @@ namespace Spine42
             v2 = (y + packedHeight) / ph;
         }
 
-        /// <summary>The point (s, t) of the region's image (s right, t down, 0..1) as a Unity texture
-        /// coordinate (v up from the page's bottom).</summary>
+        // The point (s, t) of the region's image (s right, t down, 0..1) as a Unity texture
+        // coordinate (v up from the page's bottom).
         internal void ImageToUV(float s, float t, out float uvU, out float uvV)
         {
             float pageU, pageV;

@@ -39,8 +39,8 @@ namespace Spine42
         internal virtual Attachment Copy() => (Attachment)MemberwiseClone();
     }
 
-    /// <summary>A textured quad. Vertices and uvs hold four corners in the order bottom-left, top-left,
-    /// top-right, bottom-right; uvs are Unity texture coordinates.</summary>
+    // A textured quad. Vertices and uvs hold four corners in the order bottom-left, top-left,
+    // top-right, bottom-right; uvs are Unity texture coordinates.
     public class RegionAttachment : Attachment
     {
 #if SPINE21
@@ -109,8 +109,8 @@ namespace Spine42
 #endif
     }
 
-    /// <summary>Vertices bound to one bone (x, y pairs) or weighted to several (x, y, weight per bone; bones
-    /// holds each vertex's bone count followed by the bone indices), with uvs and triangles.</summary>
+    // Vertices bound to one bone (x, y pairs) or weighted to several (x, y, weight per bone; bones
+    // holds each vertex's bone count followed by the bone indices), with uvs and triangles.
     public class VertexAttachment : Attachment
     {
         internal int[] bones;

@@ -89,8 +89,8 @@ namespace Spine42
             SetSkin(found);
         }
 
-        /// <summary>Shows the new skin's attachments where the old skin's were shown under the same name; with
-        /// no old skin, the new skin's attachments named by the slots' setup pose.</summary>
+        // Shows the new skin's attachments where the old skin's were shown under the same name; with
+        // no old skin, the new skin's attachments named by the slots' setup pose.
         public void SetSkin(Skin newSkin)
         {
             if (newSkin == skin) return;

@@ -295,8 +295,8 @@ namespace Spine42
     {
         static readonly Regex VersionPattern = new Regex(@"^\d+\.\d+[\w.\-]*$", RegexOptions.CultureInvariant);
 
-        /// <summary>The editor version written in the header: 4.x files start with an 8-byte hash, older
-        /// ones with the hash as a string; both layouts are tried.</summary>
+        // The editor version written in the header: 4.x files start with an 8-byte hash, older
+        // ones with the hash as a string; both layouts are tried.
         public static string GetVersionString(Stream file)
         {
             if (file == null) throw new ArgumentNullException(nameof(file));

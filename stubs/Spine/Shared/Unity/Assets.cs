@@ -111,8 +111,8 @@ namespace Spine42.Unity
 
     public class SkeletonDataAsset : UnityEngine.Object
     {
-        /// <summary>The bytes of the skeleton file being loaded, handed in beside the TextAsset: a binary skeleton
-        /// (a TextAsset named *.skel*) is read from these bytes.</summary>
+        // The bytes of the skeleton file being loaded, handed in beside the TextAsset: a binary skeleton
+        // (a TextAsset named *.skel*) is read from these bytes.
         public static byte[] pachedBytes;
 
 #if SPINE_GE37
@@ -143,8 +143,8 @@ namespace Spine42.Unity
             return asset;
         }
 
-        /// <summary>Reads the skeleton file once and keeps the result. A missing file or an unreadable skeleton
-        /// throws (binary skeletons: only their version header is read, see SkeletonBinary).</summary>
+        // Reads the skeleton file once and keeps the result. A missing file or an unreadable skeleton
+        // throws (binary skeletons: only their version header is read, see SkeletonBinary).
         public SkeletonData GetSkeletonData(bool quiet)
         {
             if (skeletonData != null) return skeletonData;

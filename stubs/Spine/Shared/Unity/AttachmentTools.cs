@@ -30,8 +30,8 @@ namespace Spine42.Unity.AttachmentTools
         // Pixels of the regions already copied, kept between calls until ClearCache.
         static readonly Dictionary<AtlasRegion, Color[]> cachedPixels = new Dictionary<AtlasRegion, Color[]>();
 
-        /// <summary>A copy of the skin whose textured attachments use one new texture holding all their regions
-        /// (packed in rows, padding pixels apart), with a copy of materialPropertySource carrying it.</summary>
+        // A copy of the skin whose textured attachments use one new texture holding all their regions
+        // (packed in rows, padding pixels apart), with a copy of materialPropertySource carrying it.
         public static Skin GetRepackedSkin(this Skin o, string newName, Material materialPropertySource, out Material outputMaterial,
             out Texture2D outputTexture, int maxAtlasSize = 1024, int padding = 2, bool clearCache = false)
         {

@@ -27,8 +27,8 @@ namespace Spine42.Unity
 
         public SkeletonRenderer SkeletonRenderer => skeletonRenderer;
 
-        /// <summary>Adds a separator to the skeleton's object with one part per separator slot plus one (when
-        /// addMinimumPartsRenderers) and extraPartsRenderers more, each a child object.</summary>
+        // Adds a separator to the skeleton's object with one part per separator slot plus one (when
+        // addMinimumPartsRenderers) and extraPartsRenderers more, each a child object.
         public static SkeletonRenderSeparator AddToSkeletonRenderer(SkeletonRenderer skeletonRenderer, int sortingLayerID = 0,
             int extraPartsRenderers = 0, int sortingOrderIncrement = DefaultSortingOrderIncrement, int baseSortingOrder = 0,
             bool addMinimumPartsRenderers = true)

@@ -61,12 +61,12 @@ namespace Spine42.Unity
         /// <summary>Rebuilds the skeleton (and the animation state) from skeletonDataAsset.</summary>
         public virtual void Reset() => Build(true, false);
 #elif SPINE_GE38
-        /// <summary>Builds the skeleton (and the animation state) from skeletonDataAsset; overwrite rebuilds an
-        /// already valid one.</summary>
+        // Builds the skeleton (and the animation state) from skeletonDataAsset; overwrite rebuilds an
+        // already valid one.
         public virtual void Initialize(bool overwrite, bool quiet = false) => Build(overwrite, quiet);
 #else
-        /// <summary>Builds the skeleton (and the animation state) from skeletonDataAsset; overwrite rebuilds an
-        /// already valid one.</summary>
+        // Builds the skeleton (and the animation state) from skeletonDataAsset; overwrite rebuilds an
+        // already valid one.
         public virtual void Initialize(bool overwrite) => Build(overwrite, false);
 #endif
 
@@ -116,8 +116,8 @@ namespace Spine42.Unity
             partsUpdate?.Invoke();
         }
 
-        /// <summary>Puts the slots' attachments into the mesh in draw order; materials gets the distinct
-        /// consecutive page materials they use.</summary>
+        // Puts the slots' attachments into the mesh in draw order; materials gets the distinct
+        // consecutive page materials they use.
         internal static void FillMesh(Mesh target, IEnumerable<Slot> slots, List<Material> materials)
         {
             var vertices = new List<Vector3>();
@@ -180,8 +180,8 @@ namespace Spine42.Unity
             }
         }
 
-        /// <summary>The name of the animation on track 0. Setting a different name plays it on track 0 with the
-        /// current loop setting; setting null or "" clears track 0.</summary>
+        // The name of the animation on track 0. Setting a different name plays it on track 0 with the
+        // current loop setting; setting null or "" clears track 0.
         public string AnimationName
         {
             get
