@@ -11,7 +11,7 @@ namespace Player
         {
             Session.PutStubsOnPath();
             var input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
-            var session = new Session(Console.Out);
+            var session = new Session(Console.Out) { RealTime = true };
             session.Start();
             string line;
             while ((line = input.ReadLine()) != null)

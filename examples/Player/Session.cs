@@ -43,10 +43,21 @@ namespace Player
             }
         }
 
+        /// <summary>Frames keep pace with the clock, as in Unity, so that work the program runs in
+        /// the background (awaited tasks, delays) is done in the frames it takes. Tests run
+        /// without it.</summary>
+        public bool RealTime { get; set; }
+
         public void RunFrames(float seconds)
         {
             int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime));
-            for (int i = 0; i < frames && !Engine.QuitRequested; i++) Engine.Frame(FrameTime);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < frames && !Engine.QuitRequested; i++)
+            {
+                Engine.Frame(FrameTime);
+                var ahead = (i + 1) * FrameTime - clock.Elapsed.TotalSeconds;
+                if (RealTime && ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+            }
         }
 
         /// <summary>Plays one input line; false once the program has ended.</summary>

@@ -16,6 +16,7 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         static int sceneDepth;
         static readonly List<Component> sceneAwake = new List<Component>();
+        static UnitySynchronizationContext context;
 
         /// <summary>Set by Application.Quit: the host ends its loop.</summary>
         public static bool QuitRequested { get; internal set; }
@@ -56,6 +57,8 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             QuitRequested = false;
+            context = new UnitySynchronizationContext();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
         }
 
         internal static void ComponentAdded(Component c)
@@ -166,6 +169,7 @@ namespace UnityEngine
                 }
             foreach (var m in Behaviours()) if (m.started && m.isActiveAndEnabled) Call(m, "FixedUpdate");
             foreach (var m in Behaviours()) if (m.started && m.isActiveAndEnabled) Call(m, "Update");
+            context?.RunPending();
             Coroutines.Resume(false);
             foreach (var m in Behaviours()) if (m.started && m.isActiveAndEnabled) Call(m, "LateUpdate");
             Coroutines.Resume(true);
