@@ -33,6 +33,10 @@ public class SpineControlBase
     public byte[] bytes_Skel;
     public Transform parentTF;
     public Transform curSpineAnimTF;
+    // The model root, as ModelManager names it.
+    public Transform animTF => curSpineAnimTF;
+    // The model's config: ModelManager's task config, copied for this model when it loaded.
+    public ModelCfg modeCfg;
 
     public float sizeScale;
     public bool loopSingleAnim;
@@ -83,6 +87,21 @@ public class SpineControlBase
         loopSingleAnim = SpineCreateControl.Instance.loopSingleAnim;
 
         DestroyTextures();
+    }
+
+    /// <summary>
+    /// Init2, then the model's object is destroyed and SpineCreateControl forgets this controller.
+    /// animTF keeps pointing at the object until it is gone at the end of the frame.
+    /// </summary>
+    public void ReleaseModel()
+    {
+        if (curSpineAnimTF != null)
+        {
+            Init2();
+            UnityEngine.Object.Destroy(curSpineAnimTF.gameObject);
+        }
+
+        SpineCreateControl.Instance.ControllerDict.Remove(this);
     }
 
 
@@ -260,6 +279,38 @@ public class SpineControlBase
         curSpineAnimTF.localRotation = Quaternion.Euler(0, 0, value);
     }
 
+    /// <summary>
+    /// Writes the playing animation and skin (the selected ones, or the first ones that the load
+    /// falls back to), the z rotation, scale and local position into modeCfg.options.
+    /// </summary>
+    public void SaveAnim_RotationScalePos()
+    {
+        string Current(string selected, List<string> names)
+        {
+            if (names == null || names.Count == 0 || (!string.IsNullOrEmpty(selected) && names.Contains(selected)))
+                return selected;
+            return names[0];
+        }
+
+        if (modeCfg == null)
+        {
+            modeCfg = new ModelCfg { model = mocFile };
+        }
+
+        if (modeCfg.options == null)
+        {
+            modeCfg.options = new ModelCfg.Options();
+        }
+
+        modeCfg.options.defaultAnim = Current(selectedAnim, anims2);
+        modeCfg.options.defaultSkin = Current(selectedSkin, skins2);
+        if (curSpineAnimTF == null) return;
+
+        modeCfg.options.rotation = Mathf.RoundToInt(curSpineAnimTF.localEulerAngles.z);
+        modeCfg.options.scale = curSpineAnimTF.localScale;
+        modeCfg.options.position = curSpineAnimTF.localPosition;
+    }
+
 
     /// <summary>
     /// Also written to SpineCreateControl, so the next model loaded uses the same size. The default
@@ -365,6 +416,61 @@ public class SpineControlBase
 
     public virtual void SelectShader(string name)
     {
+    }
+
+    // The shader of the model's materials before Hightlight; null while not highlighted.
+    private Shader shaderBeforeHightlight;
+
+    /// <summary>
+    /// Shows the model as selected with spine-unity's fill shader.
+    /// </summary>
+    public void Hightlight()
+    {
+        Hightlight(Shader.Find("Spine/Skeleton Fill"));
+    }
+
+    /// <summary>
+    /// Shows the model as selected: its renderer's materials get the shader. DeHightlight puts the
+    /// shader they had back.
+    /// </summary>
+    public void Hightlight(Shader shader)
+    {
+        var meshRenderer = curSpineAnimTF != null ? curSpineAnimTF.GetComponent<MeshRenderer>() : null;
+        if (meshRenderer == null || shader == null) return;
+
+        Material[] materials = meshRenderer.materials;
+        if (shaderBeforeHightlight == null && materials.Length > 0 && materials[0] != null)
+        {
+            shaderBeforeHightlight = materials[0].shader;
+        }
+
+        SetRendererShader(meshRenderer, materials, shader);
+    }
+
+    public void DeHightlight()
+    {
+        if (shaderBeforeHightlight == null) return;
+        var meshRenderer = curSpineAnimTF != null ? curSpineAnimTF.GetComponent<MeshRenderer>() : null;
+        if (meshRenderer != null)
+        {
+            SetRendererShader(meshRenderer, meshRenderer.materials, shaderBeforeHightlight);
+        }
+
+        shaderBeforeHightlight = null;
+    }
+
+    // As SelectShader does: the renderer's own material instances get the shader and are written back.
+    static void SetRendererShader(MeshRenderer meshRenderer, Material[] materials, Shader shader)
+    {
+        for (int i = 0; i < materials.Length; i++)
+        {
+            if (materials[i] != null)
+            {
+                materials[i].shader = shader;
+            }
+        }
+
+        meshRenderer.materials = materials;
     }
 
     public virtual void PlayAllAnims()

@@ -22,6 +22,8 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
     [Header("")]
     public Action<bool> onSkelAnimLoaded;
     public Action<string> onSkelAnimLoadedFail;
+    // Raised once per LoadSpineFromLoadingCfg: the loaded controller (null on failure) and success.
+    public Action<SpineControlBase, bool> onSkelLoaded;
     private bool isLoadFailed;
     public bool skelAnimLoaded_ForThumbnail = false;
 
@@ -252,6 +254,149 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         LoadSpine(bytes_Skel, atlasText.text, bytes, isAdd);
     }
 
+    /// <summary>
+    /// Like LoadSpine(string...), but a given atlas is used instead of the one beside the skeleton,
+    /// and given textures (in the atlas's page order) instead of the page files beside the atlas.
+    /// </summary>
+    public void LoadSpineFromFile(string skelFile, string atlasFile, string[] pngFiles, bool isAdd)
+    {
+        // Textures follow an atlas's page order, so without an atlas the files beside the skeleton
+        // are used, as LoadSpine(string...) finds them.
+        if (string.IsNullOrEmpty(atlasFile))
+        {
+            LoadSpine(skelFile, null, null, isAdd);
+            return;
+        }
+
+        if (!isAdd)
+        {
+            Init2();
+        }
+
+        if (string.IsNullOrEmpty(skelFile) || !File.Exists(skelFile))
+        {
+            onSkelAnimLoadedFail?.Invoke(skelFile + " is not available!");
+            return;
+        }
+
+        if (!File.Exists(atlasFile))
+        {
+            onSkelAnimLoadedFail?.Invoke("Atlas file not found: " + atlasFile);
+            return;
+        }
+
+        curSkelPath = skelFile;
+        var bytes_Skel = ReadFileBytes(skelFile);
+        var atlasText = File.ReadAllText(atlasFile, Encoding.UTF8);
+
+        // Pages are picked as the load coroutine picks them (lines ending in ".png"), so the byte
+        // arrays line up with its pages.
+        List<string> pages = new();
+        foreach (var line in atlasText.Replace("\r", "").Split('\n'))
+        {
+            var l = line.Trim();
+            if (l.EndsWith(".png"))
+            {
+                pages.Add(l);
+            }
+        }
+
+        var dir = Path.GetDirectoryName(atlasFile);
+        bool hasTextures = pngFiles != null && pngFiles.Length > 0;
+        byte[][] bytes = new byte[pages.Count][];
+        for (int i = 0; i < pages.Count; i++)
+        {
+            string filePath_Texture = hasTextures
+                ? (i < pngFiles.Length ? pngFiles[i] : null)
+                : Path.Combine(dir, pages[i]);
+            if (!string.IsNullOrEmpty(filePath_Texture) && File.Exists(filePath_Texture))
+            {
+                bytes[i] = ReadFileBytes(filePath_Texture);
+            }
+            else
+            {
+                onSkelAnimLoadedFail?.Invoke("Texture file not found: " + (filePath_Texture ?? pages[i]));
+                return;
+            }
+        }
+
+        LoadSpine(bytes_Skel, atlasText, bytes, isAdd);
+    }
+
+    /// <summary>
+    /// Reads an atlas (atlasText when not null, else the file at atlasPath) in either layout: a page
+    /// name follows a blank line or the start, "key: value" lines are entries of the page or region
+    /// above them, and any other line names a region. Returns each page's "size:" as "w,h" (no
+    /// space), in page order. isLog: an atlas that cannot be read is reported in the log list.
+    /// </summary>
+    public List<string> GetAtlasPages(string atlasPath, string atlasText, out List<string> regions,
+        out List<string> pages, bool isLog)
+    {
+        var sizes = new List<string>();
+        regions = new List<string>();
+        pages = new List<string>();
+
+        if (atlasText == null)
+        {
+            if (string.IsNullOrEmpty(atlasPath) || !File.Exists(atlasPath))
+            {
+                if (isLog && LogMgr.Instance != null)
+                    LogMgr.Instance.CreateLogListUI("Atlas file not found: " + atlasPath, Color.red);
+                return sizes;
+            }
+
+            atlasText = File.ReadAllText(atlasPath, Encoding.UTF8);
+        }
+
+        bool pageNext = true;
+        bool inPage = false;
+        foreach (var line in atlasText.Replace("\r", "").Split('\n'))
+        {
+            var l = line.Trim();
+            if (l == "")
+            {
+                pageNext = true;
+                continue;
+            }
+
+            if (pageNext)
+            {
+                pages.Add(l);
+                pageNext = false;
+                inPage = true;
+                continue;
+            }
+
+            int colon = l.IndexOf(':');
+            if (colon < 0)
+            {
+                regions.Add(l);
+                inPage = false;
+                continue;
+            }
+
+            if (inPage && l.Substring(0, colon).Trim() == "size")
+            {
+                var values = l.Substring(colon + 1).Split(',');
+                if (values.Length >= 2)
+                {
+                    sizes.Add(values[0].Trim() + "," + values[1].Trim());
+                }
+            }
+        }
+
+        return sizes;
+    }
+
+    /// <summary>
+    /// The region names of an atlas (atlasText when not null, else the file at atlasPath).
+    /// </summary>
+    public List<string> GetTextureSlicing(string atlasPath, string atlasText)
+    {
+        GetAtlasPages(atlasPath, atlasText, out var regions, out _, false);
+        return regions;
+    }
+
     byte[] ReadFileBytes(string filePath)
     {
         return File.ReadAllBytes(filePath);
@@ -405,6 +550,41 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
 
         // 所有特征匹配，判断为Spine骨骼导出文件
         return textAsset;
+    }
+
+    /// <summary>
+    /// True when the file exists and its bytes pass the byte[] check (a Spine version can be read).
+    /// </summary>
+    public bool IsSpineSkeletonFile(string path)
+    {
+        if (string.IsNullOrEmpty(path) || !File.Exists(path))
+        {
+            return false;
+        }
+
+        return IsSpineSkeletonFile(ReadFileBytes(path)) != null;
+    }
+
+    /// <summary>
+    /// The slot names of a JSON skeleton (RepairJsonFile's extractor), for comparing with atlas
+    /// region names. The atlas is not needed for that. Binary skeletons are only read as far as
+    /// their version here, so they give an empty list, as does anything that is not a skeleton.
+    /// </summary>
+    public List<string> GetSlotsFormSkeletonFile(byte[] bytes_Skel, string atlas)
+    {
+        if (bytes_Skel == null)
+        {
+            return new List<string>();
+        }
+
+        try
+        {
+            return RepairJsonFile.ExtractJsonSlots(Encoding.UTF8.GetString(bytes_Skel)) ?? new List<string>();
+        }
+        catch (Exception)
+        {
+            return new List<string>();
+        }
     }
 
     private SpineControlBase SwitchSpineCtrl(byte[] bytes_Skel, TextAsset atlasText, TextAsset skeletonJson)
@@ -892,6 +1072,63 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         ProcessNextQueueItem();
     }
 
+
+    /// <summary>
+    /// Loads ModelManager's task: from its bytes when it carries them, else from its files (the
+    /// task's atlas and textures, or those of its ModelCfg). A SCREENSHOT task loads in thumbnail
+    /// mode. When the load ends, onSkelLoaded gets the controller (with its own copy of the task's
+    /// ModelCfg) and whether it succeeded.
+    /// </summary>
+    public void LoadSpineFromLoadingCfg(LoadModelCfg cfg)
+    {
+        curLoadingCfg = cfg;
+        skelAnimLoaded_ForThumbnail = cfg.taskType == LoadModelCfg.TaskType.SCREENSHOT;
+        // One completion per load: the handler removes itself, as UpdateModelState does.
+        onSkelAnimLoaded -= OnLoadingCfgLoaded;
+        onSkelAnimLoaded += OnLoadingCfgLoaded;
+
+        if (cfg.modelBtyes != null && cfg.modelBtyes.Length > 0)
+        {
+            if (!string.IsNullOrEmpty(cfg.modelFile))
+            {
+                curSkelPath = cfg.modelFile;
+            }
+
+            LoadSpine(cfg.modelBtyes, cfg.atlasString, cfg.pngBtyes, cfg.isAdd);
+            return;
+        }
+
+        var modelFile = !string.IsNullOrEmpty(cfg.modelFile) ? cfg.modelFile : cfg.ModelCfg?.model;
+        // The ModelCfg's atlas and textures count only when that config is for this model.
+        var modelCfg = cfg.ModelCfg != null && IsSameFile(cfg.ModelCfg.model, modelFile) ? cfg.ModelCfg : null;
+        var atlasFile = !string.IsNullOrEmpty(cfg.atlasFile) ? cfg.atlasFile : modelCfg?.atlasPath;
+        var pngFiles = cfg.pngFiles != null && cfg.pngFiles.Length > 0 ? cfg.pngFiles : modelCfg?.textures;
+        LoadSpineFromFile(modelFile, atlasFile, pngFiles, cfg.isAdd);
+
+        bool IsSameFile(string a, string b)
+        {
+            if (string.IsNullOrEmpty(a) || string.IsNullOrEmpty(b)) return false;
+            return string.Equals(Path.GetFullPath(a), Path.GetFullPath(b), StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    LoadModelCfg curLoadingCfg;
+
+    void OnLoadingCfgLoaded(bool b)
+    {
+        onSkelAnimLoaded -= OnLoadingCfgLoaded;
+        skelAnimLoaded_ForThumbnail = false;
+
+        // The event's flag is false for thumbnails too; a failure is told by isLoadFailed.
+        bool success = !isLoadFailed && tmpController != null && tmpController.loaded;
+        SpineControlBase ctrl = success ? tmpController : null;
+        if (ctrl != null && curLoadingCfg?.ModelCfg != null)
+        {
+            ctrl.modeCfg = curLoadingCfg.ModelCfg.Copy();
+        }
+
+        onSkelLoaded?.Invoke(ctrl, success);
+    }
 
     void ProcessNextQueueItem()
     {
