@@ -1081,7 +1081,13 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
     /// </summary>
     public void LoadSpineFromLoadingCfg(LoadModelCfg cfg)
     {
-        curLoadingCfg = cfg;
+        var modelFile = !string.IsNullOrEmpty(cfg.modelFile) ? cfg.modelFile : cfg.ModelCfg?.model;
+        // The ModelCfg counts (its atlas and textures, the controller's copy) only when it is for
+        // this model.
+        curLoadingModelFile = modelFile;
+        curLoadingModelCfg = cfg.ModelCfg != null && (string.IsNullOrEmpty(modelFile) || IsSameFile(cfg.ModelCfg.model, modelFile))
+            ? cfg.ModelCfg
+            : null;
         skelAnimLoaded_ForThumbnail = cfg.taskType == LoadModelCfg.TaskType.SCREENSHOT;
         // One completion per load: the handler removes itself, as UpdateModelState does.
         onSkelAnimLoaded -= OnLoadingCfgLoaded;
@@ -1098,11 +1104,8 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
             return;
         }
 
-        var modelFile = !string.IsNullOrEmpty(cfg.modelFile) ? cfg.modelFile : cfg.ModelCfg?.model;
-        // The ModelCfg's atlas and textures count only when that config is for this model.
-        var modelCfg = cfg.ModelCfg != null && IsSameFile(cfg.ModelCfg.model, modelFile) ? cfg.ModelCfg : null;
-        var atlasFile = !string.IsNullOrEmpty(cfg.atlasFile) ? cfg.atlasFile : modelCfg?.atlasPath;
-        var pngFiles = cfg.pngFiles != null && cfg.pngFiles.Length > 0 ? cfg.pngFiles : modelCfg?.textures;
+        var atlasFile = !string.IsNullOrEmpty(cfg.atlasFile) ? cfg.atlasFile : curLoadingModelCfg?.atlasPath;
+        var pngFiles = cfg.pngFiles != null && cfg.pngFiles.Length > 0 ? cfg.pngFiles : curLoadingModelCfg?.textures;
         LoadSpineFromFile(modelFile, atlasFile, pngFiles, cfg.isAdd);
 
         bool IsSameFile(string a, string b)
@@ -1112,19 +1115,25 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         }
     }
 
-    LoadModelCfg curLoadingCfg;
+    string curLoadingModelFile;
+    ModelCfg curLoadingModelCfg;
 
     void OnLoadingCfgLoaded(bool b)
     {
+        // The event's flag is false for thumbnails too; a failure is told by isLoadFailed. A report
+        // that comes before the load coroutine has set tmpController (2.1 reports from inside its
+        // load) is passed over: the coroutine reports again once it has.
+        bool success = !isLoadFailed;
+        if (success && (tmpController == null || !tmpController.loaded)) return;
+
         onSkelAnimLoaded -= OnLoadingCfgLoaded;
         skelAnimLoaded_ForThumbnail = false;
-
-        // The event's flag is false for thumbnails too; a failure is told by isLoadFailed.
-        bool success = !isLoadFailed && tmpController != null && tmpController.loaded;
         SpineControlBase ctrl = success ? tmpController : null;
-        if (ctrl != null && curLoadingCfg?.ModelCfg != null)
+        if (ctrl != null)
         {
-            ctrl.modeCfg = curLoadingCfg.ModelCfg.Copy();
+            ctrl.modeCfg = curLoadingModelCfg != null
+                ? curLoadingModelCfg.Copy()
+                : new ModelCfg { model = curLoadingModelFile };
         }
 
         onSkelLoaded?.Invoke(ctrl, success);
