@@ -566,25 +566,72 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
     }
 
     /// <summary>
-    /// The slot names of a JSON skeleton (RepairJsonFile's extractor), for comparing with atlas
-    /// region names. The atlas is not needed for that. Binary skeletons are only read as far as
-    /// their version here, so they give an empty list, as does anything that is not a skeleton.
+    /// The names of the atlas regions a JSON skeleton's attachments use (an attachment's "path",
+    /// else its "name", else its key), in skin order without repeats, for comparing with an atlas's
+    /// region names. Attachments without a texture (bounding box, path, point, clipping) are left
+    /// out. The atlas is not needed for that. Binary skeletons are only read as far as their version
+    /// here, so they give an empty list, as does anything that is not a JSON skeleton.
     /// </summary>
     public List<string> GetSlotsFormSkeletonFile(byte[] bytes_Skel, string atlas)
     {
+        var names = new List<string>();
         if (bytes_Skel == null)
         {
-            return new List<string>();
+            return names;
         }
 
+        Newtonsoft.Json.Linq.JObject root;
         try
         {
-            return RepairJsonFile.ExtractJsonSlots(Encoding.UTF8.GetString(bytes_Skel)) ?? new List<string>();
+            root = Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(bytes_Skel));
         }
         catch (Exception)
         {
-            return new List<string>();
+            return names;
         }
+
+        if (root["skeleton"] == null)
+        {
+            return names;
+        }
+
+        // From 3.8 skins are a list of {name, attachments}; before, an object of skin name -> slots.
+        var skinSlots = new List<Newtonsoft.Json.Linq.JToken>();
+        if (root["skins"] is Newtonsoft.Json.Linq.JArray skinList)
+        {
+            foreach (var skin in skinList)
+            {
+                skinSlots.Add(skin["attachments"]);
+            }
+        }
+        else if (root["skins"] is Newtonsoft.Json.Linq.JObject skinMap)
+        {
+            foreach (var skin in skinMap.Properties())
+            {
+                skinSlots.Add(skin.Value);
+            }
+        }
+
+        string[] untextured = { "boundingbox", "path", "point", "clipping" };
+        foreach (var slots in skinSlots.OfType<Newtonsoft.Json.Linq.JObject>())
+        {
+            foreach (var slot in slots.Properties())
+            {
+                if (!(slot.Value is Newtonsoft.Json.Linq.JObject attachments)) continue;
+                foreach (var attachment in attachments.Properties())
+                {
+                    var data = attachment.Value as Newtonsoft.Json.Linq.JObject;
+                    if (data == null || untextured.Contains(data["type"]?.ToString())) continue;
+                    var name = data["path"]?.ToString() ?? data["name"]?.ToString() ?? attachment.Name;
+                    if (!names.Contains(name))
+                    {
+                        names.Add(name);
+                    }
+                }
+            }
+        }
+
+        return names;
     }
 
     private SpineControlBase SwitchSpineCtrl(byte[] bytes_Skel, TextAsset atlasText, TextAsset skeletonJson)
