@@ -2,16 +2,10 @@ using System;
 using System.IO;
 using UnityEngine;
 
-/// <summary>
-/// Finds the saved config of the model that ModelManager is loading.
-/// </summary>
+/// <summary>Finds the saved config of the model that ModelManager is loading.</summary>
 public class ConfigFileMgr : MonoSingleton<ConfigFileMgr>
 {
-    /// <summary>
-    /// The ModelCfg saved beside ModelManager's current model ("&lt;model&gt;.cfg.json", as
-    /// ModelCfg.Write names it), with its relative paths made absolute again; null when there is
-    /// none, or the file holds no ModelCfg (no model path).
-    /// </summary>
+    /// <summary>The ModelCfg saved as &lt;model&gt;.cfg.json beside ModelManager's model, or null.</summary>
     public ModelCfg OnLoadModelStart()
     {
         string model = ModelManager.Instance != null ? ModelManager.Instance.curModel : null;
@@ -28,6 +22,7 @@ public class ConfigFileMgr : MonoSingleton<ConfigFileMgr>
             return null;
         }
 
+        // A file without a model path holds no ModelCfg. Write made the paths relative.
         if (saved == null || string.IsNullOrEmpty(saved.model)) return null;
 
         saved.GenerateAbsolutePath(Path.Combine(Path.GetDirectoryName(model),

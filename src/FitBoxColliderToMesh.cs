@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Keeps the object's BoxCollider2D fitted to its mesh bounds times scaleFactor, every frame, and
-/// while showBoxBounds is on draws the box with the object's LineRenderer (when it has one).
-/// </summary>
+/// <summary>Fits a BoxCollider2D to the mesh bounds times scaleFactor; draws it with the LineRenderer.</summary>
 [RequireComponent(typeof(BoxCollider2D))]
 public class FitBoxColliderToMesh : MonoBehaviour
 {
@@ -41,8 +38,7 @@ public class FitBoxColliderToMesh : MonoBehaviour
         DrawBox();
     }
 
-    // The mesh bounds in the object's own space: the MeshFilter's mesh, else the renderer's world
-    // bounds taken back into local space.
+    // In the object's own space: the MeshFilter's mesh bounds, else the renderer's world bounds.
     bool GetLocalMeshBounds(out Bounds local)
     {
         var meshFilter = GetComponent<MeshFilter>();

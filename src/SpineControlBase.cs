@@ -89,10 +89,7 @@ public class SpineControlBase
         DestroyTextures();
     }
 
-    /// <summary>
-    /// Init2, then the model's object is destroyed and SpineCreateControl forgets this controller.
-    /// animTF keeps pointing at the object until it is gone at the end of the frame.
-    /// </summary>
+    /// <summary>Init2, destroys the model's object (at the frame's end) and leaves ControllerDict.</summary>
     public void ReleaseModel()
     {
         if (curSpineAnimTF != null)
@@ -279,15 +276,14 @@ public class SpineControlBase
         curSpineAnimTF.localRotation = Quaternion.Euler(0, 0, value);
     }
 
-    /// <summary>
-    /// Writes the playing animation and skin (the selected ones, or the first ones that the load
-    /// falls back to), the z rotation, scale and local position into modeCfg.options.
-    /// </summary>
+    /// <summary>Writes the playing animation and skin, rotation, scale and position into modeCfg.options.</summary>
     public void SaveAnim_RotationScalePos()
     {
+        // The selected name, or the first one that the load falls back to.
         string Current(string selected, List<string> names)
         {
-            if (names == null || names.Count == 0 || (!string.IsNullOrEmpty(selected) && names.Contains(selected)))
+            if (names == null || names.Count == 0
+                || (!string.IsNullOrEmpty(selected) && names.Contains(selected)))
                 return selected;
             return names[0];
         }
@@ -421,18 +417,13 @@ public class SpineControlBase
     // The shader of the model's materials before Hightlight; null while not highlighted.
     private Shader shaderBeforeHightlight;
 
-    /// <summary>
-    /// Shows the model as selected with spine-unity's fill shader.
-    /// </summary>
+    /// <summary>Shows the model as selected with spine-unity's fill shader.</summary>
     public void Hightlight()
     {
         Hightlight(Shader.Find("Spine/Skeleton Fill"));
     }
 
-    /// <summary>
-    /// Shows the model as selected: its renderer's materials get the shader. DeHightlight puts the
-    /// shader they had back.
-    /// </summary>
+    /// <summary>Shows the model as selected: its materials get the shader until DeHightlight.</summary>
     public void Hightlight(Shader shader)
     {
         var meshRenderer = curSpineAnimTF != null ? curSpineAnimTF.GetComponent<MeshRenderer>() : null;

@@ -254,20 +254,9 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         LoadSpine(bytes_Skel, atlasText.text, bytes, isAdd);
     }
 
-    /// <summary>
-    /// Like LoadSpine(string...), but a given atlas is used instead of the one beside the skeleton,
-    /// and given textures (in the atlas's page order) instead of the page files beside the atlas.
-    /// </summary>
+    /// <summary>LoadSpine(string...) with a given atlas and textures (in page order) when not null.</summary>
     public void LoadSpineFromFile(string skelFile, string atlasFile, string[] pngFiles, bool isAdd)
     {
-        // Textures follow an atlas's page order, so without an atlas the files beside the skeleton
-        // are used, as LoadSpine(string...) finds them.
-        if (string.IsNullOrEmpty(atlasFile))
-        {
-            LoadSpine(skelFile, null, null, isAdd);
-            return;
-        }
-
         if (!isAdd)
         {
             Init2();
@@ -276,6 +265,14 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         if (string.IsNullOrEmpty(skelFile) || !File.Exists(skelFile))
         {
             onSkelAnimLoadedFail?.Invoke(skelFile + " is not available!");
+            return;
+        }
+
+        // Textures follow an atlas's page order, so without an atlas the files beside the skeleton
+        // are used, as LoadSpine(string...) finds them.
+        if (string.IsNullOrEmpty(atlasFile))
+        {
+            LoadSpine(skelFile, null, null, isAdd);
             return;
         }
 
@@ -323,12 +320,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         LoadSpine(bytes_Skel, atlasText, bytes, isAdd);
     }
 
-    /// <summary>
-    /// Reads an atlas (atlasText when not null, else the file at atlasPath) in either layout: a page
-    /// name follows a blank line or the start, "key: value" lines are entries of the page or region
-    /// above them, and any other line names a region. Returns each page's "size:" as "w,h" (no
-    /// space), in page order. isLog: an atlas that cannot be read is reported in the log list.
-    /// </summary>
+    /// <summary>Page sizes ("w,h"), regions and pages of an atlas text, else file; isLog: log a miss.</summary>
     public List<string> GetAtlasPages(string atlasPath, string atlasText, out List<string> regions,
         out List<string> pages, bool isLog)
     {
@@ -348,6 +340,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
             atlasText = File.ReadAllText(atlasPath, Encoding.UTF8);
         }
 
+        // Both layouts: a page name after a blank line or the start, "key: value" entries, region names.
         bool pageNext = true;
         bool inPage = false;
         foreach (var line in atlasText.Replace("\r", "").Split('\n'))
@@ -388,9 +381,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         return sizes;
     }
 
-    /// <summary>
-    /// The region names of an atlas (atlasText when not null, else the file at atlasPath).
-    /// </summary>
+    /// <summary>The region names of an atlas text, else of the atlas file.</summary>
     public List<string> GetTextureSlicing(string atlasPath, string atlasText)
     {
         GetAtlasPages(atlasPath, atlasText, out var regions, out _, false);
@@ -552,9 +543,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         return textAsset;
     }
 
-    /// <summary>
-    /// True when the file exists and its bytes pass the byte[] check (a Spine version can be read).
-    /// </summary>
+    /// <summary>True when the file exists and the byte[] check reads a Spine version from it.</summary>
     public bool IsSpineSkeletonFile(string path)
     {
         if (string.IsNullOrEmpty(path) || !File.Exists(path))
@@ -565,13 +554,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         return IsSpineSkeletonFile(ReadFileBytes(path)) != null;
     }
 
-    /// <summary>
-    /// The names of the atlas regions a JSON skeleton's attachments use (an attachment's "path",
-    /// else its "name", else its key), in skin order without repeats, for comparing with an atlas's
-    /// region names. Attachments without a texture (bounding box, path, point, clipping) are left
-    /// out. The atlas is not needed for that. Binary skeletons are only read as far as their version
-    /// here, so they give an empty list, as does anything that is not a JSON skeleton.
-    /// </summary>
+    /// <summary>The region names a JSON skeleton's attachments use; binary ones are not parsed.</summary>
     public List<string> GetSlotsFormSkeletonFile(byte[] bytes_Skel, string atlas)
     {
         var names = new List<string>();
@@ -612,6 +595,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
             }
         }
 
+        // A region is named by the attachment's "path", else its "name", else its key.
         string[] untextured = { "boundingbox", "path", "point", "clipping" };
         foreach (var slots in skinSlots.OfType<Newtonsoft.Json.Linq.JObject>())
         {
@@ -1120,19 +1104,14 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
     }
 
 
-    /// <summary>
-    /// Loads ModelManager's task: from its bytes when it carries them, else from its files (the
-    /// task's atlas and textures, or those of its ModelCfg). A SCREENSHOT task loads in thumbnail
-    /// mode. When the load ends, onSkelLoaded gets the controller (with its own copy of the task's
-    /// ModelCfg) and whether it succeeded.
-    /// </summary>
+    /// <summary>Loads a ModelManager task (SCREENSHOT: thumbnail mode), then raises onSkelLoaded.</summary>
     public void LoadSpineFromLoadingCfg(LoadModelCfg cfg)
     {
         var modelFile = !string.IsNullOrEmpty(cfg.modelFile) ? cfg.modelFile : cfg.ModelCfg?.model;
-        // The ModelCfg counts (its atlas and textures, the controller's copy) only when it is for
-        // this model.
+        // The ModelCfg (its atlas, textures, the controller's copy) counts only when it is for this model.
         curLoadingModelFile = modelFile;
-        curLoadingModelCfg = cfg.ModelCfg != null && (string.IsNullOrEmpty(modelFile) || IsSameFile(cfg.ModelCfg.model, modelFile))
+        curLoadingModelCfg = cfg.ModelCfg != null
+                             && (string.IsNullOrEmpty(modelFile) || IsSameFile(cfg.ModelCfg.model, modelFile))
             ? cfg.ModelCfg
             : null;
         skelAnimLoaded_ForThumbnail = cfg.taskType == LoadModelCfg.TaskType.SCREENSHOT;
@@ -1152,7 +1131,9 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         }
 
         var atlasFile = !string.IsNullOrEmpty(cfg.atlasFile) ? cfg.atlasFile : curLoadingModelCfg?.atlasPath;
-        var pngFiles = cfg.pngFiles != null && cfg.pngFiles.Length > 0 ? cfg.pngFiles : curLoadingModelCfg?.textures;
+        var pngFiles = cfg.pngFiles != null && cfg.pngFiles.Length > 0
+            ? cfg.pngFiles
+            : curLoadingModelCfg?.textures;
         LoadSpineFromFile(modelFile, atlasFile, pngFiles, cfg.isAdd);
 
         bool IsSameFile(string a, string b)
@@ -1167,9 +1148,8 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
 
     void OnLoadingCfgLoaded(bool b)
     {
-        // The event's flag is false for thumbnails too; a failure is told by isLoadFailed. A report
-        // that comes before the load coroutine has set tmpController (2.1 reports from inside its
-        // load) is passed over: the coroutine reports again once it has.
+        // Failure is told by isLoadFailed (the flag is false for thumbnails too). 2.1 reports before
+        // the coroutine has set tmpController: that report is passed over, the coroutine's follows.
         bool success = !isLoadFailed;
         if (success && (tmpController == null || !tmpController.loaded)) return;
 
