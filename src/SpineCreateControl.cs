@@ -22,6 +22,8 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
     [Header("")]
     public Action<bool> onSkelAnimLoaded;
     public Action<string> onSkelAnimLoadedFail;
+    // Raised once per LoadSpineFromLoadingCfg: the loaded controller (null on failure) and success.
+    public Action<SpineControlBase, bool> onSkelLoaded;
     private bool isLoadFailed;
     public bool skelAnimLoaded_ForThumbnail = false;
 
@@ -252,6 +254,140 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         LoadSpine(bytes_Skel, atlasText.text, bytes, isAdd);
     }
 
+    /// <summary>LoadSpine(string...) with a given atlas and textures (in page order) when not null.</summary>
+    public void LoadSpineFromFile(string skelFile, string atlasFile, string[] pngFiles, bool isAdd)
+    {
+        if (!isAdd)
+        {
+            Init2();
+        }
+
+        if (string.IsNullOrEmpty(skelFile) || !File.Exists(skelFile))
+        {
+            onSkelAnimLoadedFail?.Invoke(skelFile + " is not available!");
+            return;
+        }
+
+        // Textures follow an atlas's page order, so without an atlas the files beside the skeleton
+        // are used, as LoadSpine(string...) finds them.
+        if (string.IsNullOrEmpty(atlasFile))
+        {
+            LoadSpine(skelFile, null, null, isAdd);
+            return;
+        }
+
+        if (!File.Exists(atlasFile))
+        {
+            onSkelAnimLoadedFail?.Invoke("Atlas file not found: " + atlasFile);
+            return;
+        }
+
+        curSkelPath = skelFile;
+        var bytes_Skel = ReadFileBytes(skelFile);
+        var atlasText = File.ReadAllText(atlasFile, Encoding.UTF8);
+
+        // Pages are picked as the load coroutine picks them (lines ending in ".png"), so the byte
+        // arrays line up with its pages.
+        List<string> pages = new();
+        foreach (var line in atlasText.Replace("\r", "").Split('\n'))
+        {
+            var l = line.Trim();
+            if (l.EndsWith(".png"))
+            {
+                pages.Add(l);
+            }
+        }
+
+        var dir = Path.GetDirectoryName(atlasFile);
+        bool hasTextures = pngFiles != null && pngFiles.Length > 0;
+        byte[][] bytes = new byte[pages.Count][];
+        for (int i = 0; i < pages.Count; i++)
+        {
+            string filePath_Texture = hasTextures
+                ? (i < pngFiles.Length ? pngFiles[i] : null)
+                : Path.Combine(dir, pages[i]);
+            if (!string.IsNullOrEmpty(filePath_Texture) && File.Exists(filePath_Texture))
+            {
+                bytes[i] = ReadFileBytes(filePath_Texture);
+            }
+            else
+            {
+                onSkelAnimLoadedFail?.Invoke("Texture file not found: " + (filePath_Texture ?? pages[i]));
+                return;
+            }
+        }
+
+        LoadSpine(bytes_Skel, atlasText, bytes, isAdd);
+    }
+
+    /// <summary>Page sizes ("w,h"), regions and pages of an atlas text, else file; isLog: log a miss.</summary>
+    public List<string> GetAtlasPages(string atlasPath, string atlasText, out List<string> regions,
+        out List<string> pages, bool isLog)
+    {
+        var sizes = new List<string>();
+        regions = new List<string>();
+        pages = new List<string>();
+
+        if (atlasText == null)
+        {
+            if (string.IsNullOrEmpty(atlasPath) || !File.Exists(atlasPath))
+            {
+                if (isLog && LogMgr.Instance != null)
+                    LogMgr.Instance.CreateLogListUI("Atlas file not found: " + atlasPath, Color.red);
+                return sizes;
+            }
+
+            atlasText = File.ReadAllText(atlasPath, Encoding.UTF8);
+        }
+
+        // Both layouts: a page name after a blank line or the start, "key: value" entries, region names.
+        bool pageNext = true;
+        bool inPage = false;
+        foreach (var line in atlasText.Replace("\r", "").Split('\n'))
+        {
+            var l = line.Trim();
+            if (l == "")
+            {
+                pageNext = true;
+                continue;
+            }
+
+            if (pageNext)
+            {
+                pages.Add(l);
+                pageNext = false;
+                inPage = true;
+                continue;
+            }
+
+            int colon = l.IndexOf(':');
+            if (colon < 0)
+            {
+                regions.Add(l);
+                inPage = false;
+                continue;
+            }
+
+            if (inPage && l.Substring(0, colon).Trim() == "size")
+            {
+                var values = l.Substring(colon + 1).Split(',');
+                if (values.Length >= 2)
+                {
+                    sizes.Add(values[0].Trim() + "," + values[1].Trim());
+                }
+            }
+        }
+
+        return sizes;
+    }
+
+    /// <summary>The region names of an atlas text, else of the atlas file.</summary>
+    public List<string> GetTextureSlicing(string atlasPath, string atlasText)
+    {
+        GetAtlasPages(atlasPath, atlasText, out var regions, out _, false);
+        return regions;
+    }
+
     byte[] ReadFileBytes(string filePath)
     {
         return File.ReadAllBytes(filePath);
@@ -405,6 +541,81 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
 
         // 所有特征匹配，判断为Spine骨骼导出文件
         return textAsset;
+    }
+
+    /// <summary>True when the file exists and the byte[] check reads a Spine version from it.</summary>
+    public bool IsSpineSkeletonFile(string path)
+    {
+        if (string.IsNullOrEmpty(path) || !File.Exists(path))
+        {
+            return false;
+        }
+
+        return IsSpineSkeletonFile(ReadFileBytes(path)) != null;
+    }
+
+    /// <summary>The region names a JSON skeleton's attachments use; binary ones are not parsed.</summary>
+    public List<string> GetSlotsFormSkeletonFile(byte[] bytes_Skel, string atlas)
+    {
+        var names = new List<string>();
+        if (bytes_Skel == null)
+        {
+            return names;
+        }
+
+        Newtonsoft.Json.Linq.JObject root;
+        try
+        {
+            root = Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(bytes_Skel));
+        }
+        catch (Exception)
+        {
+            return names;
+        }
+
+        if (root["skeleton"] == null)
+        {
+            return names;
+        }
+
+        // From 3.8 skins are a list of {name, attachments}; before, an object of skin name -> slots.
+        var skinSlots = new List<Newtonsoft.Json.Linq.JToken>();
+        if (root["skins"] is Newtonsoft.Json.Linq.JArray skinList)
+        {
+            foreach (var skin in skinList)
+            {
+                skinSlots.Add(skin["attachments"]);
+            }
+        }
+        else if (root["skins"] is Newtonsoft.Json.Linq.JObject skinMap)
+        {
+            foreach (var skin in skinMap.Properties())
+            {
+                skinSlots.Add(skin.Value);
+            }
+        }
+
+        // A region is named by the attachment's "path", else its "name", else its key.
+        string[] untextured = { "boundingbox", "path", "point", "clipping" };
+        foreach (var slots in skinSlots.OfType<Newtonsoft.Json.Linq.JObject>())
+        {
+            foreach (var slot in slots.Properties())
+            {
+                if (!(slot.Value is Newtonsoft.Json.Linq.JObject attachments)) continue;
+                foreach (var attachment in attachments.Properties())
+                {
+                    var data = attachment.Value as Newtonsoft.Json.Linq.JObject;
+                    if (data == null || untextured.Contains(data["type"]?.ToString())) continue;
+                    var name = data["path"]?.ToString() ?? data["name"]?.ToString() ?? attachment.Name;
+                    if (!names.Contains(name))
+                    {
+                        names.Add(name);
+                    }
+                }
+            }
+        }
+
+        return names;
     }
 
     private SpineControlBase SwitchSpineCtrl(byte[] bytes_Skel, TextAsset atlasText, TextAsset skeletonJson)
@@ -892,6 +1103,68 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         ProcessNextQueueItem();
     }
 
+
+    /// <summary>Loads a ModelManager task (SCREENSHOT: thumbnail mode), then raises onSkelLoaded.</summary>
+    public void LoadSpineFromLoadingCfg(LoadModelCfg cfg)
+    {
+        var modelFile = !string.IsNullOrEmpty(cfg.modelFile) ? cfg.modelFile : cfg.ModelCfg?.model;
+        // The ModelCfg (its atlas, textures, the controller's copy) counts only when it is for this model.
+        curLoadingModelFile = modelFile;
+        curLoadingModelCfg = cfg.ModelCfg != null
+                             && (string.IsNullOrEmpty(modelFile) || IsSameFile(cfg.ModelCfg.model, modelFile))
+            ? cfg.ModelCfg
+            : null;
+        skelAnimLoaded_ForThumbnail = cfg.taskType == LoadModelCfg.TaskType.SCREENSHOT;
+        // One completion per load: the handler removes itself, as UpdateModelState does.
+        onSkelAnimLoaded -= OnLoadingCfgLoaded;
+        onSkelAnimLoaded += OnLoadingCfgLoaded;
+
+        if (cfg.modelBtyes != null && cfg.modelBtyes.Length > 0)
+        {
+            if (!string.IsNullOrEmpty(cfg.modelFile))
+            {
+                curSkelPath = cfg.modelFile;
+            }
+
+            LoadSpine(cfg.modelBtyes, cfg.atlasString, cfg.pngBtyes, cfg.isAdd);
+            return;
+        }
+
+        var atlasFile = !string.IsNullOrEmpty(cfg.atlasFile) ? cfg.atlasFile : curLoadingModelCfg?.atlasPath;
+        var pngFiles = cfg.pngFiles != null && cfg.pngFiles.Length > 0
+            ? cfg.pngFiles
+            : curLoadingModelCfg?.textures;
+        LoadSpineFromFile(modelFile, atlasFile, pngFiles, cfg.isAdd);
+
+        bool IsSameFile(string a, string b)
+        {
+            if (string.IsNullOrEmpty(a) || string.IsNullOrEmpty(b)) return false;
+            return string.Equals(Path.GetFullPath(a), Path.GetFullPath(b), StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    string curLoadingModelFile;
+    ModelCfg curLoadingModelCfg;
+
+    void OnLoadingCfgLoaded(bool b)
+    {
+        // Failure is told by isLoadFailed (the flag is false for thumbnails too). 2.1 reports before
+        // the coroutine has set tmpController: that report is passed over, the coroutine's follows.
+        bool success = !isLoadFailed;
+        if (success && (tmpController == null || !tmpController.loaded)) return;
+
+        onSkelAnimLoaded -= OnLoadingCfgLoaded;
+        skelAnimLoaded_ForThumbnail = false;
+        SpineControlBase ctrl = success ? tmpController : null;
+        if (ctrl != null)
+        {
+            ctrl.modeCfg = curLoadingModelCfg != null
+                ? curLoadingModelCfg.Copy()
+                : new ModelCfg { model = curLoadingModelFile };
+        }
+
+        onSkelLoaded?.Invoke(ctrl, success);
+    }
 
     void ProcessNextQueueItem()
     {
