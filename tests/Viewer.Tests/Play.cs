@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using UnityEngine;
 using Player;
 using Xunit;
 
@@ -17,6 +19,35 @@ namespace Viewer.Tests
         {
             Session = new Session(output);
             Session.Start();
+        }
+
+        /// <summary>A fresh copy of the test data folder Data/NAME (NAME "" for all of it), in a
+        /// new temporary folder that the test may change; returns the copy's path.</summary>
+        public static string Data(string name)
+        {
+            var source = Path.Combine(AppContext.BaseDirectory, "Data", name);
+            var target = Path.Combine(Path.GetTempPath(), "viewer-tests", Guid.NewGuid().ToString("N"), Path.GetFileName(source.TrimEnd('/')));
+            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(target, Path.GetRelativePath(source, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            return target;
+        }
+
+        /// <summary>Runs frames until the condition holds, giving work the program runs in the
+        /// background the real time it takes; false when it did not hold within the time.</summary>
+        public bool Until(Func<bool> condition, float seconds = 10)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds) return false;
+                Engine.Frame(Session.FrameTime);
+                System.Threading.Thread.Sleep(5);
+            }
+            return true;
         }
 
         /// <summary>Plays the lines; returns what the Player printed for them.</summary>
