@@ -296,8 +296,8 @@ public class ActionMaker : MonoBehaviour
         {
             // 创建一个新的列表项
             var itemName = name + "_" + typeName.ToString();
-            // 检查是否已经存在
-            if (!uiItemNames.Contains(itemName))
+            // 检查是否已经存在 (entries are named as below, without folder and extension)
+            if (!uiItemNames.Contains(Path.GetFileNameWithoutExtension(itemName)))
             {
                 GameObject obj = Instantiate(prefab, parent);
 

@@ -450,9 +450,8 @@ public class AdvanceAnimMixer : MonoBehaviour
     {
         mixConfig = new MixConfig();
         mixConfig.mixState = 1;
-        // Unlike the skin path, itemList is the list held by SpineCreateControl itself, not a
-        // copy, so picking and returning animations changes that shared list.
-        mixConfig.itemList = SpineCreateControl.Instance.anims2;
+        // A copy, as on the skin path: returning a picked animation adds it to itemList.
+        mixConfig.itemList = SpineCreateControl.Instance.anims2.ToList();
         mixConfig.pickedList = new List<string>();
         mixConfig.switchItems = new List<MixCtrlBar>();
 

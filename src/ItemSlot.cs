@@ -191,10 +191,8 @@ public class ItemSlot : MonoBehaviour, IDropHandler, IPointerClickHandler, IPoin
                 ItemBase itemBase = slot.GetComponent<ItemBase>();
                 if (!itemBase)
                 {
-                    // When the template has no ItemBase, the component is added to this slot
-                    // rather than to the new icon, and CopyData then overwrites this slot's own
-                    // ItemBase.
-                    itemBase = gameObject.AddComponent<ItemBase>();
+                    // When the template has no ItemBase, the new icon gets one.
+                    itemBase = slot.AddComponent<ItemBase>();
                 }
                 itemBase.CopyData(dropedItemBase.ItemInfo);
             }
@@ -252,7 +250,7 @@ public class ItemSlot : MonoBehaviour, IDropHandler, IPointerClickHandler, IPoin
         ItemBase itemBase = slot.GetComponent<ItemBase>();
         if (!itemBase)
         {
-            itemBase = gameObject.AddComponent<ItemBase>();
+            itemBase = slot.AddComponent<ItemBase>();
         }
         itemBase.CopyData(singleInfo);
     }

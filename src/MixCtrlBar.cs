@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -264,8 +265,10 @@ public class MixCtrlBar : MonoBehaviour
         {
             case MixCtrlBarInfo.MixType.SKIN:
                 {
-                    // Starting at -1 makes NextModel land on index 0 and apply the first item.
-                    index = -1;
+                    // Starting at -1 makes NextModel land on index 0 and apply the first item; a
+                    // restored bar lands on the choice saved for its group.
+                    var saved = MonoSingleton<SpineCreateControl>.Instance.curControl.selectedMixSkinDict?.FirstOrDefault(p => p.Key.SequenceEqual(mixCtrlBarInfo.mixedGroup)).Value;
+                    index = Mathf.Max(mixCtrlBarInfo.mixedGroup.IndexOf(saved), 0) - 1;
                     NextModel();
                     break;
                 }

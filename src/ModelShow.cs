@@ -289,8 +289,8 @@ public class ModelShow : MonoBehaviour
         // Saves the role being left before the next one loads. GetCfgFilePath reads
         // curControl.mocFile, which still names the outgoing model until LoadSpine replaces it,
         // even though index already points at the new role. An existing config file is kept unless
-        // OverrideConfigFile forces a rewrite.
-        CreateRoleShowInfo();
+        // OverrideConfigFile forces a rewrite. Before the first role is shown there is none to save.
+        if (!string.IsNullOrEmpty(MonoSingleton<SpineCreateControl>.Instance.curControl?.mocFile)) CreateRoleShowInfo();
         MonoSingleton<SpineCreateControl>.Instance.LoadSpine(curRole);
     }
 
@@ -398,10 +398,13 @@ public class ModelShow : MonoBehaviour
 
     public void ModifyRoleName()
     {
-        UISubmitInputField.Instance.ShowDialog(input => { SetRoleNameText(input); });
-
-        if (curRole != null && roleDict.ContainsKey(curRole))
-            roleDict[curRole].GetComponentInChildren<Text>().text = Path.GetFileNameWithoutExtension(RoleName.text);
+        // The picked role's label takes the name once it is entered.
+        UISubmitInputField.Instance.ShowDialog(input =>
+        {
+            SetRoleNameText(input);
+            if (curRole != null && roleDict.ContainsKey(curRole))
+                roleDict[curRole].GetComponentInChildren<Text>().text = Path.GetFileNameWithoutExtension(RoleName.text);
+        });
     }
 
     public void ModifyRoleStory()

@@ -547,8 +547,10 @@ public class SpineControlBase
             selectedMixSkinDict = new Dictionary<List<string>, string>();
         }
 
-        // Keys match by reference, so a different list with the same names adds a second entry
-        // instead of replacing the first.
+        // One entry per group of names, under the list of the bar that set it last (a restored
+        // bar's list replaces the saved one), which OnDestroySwitchBar removes.
+        var sameGroup = selectedMixSkinDict.Keys.FirstOrDefault(k => k.SequenceEqual(mixGroup));
+        if (sameGroup != null) selectedMixSkinDict.Remove(sameGroup);
         selectedMixSkinDict[mixGroup] = curBarSelectedSkin;
 
         // 收集所有应该被应用的皮肤
@@ -592,9 +594,9 @@ public class SpineControlBase
     }
 
     /// <summary>
-    /// The indexer matches keys by reference, so removal compares by content. Only the first match
-    /// is removed. The break is required because removing during foreach would throw on the next
-    /// step.
+    /// Removes the bar's own entry (its list), so a bar cleared after another model's config was
+    /// restored leaves that model's same-named group alone. The break is required because
+    /// removing during foreach would throw on the next step.
     /// </summary>
     public void OnDestroySwitchBar(List<string> mixGroup)
     {
@@ -602,7 +604,7 @@ public class SpineControlBase
 
         foreach (var groupInDict in selectedMixSkinDict.Keys)
         {
-            if (groupInDict.SequenceEqual(mixGroup))
+            if (groupInDict == mixGroup)
             {
                 selectedMixSkinDict.Remove(groupInDict);
                 break;
@@ -618,17 +620,16 @@ public class SpineControlBase
             mixedAnims = new List<List<string>>();
         }
 
-        // 确保mixGroup是组内的唯一记录
-        if (!mixedAnims.Contains(mixGroup))
-        {
-            mixedAnims.Add(mixGroup);
-        }
+        // 确保mixGroup是组内的唯一记录: one entry per group of names, the latest bar's list
+        int same = mixedAnims.FindIndex(g => g.SequenceEqual(mixGroup));
+        if (same < 0) mixedAnims.Add(mixGroup);
+        else mixedAnims[same] = mixGroup;
 
         CombineAnim(mixGroup, loop); // 调用CombineAnim播放选定的混合动画
     }
 
     /// <summary>
-    /// Removes by content, and only the first match.
+    /// Removes the bar's own entry (its list), as OnDestroySwitchBar does.
     /// </summary>
     public void OnDestroyMixAnimBar(List<string> mixGroup)
     {
@@ -636,7 +637,7 @@ public class SpineControlBase
 
         for (int i = 0; i < mixedAnims.Count; i++)
         {
-            if (mixedAnims[i].SequenceEqual(mixGroup))
+            if (mixedAnims[i] == mixGroup)
             {
                 mixedAnims.RemoveAt(i);
                 break;

@@ -72,6 +72,7 @@ namespace Player
                     case "wait": RunFrames(Number(words, 1)); break;
                     case "call": Act(() => Call(Find(words[1]), words[2], words.Skip(3).ToList())); break;
                     case "click": Act(() => Click(Find(words[1]), words.Count > 2 && words[2] == "right")); break;
+                    case "drag": Act(() => Drag(Find(words[1]), Find(words.Count > 2 ? words[2] : throw new InputError("drag needs FROM and TO")))); break;
                     case "toggle": Act(() => Widget<Toggle>(words[1]).isOn = words[2] == "on"); break;
                     case "type":
                         Act(() =>
@@ -258,6 +259,19 @@ namespace Player
             };
             Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
             Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+        }
+
+        // A drag of FROM dropped on TO: begin drag and drag to FROM's handlers, drop to TO's, then end
+        // drag to FROM's, each up the hierarchy, with FROM as the dragged object.
+        static void Drag(GameObject from, GameObject to)
+        {
+            foreach (var go in new[] { from, to })
+                if (!go.activeInHierarchy) throw new InputError($"{go.name} is not shown");
+            var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition, pointerDrag = from };
+            Send<IBeginDragHandler>(from, h => h.OnBeginDrag(data));
+            Send<IDragHandler>(from, h => h.OnDrag(data));
+            Send<IDropHandler>(to, h => h.OnDrop(data));
+            Send<IEndDragHandler>(from, h => h.OnEndDrag(data));
         }
 
         static void Send<T>(GameObject go, Action<T> send) where T : class
