@@ -32,7 +32,7 @@ public class LAppModelProxy5 : MonoSingleton<LAppModelProxy5>
     private bool isTest = false;
     private Dictionary<string, byte[]> FileByteDict;
     /// <summary>
-    /// Static, so cached clips are shared by all instances and survive model reloads.
+    /// Static, so cached clips are shared by all instances and survive local model reloads.
     /// </summary>
     public static Dictionary<string, AudioClip> audioClipDict = new Dictionary<string, AudioClip>();
 
@@ -84,6 +84,10 @@ public class LAppModelProxy5 : MonoSingleton<LAppModelProxy5>
         try
         {
             FileByteDict = dict;
+            // A package's file names are relative: no folder of an earlier local model before them,
+            // and no clip of another package cached under the same name.
+            modelHomeDir = null;
+            audioClipDict.Clear();
             SetVisible(true);
             ClearTextures();
             model = new LAppModel5(this);
