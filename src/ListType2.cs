@@ -128,8 +128,9 @@ public class ListType2 : MonoBehaviour
                 GameObject slotObj = Instantiate(prefab, container);
                 slotObj.SetActive(true);
                 slotObj.GetComponentInChildren<Text>().text = System.IO.Path.GetFileNameWithoutExtension(item);
-                // The callback fires on every value change, including when a toggle turns off.
+                // Only the item switched on is selected; the one its group switches off is not.
                 slotObj.GetComponent<Toggle>().onValueChanged.AddListener(delegate (bool isOn) {
+                    if (!isOn) return;
                     callback(item);
                     // Child 0 of each item acts as its highlight image; the new item's highlight
                     // is shown and the previous one's hidden.

@@ -95,6 +95,7 @@ public class SiderBarCtrl : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
             {
                 MidleFrame.offsetMin = new Vector2(220, MidleFrame.offsetMin.y);
                 LeftSider.anchoredPosition = new Vector2(0, LeftSider.anchoredPosition.y);
+                LeftSider.offsetMax = MidleFrame.offsetMin;
                 return;
             }
         }
@@ -108,6 +109,7 @@ public class SiderBarCtrl : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
             {
                 MidleFrame.offsetMax = new Vector2(-220, MidleFrame.offsetMax.y);
                 RightSider.anchoredPosition = new Vector2(0, RightSider.anchoredPosition.y);
+                RightSider.offsetMin = MidleFrame.offsetMax;
                 return;
             }
         }
@@ -176,7 +178,9 @@ public class SiderBarCtrl : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
     {
         MidleFrame.offsetMin = new Vector2(220, MidleFrame.offsetMin.y);
         LeftSider.anchoredPosition = new Vector2(0, LeftSider.anchoredPosition.y);
+        LeftSider.offsetMax = MidleFrame.offsetMin;
         MidleFrame.offsetMax = new Vector2(-220, MidleFrame.offsetMax.y);
         RightSider.anchoredPosition = new Vector2(0, RightSider.anchoredPosition.y);
+        RightSider.offsetMin = MidleFrame.offsetMax;
     }
 }

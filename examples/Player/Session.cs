@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
 using B83.Win32;
@@ -93,6 +94,17 @@ namespace Player
                                 output.WriteLine("drop: nothing takes dropped files");
                         });
                         break;
+                    case "mouse":
+                        Act(() =>
+                        {
+                            HostInput.MoveMouse(new Vector3(Number(words, 1), Number(words, 2), 0));
+                            if (words.Count > 3 && words[3] == "down") HostInput.Hold(KeyCode.Mouse0);
+                            if (words.Count > 3 && words[3] == "up") HostInput.Release(KeyCode.Mouse0);
+                        });
+                        break;
+                    case "scroll": Act(() => HostInput.Scroll(Number(words, 1))); break;
+                    case "drag": Act(() => Drag(Find(words[1]), new Vector2(Number(words, 2), Number(words, 3)))); break;
+                    case "hover": Act(() => Hover(words.Count > 1 ? Find(words[1]) : null)); break;
                     case "show": Show(words.Count > 1 ? Find(words[1]) : null); break;
                     case "quit": Application.Quit(); break;
                     default: output.WriteLine($"unknown command: {words[0]}"); break;
@@ -182,7 +194,7 @@ namespace Player
             throw new InputError($"no {target} taking {args.Count} argument(s) of those kinds");
         }
 
-        static object[] Convert(ParameterInfo[] parameters, List<string> args)
+        object[] Convert(ParameterInfo[] parameters, List<string> args)
         {
             var values = new object[parameters.Length];
             for (int i = 0; i < parameters.Length; i++)
@@ -210,7 +222,7 @@ namespace Player
             return args.Count <= parameters.Length ? values : null;
         }
 
-        static bool TryConvert(string text, Type type, out object value)
+        bool TryConvert(string text, Type type, out object value)
         {
             value = null;
             var inv = CultureInfo.InvariantCulture;
@@ -234,7 +246,17 @@ namespace Player
                 return true;
             }
             if (type == typeof(List<string>)) { value = text.Split(',').ToList(); return true; }
+            if (text == "print" && typeof(Delegate).IsAssignableFrom(type)) { value = Printer(type); return true; }
             return false;
+        }
+
+        // A callback argument given as "print": prints what the program hands it.
+        Delegate Printer(Type type)
+        {
+            var args = type.GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+            Action<object[]> print = values => output.WriteLine("callback: " + string.Join(", ", values.Select(Describe)));
+            var values = Expression.NewArrayInit(typeof(object), args.Select(a => Expression.Convert(a, typeof(object))));
+            return Expression.Lambda(type, Expression.Invoke(Expression.Constant(print), values), args).Compile();
         }
 
         static string Describe(object value) => value switch
@@ -260,6 +282,27 @@ namespace Player
             Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
         }
 
+        // A drag of the UI object by a screen offset: pointer down, begin drag, drag, end drag.
+        static void Drag(GameObject go, Vector2 delta)
+        {
+            if (!go.activeInHierarchy) throw new InputError($"{go.name} is not shown");
+            var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition, delta = delta, pointerDrag = go };
+            Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+            Send<IBeginDragHandler>(go, h => h.OnBeginDrag(data));
+            Send<IDragHandler>(go, h => h.OnDrag(data));
+            Send<IEndDragHandler>(go, h => h.OnEndDrag(data));
+        }
+
+        // The pointer leaves the UI object it was over and enters the one given (none: it leaves).
+        GameObject hovered;
+        void Hover(GameObject go)
+        {
+            var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
+            if (hovered != null) Send<IPointerExitHandler>(hovered, h => h.OnPointerExit(data));
+            hovered = go;
+            if (go != null) Send<IPointerEnterHandler>(go, h => h.OnPointerEnter(data));
+        }
+
         static void Send<T>(GameObject go, Action<T> send) where T : class
         {
             for (var t = go.transform; t != null; t = t.parent)
@@ -274,6 +317,7 @@ namespace Player
         void Show(GameObject root)
         {
             if (root != null) { Print(root, 0); return; }
+            output.WriteLine($"screen {Screen.width}x{Screen.height}{(Screen.fullScreen ? " full screen" : " windowed")}");
             foreach (var t in Object.FindObjectsOfType<Transform>())
                 if (t.parent == null) Print(t.gameObject, 0);
         }
