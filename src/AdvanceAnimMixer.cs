@@ -885,7 +885,8 @@ public class AdvanceAnimMixer : MonoBehaviour
         {
             GameObject UIgo = Instantiate(TapAreaPrefab, parent);
 
-            UIgo.GetComponentInChildren<Text>().text = Path.GetFileNameWithoutExtension(barInfo.tapSlotName);
+            // The copy is still hidden: its inactive title is looked up too.
+            UIgo.GetComponentInChildren<Text>(true).text = Path.GetFileNameWithoutExtension(barInfo.tapSlotName);
             var barCtrl = UIgo.GetComponent<MixCtrlBar>();
             if (barCtrl)
             {

@@ -372,7 +372,8 @@ public class ItemBase : MonoBehaviour{
     {
         if (string.IsNullOrEmpty(actionID))
         {
-            actionID = ActionMgr.Instance.GenerateUniqueID();
+            // A restored item keeps its saved id, which its restored slot buttons and tap areas use.
+            actionID = string.IsNullOrEmpty(ItemInfo.id) ? ActionMgr.Instance.GenerateUniqueID() : ItemInfo.id;
         }
 
         // 初始化 itemInfo.infoDict

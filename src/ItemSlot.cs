@@ -519,8 +519,8 @@ public class ItemSlot : MonoBehaviour, IDropHandler, IPointerClickHandler, IPoin
         }
         if (eventData.button == PointerEventData.InputButton.Right)
         {
-            // 鼠标右键删除当前item
-            if (ModelShow.Instance && ModelShow.Instance.isEdit && SlotType == SlotType.BUTTON || SlotType == SlotType.CONTAINER || SlotType == SlotType.NORMALL)
+            // 鼠标右键删除当前item (in edit mode only)
+            if (ModelShow.Instance && ModelShow.Instance.isEdit && (SlotType == SlotType.BUTTON || SlotType == SlotType.CONTAINER || SlotType == SlotType.NORMALL))
             {
                 ActionMgr.Instance.UpdataActionDict(EquipedItem.actionInfo, true);
                 Destroy(this.gameObject);

@@ -58,13 +58,16 @@ public class MixConfig
 
     public void SaveJsonFile(string filePath)
     {
+        // The file holds the bars there are now (not those of an earlier save or load as well).
+        MixCtrlBarStructs.Clear();
         foreach (var item in switchItems)
         {
             // Each entry takes this config's mixState, while pickedList comes from the item's own
             // mixConfig.
             MixCtrlBarStruct mixCtrlBarStruct = default;
             mixCtrlBarStruct.mixState = mixState;
-            mixCtrlBarStruct.pickedList = item.mixConfig.pickedList;
+            // A bar made by OnCreateSkinSwitcher/OnCreateAnimMixer has no mixConfig: its group is its info's.
+            mixCtrlBarStruct.pickedList = item.mixConfig?.pickedList ?? item.mixCtrlBarInfo.mixedGroup;
             mixCtrlBarStruct.typeIcon_i = item.typeIcon_i;
             mixCtrlBarStruct.itemName = item.itemName.text;
             mixCtrlBarStruct.typeText = item.typeText.text;

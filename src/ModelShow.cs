@@ -443,7 +443,6 @@ public class ModelShow : MonoBehaviour
                     ""name"": ""IDLE:ANIM"",
                     ""spriteName"": ""idle"",
                     ""description"": """",
-,
                     ""shortInfo"": [""0""],
                     ""id"": ""1000"",
                     ""infoDict"": {
@@ -650,10 +649,11 @@ public class ModelShow : MonoBehaviour
             rolePhaseInfo = new RolePhaseInfo();
         }
 
-        // LoadJsonFile replaces the whole instance. A null result ends loading with the UI left as
-        // it was.
-        rolePhaseInfo = rolePhaseInfo.LoadJsonFile(file);
-        if (rolePhaseInfo == null) return;
+        // LoadJsonFile replaces the whole instance. A null result (an empty file) ends loading with
+        // the UI and the info left as they were, so the next save still has an info to write.
+        var loadedInfo = rolePhaseInfo.LoadJsonFile(file);
+        if (loadedInfo == null) return;
+        rolePhaseInfo = loadedInfo;
 
         RoleName.text = rolePhaseInfo.roleName;
         // Name and story are restored before the lists so that the panels show them together.

@@ -44,7 +44,6 @@ namespace Player
             var skinBar = MixBar("SkinBar", mixBars, MixCtrlBarInfo.MixType.SKIN);
             Button("Prev", skinBar.transform, "<");
             Button("Next", skinBar.transform, ">");
-            skinBar.itemName = Label("ItemName", skinBar.transform);
             var animBar = MixBar("AnimBar", mixBars, MixCtrlBarInfo.MixType.ANIM);
             animBar.gameObject.AddComponent<Button>();
             var tapDefault = MixBar("TapDefault", roleShow, MixCtrlBarInfo.MixType.TAP, false);
@@ -109,6 +108,7 @@ namespace Player
             Node<Image>("Icon", go.transform);
             var bar = go.AddComponent<MixCtrlBar>();
             bar.typeText = Label("Title", go.transform);
+            bar.itemName = Label("ItemName", go.transform);
             bar.mixCtrlBarInfo.mixType = type;
             if (type == MixCtrlBarInfo.MixType.TAP) Slider("AreaSlider", go.transform, 0.1f, 3, 1);
             return bar;
