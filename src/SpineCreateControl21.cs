@@ -40,6 +40,7 @@ public class SpineCreateControl21 : SpineControlBase
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.AnimationName = "";
         spineAnimation.Reset();
+        Init();
         spineAnimation.loop = loopSingleAnim;
 
         var animState = spineAnimation.state;
@@ -71,8 +72,6 @@ public class SpineCreateControl21 : SpineControlBase
         {
             PlayAnim(selectedAnim);
         }
-
-        Init();
 
         var renderer = spineAnimation.gameObject.GetComponent<MeshRenderer>();
 
