@@ -481,6 +481,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         catch (Exception e)
         {
             onSkelAnimLoadedFail?.Invoke(" Load spine failed " + e);
+            yield break;
         }
 
 
@@ -741,8 +742,8 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
             return SpineCreateControl38;
         }
 
-        // Versions with no matching prefix, such as 2.0 or 3.1, return null.
-        return null;
+        // Versions with no matching prefix, such as 2.0 or 3.1, fail the load.
+        throw new NotSupportedException("Spine " + version + " is not supported");
     }
 
     public void UpdateAnimState()
@@ -901,8 +902,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
 
     public void PlaySound(string name)
     {
-        // The name is appended directly to the skeleton path with no separator added.
-        StartVoice(LoadSound2(curSkelPath + name));
+        StartVoice(LoadSound2(Path.Combine(Path.GetDirectoryName(curSkelPath), name)));
     }
 
     void StartVoice(AudioClip acVoice)
