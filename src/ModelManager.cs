@@ -60,9 +60,8 @@ public class ModelManager : MonoBehaviour
         {
             curModel = loadingCfg.modelFile;
         }
-        // The current model is released before the new load starts, so loading replaces the
-        // selection rather than adding to it.
-        ControllerMgr(curControl,false);
+        // The current model is released before the new load starts, unless the model is added.
+        if (!loadingCfg.isAdd) ControllerMgr(curControl,false);
         if (projConfigModelCfg !=null)
             loadingCfg.ModelCfg = projConfigModelCfg;
         else

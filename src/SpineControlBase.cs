@@ -89,13 +89,14 @@ public class SpineControlBase
         DestroyTextures();
     }
 
-    /// <summary>Init2, destroys the model's object (at the frame's end) and leaves ControllerDict.</summary>
+    /// <summary>Init2, destroys the model's object and leaves ControllerDict.</summary>
     public void ReleaseModel()
     {
         if (curSpineAnimTF != null)
         {
             Init2();
-            UnityEngine.Object.Destroy(curSpineAnimTF.gameObject);
+            // At once: a load in the same frame may reuse this controller, which then makes a new object.
+            UnityEngine.Object.DestroyImmediate(curSpineAnimTF.gameObject);
         }
 
         SpineCreateControl.Instance.ControllerDict.Remove(this);
@@ -429,13 +430,13 @@ public class SpineControlBase
         var meshRenderer = curSpineAnimTF != null ? curSpineAnimTF.GetComponent<MeshRenderer>() : null;
         if (meshRenderer == null || shader == null) return;
 
-        Material[] materials = meshRenderer.materials;
+        Material[] materials = meshRenderer.sharedMaterials;
         if (shaderBeforeHightlight == null && materials.Length > 0 && materials[0] != null)
         {
             shaderBeforeHightlight = materials[0].shader;
         }
 
-        SetRendererShader(meshRenderer, materials, shader);
+        SetShader(materials, shader);
     }
 
     public void DeHightlight()
@@ -444,24 +445,23 @@ public class SpineControlBase
         var meshRenderer = curSpineAnimTF != null ? curSpineAnimTF.GetComponent<MeshRenderer>() : null;
         if (meshRenderer != null)
         {
-            SetRendererShader(meshRenderer, meshRenderer.materials, shaderBeforeHightlight);
+            SetShader(meshRenderer.sharedMaterials, shaderBeforeHightlight);
         }
 
         shaderBeforeHightlight = null;
     }
 
-    // As SelectShader does: the renderer's own material instances get the shader and are written back.
-    static void SetRendererShader(MeshRenderer meshRenderer, Material[] materials, Shader shader)
+    // The atlas pages' own materials: the skeleton's renderer puts them back on every frame, so a
+    // per-renderer copy would not last.
+    static void SetShader(Material[] materials, Shader shader)
     {
-        for (int i = 0; i < materials.Length; i++)
+        foreach (var material in materials)
         {
-            if (materials[i] != null)
+            if (material != null)
             {
-                materials[i].shader = shader;
+                material.shader = shader;
             }
         }
-
-        meshRenderer.materials = materials;
     }
 
     public virtual void PlayAllAnims()
