@@ -141,17 +141,19 @@ namespace Player
         }
 
         /// <summary>The object at PATH ("a/b/c", matched from the end as GameObject.Find does),
-        /// active ones first; inactive ones too, as an editor binding reaches them.</summary>
+        /// or named PATH as a whole (rows named by a key or a file path), active ones first;
+        /// inactive ones too, as an editor binding reaches them.</summary>
         public static GameObject Find(string path)
         {
             var parts = path.Trim('/').Split('/');
             GameObject found = null;
             foreach (var t in Object.FindObjectsOfType<Transform>(true))
             {
-                if (t.name != parts[^1]) continue;
+                bool whole = t.name == path;
+                if (!whole && t.name != parts[^1]) continue;
                 var p = t;
                 bool match = true;
-                for (int i = parts.Length - 2; i >= 0 && match; i--)
+                for (int i = parts.Length - 2; i >= 0 && match && !whole; i--)
                 {
                     p = p.parent;
                     match = p != null && p.name == parts[i];
