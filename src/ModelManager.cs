@@ -53,13 +53,12 @@ public class ModelManager : MonoBehaviour
     public void LoadModel(LoadModelCfg loadingCfg)
     {
 
-       // 先获取工程配置中的模型配置
-        ModelCfg  projConfigModelCfg = ConfigFileMgr.Instance.OnLoadModelStart();
-
         if (loadingCfg.modelFile != null)
         {
             curModel = loadingCfg.modelFile;
         }
+       // 先获取工程配置中的模型配置
+        ModelCfg  projConfigModelCfg = ConfigFileMgr.Instance.OnLoadModelStart();
         // The current model is released before the new load starts, unless the model is added.
         if (!loadingCfg.isAdd) ControllerMgr(curControl,false);
         if (projConfigModelCfg !=null)
@@ -141,8 +140,8 @@ public class ModelManager : MonoBehaviour
         if (isAdd)
         {
             // The counter only rises, so keys stay unique even when the same model is loaded
-            // again. It uses the shared modelCfg.model, not the controller's own config.
-            string key = controllerID.ToString() + "/" + Path.GetFileNameWithoutExtension(modelCfg.model);
+            // again.
+            string key = controllerID.ToString() + "/" + Path.GetFileNameWithoutExtension(controller.modeCfg.model);
             CtrlDict[key] = controller;
             controllerID++;
             onControllerDictChanged?.Invoke(key, true);

@@ -16,6 +16,15 @@ namespace Viewer.Tests
         // A fresh copy of Data/spine/VERSION (hero.json, hero.atlas, hero.png); returns the skeleton's path.
         static string Hero(string version) => Path.Combine(Play.Data("spine/" + version), "hero.json");
 
+        // The same skeleton named knight (knight.json, knight.atlas, hero.png).
+        static string Knight(string version)
+        {
+            var dir = Play.Data("spine/" + version);
+            File.Move(Path.Combine(dir, "hero.json"), Path.Combine(dir, "knight.json"));
+            File.Move(Path.Combine(dir, "hero.atlas"), Path.Combine(dir, "knight.atlas"));
+            return Path.Combine(dir, "knight.json");
+        }
+
         // Loads the skeleton from the Player as a bound button does; 2.1 loads in the background.
         static SpineControlBase Load(Play play, string skeleton)
         {
@@ -203,10 +212,7 @@ namespace Viewer.Tests
         {
             var play = new Play();
             var hero = Enter(play, Hero("3.8"), true);
-            var dir = Play.Data("spine/4.2");
-            File.Move(Path.Combine(dir, "hero.json"), Path.Combine(dir, "knight.json"));
-            File.Move(Path.Combine(dir, "hero.atlas"), Path.Combine(dir, "knight.atlas"));
-            var knight = Enter(play, Path.Combine(dir, "knight.json"), true);
+            var knight = Enter(play, Knight("4.2"), true);
             Assert.Equal(new[] { "0/hero", "1/knight" }, ModelManager.Instance.CtrlDict.Keys);
             Assert.True(hero.curSpineAnimTF.gameObject.activeInHierarchy);
             Assert.Same(knight, ModelManager.Instance.curControl);
@@ -233,6 +239,23 @@ namespace Viewer.Tests
             Assert.Single(ModelManager.Instance.CtrlDict);
             Assert.True(second.curSpineAnimTF && second.curSpineAnimTF.gameObject.activeInHierarchy);
             Assert.Equal("idle", Track(second, 0));
+        }
+
+        [Fact]
+        public void ModelManagerLoadsWithTheModelsSavedConfigAndNamesRowsByModel()
+        {
+            var play = new Play();
+            var dir = Play.Data("spine/3.8");
+            Directory.CreateDirectory(Path.Combine(dir, "atlas"));
+            File.Move(Path.Combine(dir, "hero.atlas"), Path.Combine(dir, "atlas/hero.atlas"));
+            File.Move(Path.Combine(dir, "hero.png"), Path.Combine(dir, "atlas/hero.png"));
+            File.WriteAllText(Path.Combine(dir, "hero.cfg.json"), "{\"model\":\"hero.json\",\"atlasPath\":\"atlas/hero.atlas\",\"textures\":[\"atlas/hero.png\"]}");
+            var hero = Enter(play, Path.Combine(dir, "hero.json"), true);
+            Assert.True(hero.loaded);
+            Assert.Equal(Path.Combine(dir, "atlas/hero.atlas"), hero.modeCfg.atlasPath);
+
+            Enter(play, Knight("4.0"), true);
+            Assert.Equal(new[] { "0/hero", "1/knight" }, ModelManager.Instance.CtrlDict.Keys);
         }
 
         [Fact]
