@@ -24,8 +24,8 @@ public class AudioWaveform : MonoBehaviour
         waveformImage.preserveAspect = true;
 
         // Integer order matters. With the defaults, 44100/100 = 441, then 441*100 = 44100, then
-        // 44100/1000 = 44 samples.
-        samples = new float[sampleRate / 100 * updateInterval / 1000];
+        // 44100/1000 = 44 samples, raised to a power of two (64) as GetOutputData needs.
+        samples = new float[Mathf.NextPowerOfTwo(sampleRate / 100 * updateInterval / 1000)];
     }
 
     void Update()
