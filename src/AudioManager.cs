@@ -49,7 +49,7 @@ public class AudioManager : MonoBehaviour
 
         // Completed file loads come back through this callback; playback for a load started
         // elsewhere happens in OnMusicLoaded.
-        MonoSingleton<MusicLoader>.Instance.OnMusicFileLoaded = OnMusicLoaded;
+        MonoSingleton<MusicLoader>.Instance.OnMusicFileLoaded += OnMusicLoaded;
     }
 
     public void OnCloseBGM() {

@@ -132,8 +132,8 @@ public class MusicLoader : MonoSingleton<MusicLoader>
         loading = false;
     }
     /// <summary>
-    /// Searches only the top folder, .wav then .mp3 then .ogg. The first path containing the name
-    /// wins, so "song" also matches "song2.mp3".
+    /// Searches only the top folder, .wav then .mp3 then .ogg. The first file name containing the
+    /// name wins, so "song" also matches "song2.mp3".
     /// </summary>
     static string FindSameNameFileWithoutExtention(string filePath)
     {
@@ -147,15 +147,14 @@ public class MusicLoader : MonoSingleton<MusicLoader>
 
         foreach (var file in files)
         {
-            if (file.Contains(fileNameWithoutExt))
+            if (Path.GetFileName(file).Contains(fileNameWithoutExt))
                 return file;
         }
         return null;
     }
     static string Rename(string filePath,string s1,string s2)
     {
-        // Replace changes every occurrence of s1 in the name, not only the suffix.
-        string newName = Path.GetFileName(filePath).Replace(s1, s2);
+        string newName = Path.GetFileNameWithoutExtension(filePath) + s2;
         string newFilePath = Path.Combine(Path.GetDirectoryName(filePath),newName);
         // 检查新文件名是否已经存在
         while (File.Exists(newFilePath))
