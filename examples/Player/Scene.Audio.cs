@@ -1,5 +1,5 @@
 // The scene's audio part: the music browser (MusicMgr and its grid of music cells), the voice and
-// dialogue item list of the action maker (ListUIUtil), the voice waveform (AudioWaveform) and the
+// dialogue item lists of the action maker (ListUIUtil), the voice waveform (AudioWaveform) and the
 // file loader (MusicLoader). AudioManager and LogMgr are among the managers of Scene.cs.
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,12 +12,15 @@ namespace Player
         {
             new GameObject("MusicLoader").AddComponent<MusicLoader>();
 
-            // Voice and dialogue items: both templates beside the "Content" that ActionMaker fills.
-            var list = Node<ListUIUtil>("VoiceList", Canvas.transform);
-            Node("Content", list.transform);
-            list.itemPrefab = ListItem("VoiceItem", list.transform);
-            list.textPrefab = ListItem("DialogueItem", list.transform);
-            list.inputField = Input("DialogueInput", list.transform);
+            // The audio and dialogue panels (ListUIUtil): the voice items of a folder, the dialogue
+            // items typed in; each template beside the "Content" that ActionMaker fills.
+            var voices = Node<ListUIUtil>("VoiceList", Canvas.transform);
+            Node("Content", voices.transform);
+            voices.itemPrefab = ListItem("VoiceItem", voices.transform);
+            var dialogues = Node<ListUIUtil>("DialogueList", Canvas.transform);
+            Node("Content", dialogues.transform);
+            dialogues.textPrefab = ListItem("DialogueItem", dialogues.transform);
+            dialogues.inputField = Input("DialogueInput", dialogues.transform);
 
             // The music browser: a grid of cells, each playing its file when clicked; its "Add"
             // button adds the file to the voice items.
@@ -31,7 +34,7 @@ namespace Player
             cellCtrl.titleText = Label("Title", cell.transform);
             cellCtrl.highLightGO = Template(Node("HighLight", cell.transform, typeof(Image)));
             var add = cell.AddComponent<AddListUIItem>();
-            add.itemPrefab = list.itemPrefab;
+            add.itemPrefab = voices.itemPrefab;
             add.addButton = Button("Add", cell.transform, "+");
             grid.cellPrefab = cell;
             Node<MusicMgr>("MusicMgr", browser).example07 = grid;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Player;
@@ -154,13 +155,18 @@ namespace Viewer.Tests
                 "type DialogueInput \"Hello there\"",
                 $"call MusicMgr MusicMgr.OnScanMusic NFD_OKAY {dir} null",
                 "click Cell2/Add");
-            var items = Session.Find("VoiceList/Content").transform.Cast<Transform>()
-                .Select(t => (t.GetComponent<ItemBase>().ItemInfo, t.GetComponentInChildren<Text>().text)).ToList();
-            // The folder's own files (not its subfolder's), the typed text, then the cell's file.
-            Assert.Equal(new[] { "bgm", "voice", "Hello there", "se" }, items.Select(i => i.text));
-            Assert.Equal(new[] { ItemType.VOICE, ItemType.VOICE, ItemType.DIALOGUE, ItemType.VOICE }, items.Select(i => i.ItemInfo.ItemType));
-            Assert.Equal(Path.Combine(dir, "sub", "se.ogg"), items[3].ItemInfo.shortInfo[0]);
+            // The folder's own files (not its subfolder's), then the cell's file; the typed text.
+            var voices = Items("VoiceList");
+            Assert.Equal(new[] { "bgm", "voice", "se" }, voices.Select(i => i.text));
+            Assert.All(voices, i => Assert.Equal(ItemType.VOICE, i.info.ItemType));
+            Assert.Equal(Path.Combine(dir, "sub", "se.ogg"), voices[2].info.shortInfo[0]);
+            var dialogue = Assert.Single(Items("DialogueList"));
+            Assert.Equal(("Hello there", ItemType.DIALOGUE), (dialogue.text, dialogue.info.ItemType));
         }
+
+        static List<(ItemInfo info, string text)> Items(string list)
+            => Session.Find(list + "/Content").transform.Cast<Transform>()
+                .Select(t => (t.GetComponent<ItemBase>().ItemInfo, t.GetComponentInChildren<Text>().text)).ToList();
 
         [Fact]
         public void CaptionFadesAndLogEntriesDropAfterTheirTime()
