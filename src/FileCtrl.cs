@@ -197,7 +197,7 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             yield return null;
         }
 
-        modelInPackageTree.gameObject.SetActive(false);
+        modelInPackageTree.gameObject.SetActive(lpkLoader2.isLpkCollection);
         if (lpkLoader2.isLpkCollection)
         {
             PopulateLpkCollectionEntry(modelInPackageTree.GetComponent<UITree>());
@@ -541,19 +541,29 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             yield break;
         }
 
+        bool failed = false;
+        Action<string> onFailed = _ => failed = true;
+        SpineCreateControl.Instance.onSkelAnimLoadedFail += onFailed;
         for (int i = 0; i < config.modelConfigs.Length; i++)
         {
+            // Only Spine models load through SpineCreateControl: the wait below would never end
+            // for a Live2D model or a package.
+            string file = config.modelConfigs[i].mocFile;
+            if (!file.Contains(".skel") && !file.EndsWith(".json")) continue;
             // Progress is reset before selecting so that the wait below cannot see the previous
             // model's finished value.
             SpineCreateControl.Instance.process = 0;
+            failed = false;
             ConfigController.Instance.OnSelectModel_i(i);
 
             // Each model must finish loading before its animations play, and all must finish
-            // before the next model is selected.
-            while (SpineCreateControl.Instance.process < 1f)
+            // before the next model is selected. A failed load never brings progress to 1, so it
+            // ends the wait and the model is skipped.
+            while (SpineCreateControl.Instance.process < 1f && !failed)
             {
                 yield return null;
             }
+            if (failed) continue;
 
             SpineCreateControl.Instance.PlayAllAnims();
 
@@ -563,6 +573,7 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             }
 
         }
+        SpineCreateControl.Instance.onSkelAnimLoadedFail -= onFailed;
 
     }
 }

@@ -9,7 +9,8 @@ public class FileDragAndDrop : MonoBehaviour
     {
 
     }
-    void Start()
+    // Installed on enable, as OnDisable removes it, so the hook is back when the object is shown again.
+    void OnEnable()
     {
         hook = new UnityDragAndDropHook();
         hook.InstallHook();

@@ -711,10 +711,12 @@ public class FileOrganizer : MonoBehaviour
             }
         });
 
-        // If the scan failed before reaching 1, this loop never ends and the callback never fires.
-        while(process < 1)
+        // The scan has ended here: progress short of 1 means it failed (a missing folder or an
+        // error), and waiting for it would never end.
+        if (process < 1)
         {
-            await Task.Delay(100);
+            LogMgr.Instance.CreateLogListUI("Scan failed: " + path);
+            return;
         }
 
         if (OnScanCompelted != null)

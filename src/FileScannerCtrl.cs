@@ -74,6 +74,8 @@ public class FileScannerCtrl : MonoBehaviour
     {
         allowedStrings = new string[0];
         renameStrings = new string[0];
+        ConfigController.Instance.allowedStrings = allowedStrings;
+        ConfigController.Instance.renameStrings = renameStrings;
 
         StartCoroutine(ShownScanStringList(allowedStrings.ToList()));
         StartCoroutine(ShownRenameStringList(renameStrings.ToList()));
@@ -86,7 +88,8 @@ public class FileScannerCtrl : MonoBehaviour
         string[] add = new string[] { scanStr.text };
         allowedStrings = allowedStrings.Concat(add).ToArray();
         string[] add1 = new string[] { renameStr.text };
-        renameStrings = renameStrings.Concat(add1).ToArray();
+        // A preset leaves fewer renames than patterns: empty renames fill the gap first.
+        renameStrings = renameStrings.Concat(new string[allowedStrings.Length - 1 - renameStrings.Length]).Concat(add1).ToArray();
 
         ConfigController.Instance.allowedStrings = allowedStrings;
         ConfigController.Instance.renameStrings = renameStrings;
