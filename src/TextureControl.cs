@@ -79,13 +79,8 @@ public class TextureControl : MonoSingleton<TextureControl>
     Transform skelAnimTF;
     private void HookSkeletonAndGetMesh()
     {
-        if (skelAnimTF == null)
-        {
-            skelAnimTF = curControl.GetSpineAnimTransform();
-        }
-        // The components are looked up on this object and its children, not on skelAnimTF, so the
-        // 2.1 path needs the SkeletonAnimation and renderer placed under this controller.
-        var skeletonAnim = GetComponent<Spine21.SkeletonAnimation>();
+        skelAnimTF = curControl.GetSpineAnimTransform();
+        var skeletonAnim = skelAnimTF.GetComponent<Spine21.SkeletonAnimation>();
         if (skeletonAnim == null)
         {
             skeletonAnim = GetComponentInChildren<Spine21.SkeletonAnimation>();
@@ -104,7 +99,7 @@ public class TextureControl : MonoSingleton<TextureControl>
         int vertexIndex = 0;
 
         float zDistanceFactor = 0f;
-        var skelRenderer = GetComponent<MeshRenderer>();
+        var skelRenderer = skelAnimTF.GetComponent<MeshRenderer>();
         if (skelRenderer == null)
         {
             skelRenderer = GetComponentInChildren<MeshRenderer>();
@@ -607,8 +602,9 @@ public class TextureControl : MonoSingleton<TextureControl>
         int uvMaxX = (int)(Mathf.Max(uvs.Select(uv => uv.x).ToArray()) * texWidth);
         int uvMinY = (int)(Mathf.Min(uvs.Select(uv => uv.y).ToArray()) * texHeight);
         int uvMaxY = (int)(Mathf.Max(uvs.Select(uv => uv.y).ToArray()) * texHeight);
-        // A part whose UVs cover less than one pixel on either axis gives a zero size here.
-        Texture2D output = new Texture2D(uvMaxX - uvMinX, uvMaxY - uvMinY);
+        // The loops below run to uvMax inclusive, so the image is one pixel wider and taller than
+        // the UV span.
+        Texture2D output = new Texture2D(uvMaxX - uvMinX + 1, uvMaxY - uvMinY + 1);
         output = TextureUtils.TextureClear(output.width, output.height);
         if (isDemonstrate)
         {
@@ -851,10 +847,7 @@ public class TextureControl : MonoSingleton<TextureControl>
 
         var sourceImages = SpineCreateControl.Instance.curControl.textures2;
         string name = sourceImages[0].name;
-        // The texture is premultiplied first and then un-premultiplied, so each colour comes out
-        // multiplied and then divided by alpha. Low-alpha pixels lose precision, and alpha-zero
-        // pixels cannot be recovered.
-        var te = TextureUtils.StraightAlpha(TextureUtils.PremultiplyAlpha(sourceImages[0]));
+        var te = TextureUtils.StraightAlpha(sourceImages[0]);
         sourceImages[0] = te;
         sourceImages[0].name = name;
         if (imageObject != null)//纹理和区域图片同步
