@@ -40,6 +40,10 @@ namespace Viewer.Tests
 
         static Bounds Bounds(SpineControlBase control) => control.curSpineAnimTF.GetComponent<MeshRenderer>().bounds;
 
+        // The model's bounds in the main camera's viewport (0 to 1 inside the view).
+        static (Vector3 min, Vector3 max) Viewport(SpineControlBase control)
+            => (Camera.main.WorldToViewportPoint(Bounds(control).min), Camera.main.WorldToViewportPoint(Bounds(control).max));
+
         static string Log(Play play) => play.Run("show LogList");
 
         // Loads through ModelManager's queue, as the library does.
@@ -74,10 +78,8 @@ namespace Viewer.Tests
             Assert.Equal("Spine:" + version, Spine.GetVersion().Substring(0, 9));
             Assert.Equal("idle", Track(control, 0));
             Assert.Equal(LayerMask.NameToLayer("Tap"), control.curSpineAnimTF.gameObject.layer);
-            var bounds = Bounds(control);
-            Assert.True(bounds.size.y > 0);
-            var min = Camera.main.WorldToViewportPoint(bounds.min);
-            var max = Camera.main.WorldToViewportPoint(bounds.max);
+            Assert.True(Bounds(control).size.y > 0);
+            var (min, max) = Viewport(control);
             Assert.True(min.x >= 0 && min.y >= 0 && max.x <= 1 && max.y <= 1, $"{min} {max}");
         }
 
@@ -152,8 +154,7 @@ namespace Viewer.Tests
             Assert.Equal(-1f, control.curSpineAnimTF.localScale.x);
             control.SetSize(0);
             play.Run("wait 0.1");
-            var min = Camera.main.WorldToViewportPoint(Bounds(control).min);
-            var max = Camera.main.WorldToViewportPoint(Bounds(control).max);
+            var (min, max) = Viewport(control);
             Assert.Equal(0.95f, max.y - min.y, 2);
             Assert.Equal(0f, Spine.sizeScale);
 
@@ -263,16 +264,11 @@ namespace Viewer.Tests
         {
             var play = new Play();
             var skeleton = Hero("3.8");
-            var voice = Path.Combine(Path.GetDirectoryName(skeleton), "voice.wav");
-            using (var w = new BinaryWriter(File.Create(voice)))
-            {
-                w.Write("RIFF"u8); w.Write(36 + 1600); w.Write("WAVEfmt "u8); w.Write(16);
-                w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-                w.Write("data"u8); w.Write(1600); w.Write(new byte[1600]);
-            }
+            // The silent placeholder clip (0.5 s) that the Player's data brings.
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources/AudioClip/se/AutomaticDoor_1.wav"), Path.Combine(Path.GetDirectoryName(skeleton), "voice.wav"));
             Load(play, skeleton);
             play.Run("call SpineCreateControl SpineCreateControl.PlaySound voice.wav");
-            Assert.Equal(0.1f, Spine.asVoice.clip.length, 3);
+            Assert.Equal(0.5f, Spine.asVoice.clip.length, 3);
             Assert.True(Spine.asVoice.isPlaying);
         }
 
