@@ -649,10 +649,11 @@ public class ModelShow : MonoBehaviour
             rolePhaseInfo = new RolePhaseInfo();
         }
 
-        // LoadJsonFile replaces the whole instance. A null result (an empty file) ends loading with
-        // the UI and the info left as they were, so the next save still has an info to write.
+        // LoadJsonFile replaces the whole instance. An empty file, or the model's other config under
+        // the same name (ModelManager's ModelCfg, with no role lists), ends loading with the UI and
+        // the info left as they were, so the next save still has an info to write.
         var loadedInfo = rolePhaseInfo.LoadJsonFile(file);
-        if (loadedInfo == null) return;
+        if (loadedInfo?.actionListItems == null) return;
         rolePhaseInfo = loadedInfo;
 
         RoleName.text = rolePhaseInfo.roleName;

@@ -290,13 +290,18 @@ namespace Viewer.Tests
             Assert.Equal(0, Content("ActionMaker/Commands").childCount);
         }
 
-        [Fact]
-        public void AnEmptyConfigFileLeavesTheRoleAsItWasAndTheNextSaveWritesIt()
+        [Theory]
+        [InlineData("")]
+        [InlineData("{\"model\":\"hero.json\"}")]
+        public void AConfigFileHoldingNoRoleLeavesTheRoleAsItWasAndTheLoadGoesOn(string text)
         {
             var model = Path.Combine(Play.Data("spine/3.8"), "hero.json");
-            File.WriteAllText(Path.ChangeExtension(model, ".cfg.json"), "");
+            File.WriteAllText(Path.ChangeExtension(model, ".cfg.json"), text);
             var play = new Play();
-            play.Run("call ModelShow ModelShow.SetRoleNameText Hero", $"call SpineCreateControl SpineCreateControl.LoadSpine \"{model}\"", "wait 0.2", "call ModelShow ModelShow.OverrideConfigFile");
+            play.Run("call ModelShow ModelShow.SetRoleNameText Hero");
+            ModelManager.Instance.LoadModel_EnterQueue(model, null, false);
+            Assert.True(play.Until(() => !ModelManager.Instance.isLoading));
+            play.Run("call ModelShow ModelShow.OverrideConfigFile");
             Assert.Equal("Hero", (string)Cfg(model)["roleName"]);
         }
 
