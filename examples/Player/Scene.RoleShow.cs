@@ -108,9 +108,10 @@ namespace Player
             Node<Image>("Icon", go.transform);
             var bar = go.AddComponent<MixCtrlBar>();
             bar.typeText = Label("Title", go.transform);
-            bar.itemName = Label("ItemName", go.transform);
             bar.mixCtrlBarInfo.mixType = type;
+            // A tap bar sizes its area; a skin or animation bar shows its current item (saved by MixConfig).
             if (type == MixCtrlBarInfo.MixType.TAP) Slider("AreaSlider", go.transform, 0.1f, 3, 1);
+            else bar.itemName = Label("ItemName", go.transform);
             return bar;
         }
 
