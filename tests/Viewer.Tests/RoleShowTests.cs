@@ -30,11 +30,11 @@ namespace Viewer.Tests
 
         static Spine.AnimationState State => ((SpineCreateControl38)SpineCreateControl.Instance.curControl).spineAnimation.state;
 
-        // Dialogue items for the given texts and the named command made, then the texts dropped into it.
+        // The named command made, then a dialogue item typed for each text and dropped into it.
         static void Command(Play play, string button, string container, params string[] texts)
         {
-            play.Run($"call ActionMaker ActionMaker.CreateUIList @ActionMaker/Items/Item {string.Join(",", texts)} DIALOGUE", $"click ActionMaker/{button}");
-            foreach (var text in texts) play.Run($"drag Items/Content/{text}_DIALOGUE Commands/Content/{container}(Clone)");
+            play.Run($"click ActionMaker/{button}");
+            foreach (var text in texts) play.Run($"type DialogueList/DialogueInput {text}", $"drag DialogueList/Content/{text}_DIALOGUE Commands/Content/{container}(Clone)");
         }
 
         // Mixed groups made in the mixer: a skin bar of both skins set to "alt", an animation bar of both animations.
@@ -128,12 +128,13 @@ namespace Viewer.Tests
         public void ItemsDroppedIntoACommandMakeOneActionThatAClickRuns()
         {
             var play = ShowRole(out _);
-            var voice = Wav("hello");
-            play.Run("click ActionMaker/AddSkin", "click ActionMaker/AddAnim", $"call ActionMaker ActionMaker.CreateUIList @ActionMaker/Items/Item \"{voice}\" VOICE");
-            Assert.Equal(new[] { "default_SKIN", "alt_SKIN", "idle_ANIM", "walk_ANIM", "hello" }, Content("ActionMaker/Items").Cast<Transform>().Select(t => t.name));
+            var voices = Path.GetDirectoryName(Wav("hello"));
+            play.Run("click ActionMaker/AddSkin", "click ActionMaker/AddAnim", $"call VoiceList ListUIUtil.OnValueChanged \"{voices}\"");
+            Assert.Equal(new[] { "default_SKIN", "alt_SKIN", "idle_ANIM", "walk_ANIM" }, Content("ActionMaker/Items").Cast<Transform>().Select(t => t.name));
+            Assert.Equal("hello", Content("VoiceList").GetChild(0).name);
 
             Command(play, "ActionBtn", "Action", "Hello");
-            play.Run("drag Items/Content/walk_ANIM Commands/Content/Action(Clone)", "drag Items/Content/hello Commands/Content/Action(Clone)");
+            play.Run("drag Items/Content/walk_ANIM Commands/Content/Action(Clone)", "drag VoiceList/Content/hello Commands/Content/Action(Clone)");
             var action = Find("Commands/Content/Action(Clone)").transform;
             Assert.Equal("DIALOGUEANIMVOICE", Text("Commands/Content/Action(Clone)/Title"));
             // One small icon per dropped item, each with its kind's icon; the command's own icon unchanged.
@@ -152,9 +153,9 @@ namespace Viewer.Tests
         public void TheSameVoiceFileIsListedOnce()
         {
             var play = ShowRole(out _);
-            var voice = Wav("hello");
-            for (int i = 0; i < 2; i++) play.Run($"call ActionMaker ActionMaker.CreateUIList @ActionMaker/Items/Item \"{voice}\" VOICE");
-            Assert.Equal(1, Content("ActionMaker/Items").childCount);
+            var voices = Path.GetDirectoryName(Wav("hello"));
+            for (int i = 0; i < 2; i++) play.Run($"call VoiceList ListUIUtil.OnValueChanged \"{voices}\"");
+            Assert.Equal(1, Content("VoiceList").childCount);
         }
 
         [Fact]
