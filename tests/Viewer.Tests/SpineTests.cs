@@ -203,6 +203,8 @@ namespace Viewer.Tests
             var control = Load(play, Hero("4.2"));
             play.Run("call SpineCreateControl SpineCreateControl.ModelToParts", "slide Unfold 1");
             Assert.Equal(new[] { "cape", "body" }, control.partGos.Select(p => p.name));
+            // A separator slot starts its part: the part before the first slot draws nothing.
+            Assert.Empty(control.curSpineAnimTF.Find("0 Renderer").GetComponent<MeshFilter>().sharedMesh.vertices);
             Assert.All(control.partGos, p => Assert.Same(control.curSpineAnimTF, p.transform.parent));
             var x = control.curSpineAnimTF.position.x;
             Assert.Equal(new[] { x - 1, x }, control.partGos.Select(p => p.transform.position.x));

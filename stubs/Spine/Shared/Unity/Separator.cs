@@ -1,5 +1,5 @@
 // Stand-in of the Spine runtimes (Spine36 ... Spine42), Unity side: SkeletonRenderSeparator and
-// SkeletonPartsRenderer. The skeleton's draw order is cut after each separator slot; each piece is drawn by a
+// SkeletonPartsRenderer. The skeleton's draw order is cut before each separator slot; each piece is drawn by a
 // part object (a child with its own MeshRenderer and MeshFilter) while the skeleton's own renderer is off.
 #if SPINE_GE36
 using System.Collections.Generic;
@@ -68,7 +68,8 @@ namespace Spine42.Unity
             if (main) main.enabled = true;
         }
 
-        /// <summary>Part k draws the slots after separator k-1 up to and including separator k, in draw order.</summary>
+        /// <summary>Part k draws the slots from separator k-1 up to the one before separator k, in draw order:
+        /// a separator slot starts a new part, as the callers name part i after separator i-1.</summary>
         internal void UpdateParts()
         {
             var skeleton = skeletonRenderer.skeleton;
@@ -76,8 +77,8 @@ namespace Spine42.Unity
             var pieces = new List<List<Slot>> { new List<Slot>() };
             foreach (var slot in skeleton.DrawOrder)
             {
-                pieces[pieces.Count - 1].Add(slot);
                 if (skeletonRenderer.separatorSlots.Contains(slot) && pieces.Count < partsRenderers.Count) pieces.Add(new List<Slot>());
+                pieces[pieces.Count - 1].Add(slot);
             }
             for (int i = 0; i < partsRenderers.Count; i++)
                 if (partsRenderers[i]) partsRenderers[i].Render(i < pieces.Count ? pieces[i] : new List<Slot>());
