@@ -53,6 +53,8 @@ namespace Player
             var prompt = Node("InputPrompt", Canvas.transform).AddComponent<UISubmitInputField>();
             prompt.inputField = Input("Input", prompt.transform);
 
+            // Made after the editor, so that on a load the editor's handler (which finds the default tap
+            // area) runs before ModelShow's, which restores the role's config into it.
             var show = new GameObject("ModelShow").AddComponent<ModelShow>();
             show.ModelView = modelView;
             show.RoleShow = roleShow.gameObject;
