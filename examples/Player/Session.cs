@@ -163,6 +163,10 @@ namespace Player
         /// inactive ones too, as an editor binding reaches them.</summary>
         public static GameObject Find(string path)
         {
+            // "Row[2]": the third of the shown objects that fit, for rows of the same name.
+            int nth = -1;
+            var index = System.Text.RegularExpressions.Regex.Match(path, @"\[(\d+)\]$");
+            if (index.Success) { nth = int.Parse(index.Groups[1].Value); path = path.Substring(0, index.Index); }
             var parts = path.Trim('/').Split('/');
             GameObject found = null;
             foreach (var t in Object.FindObjectsOfType<Transform>(true))
@@ -177,7 +181,8 @@ namespace Player
                     match = p != null && p.name == parts[i];
                 }
                 if (!match) continue;
-                if (t.gameObject.activeInHierarchy) return t.gameObject;
+                if (t.gameObject.activeInHierarchy && nth-- <= 0) return t.gameObject;
+                if (index.Success) continue;
                 found ??= t.gameObject;
             }
             return found ?? throw new InputError($"no object at {path}");
