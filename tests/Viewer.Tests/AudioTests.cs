@@ -19,16 +19,10 @@ namespace Viewer.Tests
             return dir;
         }
 
-        // A mono 16-bit 8 kHz WAV file of a loud 440 Hz tone.
         static void Wav(string path, float seconds)
         {
-            int rate = 8000, n = (int)(rate * seconds);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using var w = new BinaryWriter(File.Create(path));
-            w.Write("RIFF"u8); w.Write(36 + n * 2); w.Write("WAVEfmt "u8); w.Write(16);
-            w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
-            w.Write("data"u8); w.Write(n * 2);
-            for (int i = 0; i < n; i++) w.Write((short)(0.8 * short.MaxValue * Math.Sin(2 * Math.PI * 440 * i / rate)));
+            File.WriteAllBytes(path, Play.Wav(seconds));
         }
 
         static AudioManager Audio => AudioManager.Instance;

@@ -42,18 +42,6 @@ namespace Viewer.Tests
             play.Run("call ConfigController ConfigController.OnSelectModel2 " + name);
         }
 
-        // A mono 16-bit WAV of the given length.
-        static byte[] Wav(float seconds, int rate = 8000)
-        {
-            int bytes = (int)(seconds * rate) * 2;
-            var stream = new MemoryStream();
-            var w = new BinaryWriter(stream);
-            w.Write("RIFF"u8.ToArray()); w.Write(36 + bytes); w.Write("WAVEfmt "u8.ToArray());
-            w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
-            w.Write("data"u8.ToArray()); w.Write(bytes); w.Write(new byte[bytes]);
-            return stream.ToArray();
-        }
-
         static Live2DModelUnity Model => LAppModelProxy5.Instance.GetModel()?.GetLive2DModelUnity();
         static float Param(string id) => Model.getParamFloat(id);
         static AudioSource Voice => LAppModelProxy5.Instance.GetComponent<AudioSource>();
@@ -176,7 +164,7 @@ namespace Viewer.Tests
             var play = new Play();
             SelectPackage(play, Package("girl"), "girl");
             play.Run("call ConfigController ConfigController.OnSelectSound sounds/tap_00.wav");
-            SelectPackage(play, Package("boy", Wav(2)), "boy");
+            SelectPackage(play, Package("boy", Play.Wav(2)), "boy");
             play.Run("call ConfigController ConfigController.OnSelectSound sounds/tap_00.wav");
             Assert.Equal(2f, Voice.clip.length, 2);
         }

@@ -36,6 +36,19 @@ namespace Viewer.Tests
             return target;
         }
 
+        /// <summary>A mono 16-bit 8 kHz WAV file's bytes: a loud 440 Hz tone of the given length.</summary>
+        public static byte[] Wav(float seconds)
+        {
+            int rate = 8000, n = (int)(rate * seconds);
+            var stream = new MemoryStream();
+            var w = new BinaryWriter(stream);
+            w.Write("RIFF"u8); w.Write(36 + n * 2); w.Write("WAVEfmt "u8); w.Write(16);
+            w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
+            w.Write("data"u8); w.Write(n * 2);
+            for (int i = 0; i < n; i++) w.Write((short)(0.8 * short.MaxValue * Math.Sin(2 * Math.PI * 440 * i / rate)));
+            return stream.ToArray();
+        }
+
         /// <summary>Runs frames until the condition holds, giving work the program runs in the
         /// background the real time it takes; false when it did not hold within the time.</summary>
         public bool Until(Func<bool> condition, float seconds = 10)

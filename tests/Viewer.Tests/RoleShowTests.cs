@@ -63,11 +63,7 @@ namespace Viewer.Tests
         static string Wav(string name)
         {
             var path = Path.Combine(Play.Data("spine/3.8"), name + ".wav");
-            using var w = new BinaryWriter(File.Create(path));
-            w.Write("RIFF".ToCharArray()); w.Write(36 + 8000); w.Write("WAVEfmt ".ToCharArray());
-            w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-            w.Write("data".ToCharArray()); w.Write(8000);
-            for (int i = 0; i < 4000; i++) w.Write((short)(8000 * Mathf.Sin(i * 0.3f)));
+            File.WriteAllBytes(path, Play.Wav(0.5f));
             return path;
         }
 
