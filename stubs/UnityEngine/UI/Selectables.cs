@@ -201,6 +201,9 @@ namespace UnityEngine.UI
             }
         }
 
+        // One option per text, after the ones there (CubismViewerPaletteSelector:46).
+        public void AddOptions(List<string> options) { foreach (var text in options) m_Options.Add(new OptionData(text)); RefreshShownValue(); }
+
         // The chosen option's text goes into the caption.
         public void RefreshShownValue()
         {

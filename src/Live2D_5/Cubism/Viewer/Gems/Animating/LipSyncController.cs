@@ -5,7 +5,6 @@ using Live2D_5.Cubism.Framework.MouthMovement;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Android;
 using UnityEngine.Audio;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -167,9 +166,7 @@ namespace Live2D_5.Cubism.Viewer.Gems.Animating
 
             if (microphoneName != "-")
             {
-                // The coroutine is started by name, so renaming StartPlayback stops playback from
-                // starting without a compile error.
-                StartCoroutine("StartPlayback");
+                StartCoroutine(StartPlayback());
             }
         }
 

@@ -1,0 +1,37 @@
+// Stand-in of the Cubism 5 SDK for Unity (Live2D_5.Cubism.Framework): eye blinking.
+using UnityEngine;
+
+namespace Live2D_5.Cubism.Framework
+{
+    /// <summary>
+    /// On the model's root object when the model3.json has an "EyeBlink" group (made by
+    /// CubismModel3Json.ToModel; CubismGemAutoEffectController:124 only looks for it). After the
+    /// frame's Update it blends EyeOpening into every parameter carrying a CubismEyeBlinkParameter,
+    /// by BlendMode.
+    /// </summary>
+    public class CubismEyeBlinkController : MonoBehaviour
+    {
+        /// <summary>Multiply in the viewer (CubismGemAutoEffectController:133).</summary>
+        public CubismParameterBlendMode BlendMode;
+
+        /// <summary>
+        /// 1 open .. 0 shut; set by CubismAutoEyeBlinkInput and by a motion's EyeBlink curve, passed
+        /// by ref (CubismViewerBlendingAnimationClip:166-171).
+        /// </summary>
+        public float EyeOpening = 1f;
+    }
+
+    /// <summary>
+    /// Marks a parameter (on its "Parameters/&lt;Id&gt;" object) that eye blinking drives: the ids of the
+    /// model3 "EyeBlink" group. CubismViewerAnimator:432 leaves such a parameter to the blink while
+    /// looking and blinking are on.
+    /// </summary>
+    public class CubismEyeBlinkParameter : MonoBehaviour { }
+
+    /// <summary>
+    /// Blinks by itself (CubismGemAutoEffectController:128): while enabled, moves the
+    /// CubismEyeBlinkController's EyeOpening on the same object from 1 down to 0 and back every few
+    /// seconds; the "EyeBlink" toggle switches enabled (CubismGemAutoEffectController:71).
+    /// </summary>
+    public class CubismAutoEyeBlinkInput : MonoBehaviour { }
+}

@@ -1,0 +1,26 @@
+// Stand-in of the Cubism 5 SDK for Unity (Live2D_5.Cubism.Framework.Json): the pose3.json, groups of
+// parts of which one is shown at a time.
+namespace Live2D_5.Cubism.Framework.Json
+{
+    /// <summary>
+    /// A pose3.json (the model3's FileReferences.Pose): in each group one part is shown (opacity 1),
+    /// the others hidden, and linked parts follow their part. CubismMotion3Json.ToAnimationClip
+    /// takes one (CubismViewerAnimator:309 passes null).
+    /// </summary>
+    public sealed class CubismPose3Json
+    {
+        /// <summary>Reads the JSON text; null if it is not a pose3.json.</summary>
+        public static CubismPose3Json LoadFrom(string pose3Json) => throw new System.NotImplementedException();
+
+        public string Type;
+        public float FadeInTime;
+        public SerializablePosePart[][] Groups;
+
+        /// <summary>A part of a group and the parts linked to it.</summary>
+        public sealed class SerializablePosePart
+        {
+            public string Id;
+            public string[] Link;
+        }
+    }
+}

@@ -1,0 +1,89 @@
+// Stand-in of the Unity engine (UnityEngine): the legacy Animation component, AnimationClip,
+// AnimationCurve, Keyframe, WrapMode and Animator, as the Cubism 5 viewer (src/Live2D_5) uses them.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// How a clip goes on past its end. CubismViewerAnimator:312 sets Loop: the clip starts again.
+    /// </summary>
+    public enum WrapMode { Default = 0, Loop = 2 }
+
+    /// <summary>
+    /// One key of a curve: a value at a time, with the slopes that Evaluate uses on each side.
+    /// CubismViewerBlendingAnimationClip:209 reads the last key's time; CubismMotion3Json turns
+    /// the motion3 segments into keys.
+    /// </summary>
+    public struct Keyframe
+    {
+        public float time { get; set; }
+        public float value { get; set; }
+        public float inTangent { get; set; }
+        public float outTangent { get; set; }
+
+        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
+            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+        }
+    }
+
+    /// <summary>A curve of keys (CubismViewerBlendingAnimationClip:36,159-209).</summary>
+    public class AnimationCurve
+    {
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
+
+        /// <summary>
+        /// The keys by time; CubismViewerBlendingAnimationClip:207-209 reads the last one's time.
+        /// </summary>
+        public Keyframe[] keys { get; set; }
+
+        /// <summary>
+        /// The value at a time (CubismViewerBlendingAnimationClip:159-202): Hermite between the two
+        /// keys around it, with the left key's out-tangent and the right key's in-tangent (a linear
+        /// segment has both equal to its slope); before the first key the first value, after the
+        /// last key the last value.
+        /// </summary>
+        public float Evaluate(float time) => throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// Curves that drive component fields, one per path, type and property. Made by
+    /// CubismMotion3Json.ToAnimationClip and played by Animation (CubismViewerAnimator:307-315).
+    /// </summary>
+    public class AnimationClip : Object
+    {
+        /// <summary>Set for clips played by the legacy Animation component (CubismViewerAnimator:313).</summary>
+        public bool legacy { get; set; }
+
+        /// <summary>Loop (CubismViewerAnimator:312) makes Animation start the clip again past its end.</summary>
+        public WrapMode wrapMode { get; set; }
+
+        /// <summary>
+        /// Adds a curve for the field or property of the component of the given type on the object
+        /// at relativePath under the animated object ("" = that object itself), e.g.
+        /// ("Parameters/ParamAngleX", typeof(CubismParameter), "Value").
+        /// </summary>
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) => throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// The legacy animation player (CubismViewerAnimator:302-315): plays one clip by name and, each
+    /// frame, writes every curve's value at the clip time onto its component's field or property,
+    /// starting again past the end when the clip's wrapMode is Loop.
+    /// </summary>
+    public class Animation : Behaviour
+    {
+        /// <summary>Keeps the clip under a name (CubismViewerAnimator:314).</summary>
+        public void AddClip(AnimationClip clip, string newName) => throw new NotImplementedException();
+
+        /// <summary>
+        /// Starts the named clip from its start in place of the one playing (CubismViewerAnimator:315);
+        /// false if there is no clip of that name.
+        /// </summary>
+        public bool Play(string animation) => throw new NotImplementedException();
+    }
+
+    /// <summary>The animator component; the viewer only adds it to a model (CubismViewerAnimator:269-273).</summary>
+    public class Animator : Behaviour { }
+}
