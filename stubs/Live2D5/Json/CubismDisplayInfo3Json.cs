@@ -8,8 +8,9 @@ namespace Live2D_5.Cubism.Framework.Json
     /// </summary>
     public sealed class CubismDisplayInfo3Json
     {
-        /// <summary>Reads the JSON text; null if it is not a cdi3.json.</summary>
-        public static CubismDisplayInfo3Json LoadFrom(string displayInfo3Json) => throw new System.NotImplementedException();
+        /// <summary>Reads the JSON text; null if it is not a cdi3.json (broken, or neither Parameters nor Parts).</summary>
+        public static CubismDisplayInfo3Json LoadFrom(string displayInfo3Json)
+            => CubismModel3Json.Parse<CubismDisplayInfo3Json>(displayInfo3Json, j => j.Parameters != null || j.Parts != null);
 
         public int Version;
         public SerializableParameter[] Parameters;

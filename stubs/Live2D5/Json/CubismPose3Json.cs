@@ -9,8 +9,9 @@ namespace Live2D_5.Cubism.Framework.Json
     /// </summary>
     public sealed class CubismPose3Json
     {
-        /// <summary>Reads the JSON text; null if it is not a pose3.json.</summary>
-        public static CubismPose3Json LoadFrom(string pose3Json) => throw new System.NotImplementedException();
+        /// <summary>Reads the JSON text; null if it is not a pose3.json (broken, or no Groups).</summary>
+        public static CubismPose3Json LoadFrom(string pose3Json)
+            => CubismModel3Json.Parse<CubismPose3Json>(pose3Json, j => j.Groups != null);
 
         public string Type;
         public float FadeInTime;
