@@ -33,8 +33,11 @@ namespace Live2D_5.Cubism.Core
         /// <summary>
         /// Applies the values set on the parameters and parts at once rather than at the frame's end,
         /// so a paused view follows the panels (CubismViewerParameterEntry:137,155;
-        /// CubismViewerParameterController:325).
+        /// CubismViewerParameterController:325). Nothing is drawn and each value is held where it is
+        /// set, so there is nothing to push: the values already are the model's.
         /// </summary>
-        public void ForceUpdateNow() => throw new System.NotImplementedException();
+        public void ForceUpdateNow()
+        {
+        }
     }
 }

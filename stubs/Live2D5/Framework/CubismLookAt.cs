@@ -1,5 +1,6 @@
 // Stand-in of the Cubism 5 SDK for Unity (Live2D_5.Cubism.Framework.LookAt): parameters that follow
 // a target.
+using Live2D_5.Cubism.Core;
 using UnityEngine;
 
 namespace Live2D_5.Cubism.Framework.LookAt
@@ -37,7 +38,8 @@ namespace Live2D_5.Cubism.Framework.LookAt
     /// On the model's root object (CubismGemLookController:278,291). While enabled, after the frame's
     /// Update it moves a goal, damped, toward the position of Target's ICubismLookTarget taken into
     /// the model's space (zero when the target is not active) and blends Factor x axis of it into
-    /// each parameter carrying a CubismLookParameter, by BlendMode.
+    /// each parameter carrying a CubismLookParameter, by BlendMode. The goal follows with a critically
+    /// damped spring of 0.15 s (Mathf.SmoothDamp).
     /// </summary>
     public class CubismLookController : MonoBehaviour
     {
@@ -51,6 +53,35 @@ namespace Live2D_5.Cubism.Framework.LookAt
         /// Finds again the CubismLookParameters under the model, after rows were switched on or off
         /// (CubismGemLookController:194).
         /// </summary>
-        public void Refresh() => throw new System.NotImplementedException();
+        public void Refresh()
+        {
+            _parameters = GetComponentsInChildren<CubismLookParameter>();
+        }
+
+        private const float Damping = 0.15f;
+
+        private CubismLookParameter[] _parameters;
+
+        private Vector3 _goal, _velocity;
+
+        private void LateUpdate()
+        {
+            var target = Target != null ? Target.GetComponent<ICubismLookTarget>() : null;
+            var position = target != null && target.IsActive() ? transform.InverseTransformPoint(target.GetPosition()) : Vector3.zero;
+            _goal.x = Mathf.SmoothDamp(_goal.x, position.x, ref _velocity.x, Damping, float.PositiveInfinity, Time.deltaTime);
+            _goal.y = Mathf.SmoothDamp(_goal.y, position.y, ref _velocity.y, Damping, float.PositiveInfinity, Time.deltaTime);
+            if (_parameters == null)
+            {
+                Refresh();
+            }
+            foreach (var lookParameter in _parameters)
+            {
+                var parameter = lookParameter != null ? lookParameter.GetComponent<CubismParameter>() : null;
+                if (parameter != null)
+                {
+                    parameter.BlendToValue(BlendMode, lookParameter.Factor * (lookParameter.Axis == CubismLookAxis.Y ? _goal.y : _goal.x));
+                }
+            }
+        }
     }
 }

@@ -19,6 +19,11 @@ namespace Live2D_5.Cubism.Framework.MouthMovement
         /// ref (CubismViewerBlendingAnimationClip:176-181).
         /// </summary>
         public float MouthOpening;
+
+        private void LateUpdate()
+        {
+            CubismParameterBlendExtensions.BlendToMarked<CubismMouthParameter>(gameObject, BlendMode, MouthOpening);
+        }
     }
 
     /// <summary>
@@ -30,7 +35,8 @@ namespace Live2D_5.Cubism.Framework.MouthMovement
     /// <summary>
     /// Drives the CubismMouthController on the same object from the sound of AudioInput
     /// (LipSyncController:68-71): each frame the RMS of AudioInput.GetOutputData x Gain, clamped to
-    /// 0..1 and smoothed toward the last value by Smoothing, becomes MouthOpening.
+    /// 0..1 and smoothed toward the last value by Smoothing, becomes MouthOpening. The RMS is taken
+    /// over the latest 1024 samples of channel 0; no source, or a silent one, closes the mouth.
     /// </summary>
     public class CubismAudioMouthInput : MonoBehaviour
     {
@@ -42,5 +48,30 @@ namespace Live2D_5.Cubism.Framework.MouthMovement
 
         /// <summary>0 = follow at once .. 1 = never move (LipSyncController:71,98,111).</summary>
         public float Smoothing;
+
+        private readonly float[] _samples = new float[1024];
+
+        private float _lastValue;
+
+        private void LateUpdate()
+        {
+            var controller = GetComponent<CubismMouthController>();
+            if (controller == null)
+            {
+                return;
+            }
+            var sum = 0f;
+            if (AudioInput != null)
+            {
+                AudioInput.GetOutputData(_samples, 0);
+                foreach (var sample in _samples)
+                {
+                    sum += sample * sample;
+                }
+            }
+            var target = Mathf.Clamp01(Mathf.Sqrt(sum / _samples.Length) * Gain);
+            _lastValue = Mathf.Lerp(target, _lastValue, Smoothing);
+            controller.MouthOpening = _lastValue;
+        }
     }
 }
