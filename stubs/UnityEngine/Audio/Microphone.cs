@@ -1,6 +1,6 @@
 // Stand-in of the Unity engine (UnityEngine, UnityEngine.Audio): Microphone, which finds no
 // recording device on these machines, and AudioMixer.
-using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -14,17 +14,22 @@ namespace UnityEngine
 
         /// <summary>
         /// Records the device into a clip of lengthSec seconds at frequency, looping or not
-        /// (LipSyncController:182).
+        /// (LipSyncController:182); null, as no device is here to record.
         /// </summary>
-        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency) => throw new NotImplementedException();
+        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
+        {
+            Debug.LogError($"Microphone {deviceName}: no recording device");
+            return null;
+        }
 
-        /// <summary>Stops recording the device (LipSyncController:160).</summary>
-        public static void End(string deviceName) => throw new NotImplementedException();
+        /// <summary>Stops recording the device (LipSyncController:160); none records here.</summary>
+        public static void End(string deviceName) { }
 
         /// <summary>
-        /// The device's lowest and highest rate; 0 and 0 when it takes any (LipSyncController:179).
+        /// The device's lowest and highest rate; 0 and 0 when it takes any (LipSyncController:179),
+        /// and for a device that is not here.
         /// </summary>
-        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) => throw new NotImplementedException();
+        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 0; maxFreq = 0; }
     }
 }
 
@@ -33,10 +38,15 @@ namespace UnityEngine.Audio
     /// <summary>A mixer with exposed parameters (LipSyncController:30,135).</summary>
     public class AudioMixer : Object
     {
+        readonly Dictionary<string, float> values = new Dictionary<string, float>();
+
         /// <summary>
-        /// Sets an exposed parameter, e.g. "Volume" in dB (LipSyncController:135); false if the mixer
-        /// exposes no parameter of that name.
+        /// Sets an exposed parameter, e.g. "Volume" in dB (LipSyncController:135); the mixer holds
+        /// the value (no sound is mixed here).
         /// </summary>
-        public bool SetFloat(string name, float value) => throw new NotImplementedException();
+        public bool SetFloat(string name, float value) { values[name] = value; return true; }
+
+        /// <summary>The value last set under the name; false if none was set.</summary>
+        public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in of the Unity engine (UnityEngine): the player loop. The host calls Engine.Frame once a
-// frame; it runs Start, Update, coroutines, LateUpdate, end-of-frame work and deferred destroys,
-// and the script messages in Unity's order.
+// frame; it runs Start, OnMouseOver, Update, coroutines, legacy animation, LateUpdate, end-of-frame
+// work and deferred destroys, and the script messages in Unity's order.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -168,13 +168,23 @@ namespace UnityEngine
                     if (result is System.Collections.IEnumerator routine) m.StartCoroutine(routine);
                 }
             foreach (var m in Behaviours()) if (m.started && m.isActiveAndEnabled) Call(m, "FixedUpdate");
+            SendMouseEvents();
             foreach (var m in Behaviours()) if (m.started && m.isActiveAndEnabled) Call(m, "Update");
             context?.RunPending();
             Coroutines.Resume(false);
+            Animation.ApplyAll();
             foreach (var m in Behaviours()) if (m.started && m.isActiveAndEnabled) Call(m, "LateUpdate");
             Coroutines.Resume(true);
             RunDestroys();
             Input.EndFrame();
+        }
+
+        // OnMouseOver to the object whose enabled 2D collider is under the pointer, seen through the main camera.
+        static void SendMouseEvents()
+        {
+            var cam = Camera.main;
+            var hit = cam == null ? default : Physics2D.Raycast(cam.ScreenToWorldPoint(Input.mousePosition), Vector2.zero);
+            if (hit) SendMessage(hit.collider.gameObject, "OnMouseOver", null);
         }
 
         static IEnumerable<MonoBehaviour> Behaviours() => components.OfType<MonoBehaviour>().Where(m => !m.destroyed).ToArray();
