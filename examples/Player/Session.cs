@@ -23,11 +23,13 @@ namespace Player
 
         public Session(TextWriter output) { this.output = output; }
 
-        /// <summary>A fresh scene, with one frame run so that every Start has run.</summary>
-        public void Start()
+        /// <summary>A fresh scene (the Cubism 5 viewer's own scene when cubism), with one frame run
+        /// so that every Start has run.</summary>
+        public void Start(bool cubism = false)
         {
             Engine.Reset();
-            Scene.Build();
+            if (cubism) Scene.BuildCubism();
+            else Scene.Build();
             Engine.Frame(FrameTime);
         }
 
@@ -85,7 +87,15 @@ namespace Player
                         break;
                     case "slide": Act(() => Widget<Slider>(words[1]).value = Number(words, 2)); break;
                     case "choose": Act(() => Widget<Dropdown>(words[1]).value = (int)Number(words, 2)); break;
-                    case "key": Act(() => HostInput.Press(Enum.TryParse<KeyCode>(words[1], true, out var key) ? key : throw new InputError($"no key {words[1]}"))); break;
+                    case "key":
+                        Act(() =>
+                        {
+                            var key = Enum.TryParse<KeyCode>(words[1], true, out var k) ? k : throw new InputError($"no key {words[1]}");
+                            if (words.Count > 2 && words[2] == "down") HostInput.Hold(key);
+                            else if (words.Count > 2 && words[2] == "up") HostInput.Release(key);
+                            else HostInput.Press(key);
+                        });
+                        break;
                     case "drop":
                         Act(() =>
                         {

@@ -9,16 +9,16 @@ using Xunit;
 
 namespace Viewer.Tests
 {
-    /// <summary>A fresh Player scene, driven by input lines as a user types them.</summary>
+    /// <summary>A fresh Player scene (the Cubism 5 viewer's when cubism), driven by input lines as a user types them.</summary>
     public class Play
     {
         readonly StringWriter output = new StringWriter();
         public Session Session { get; }
 
-        public Play()
+        public Play(bool cubism = false)
         {
             Session = new Session(output);
-            Session.Start();
+            Session.Start(cubism);
         }
 
         /// <summary>A fresh copy of the test data folder Data/NAME (NAME "" for all of it), in a
