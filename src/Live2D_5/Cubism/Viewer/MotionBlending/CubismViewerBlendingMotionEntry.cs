@@ -38,5 +38,26 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
 
         /// <summary>Sets Index (CubismViewerBlendingController:200).</summary>
         public void SetIndex(int index) => Index = index;
+
+        private void Awake()
+        {
+            IsSelected.onValueChanged.AddListener(isOn =>
+            {
+                if (isOn)
+                {
+                    BlendingController.AddSelectedMotion(this);
+                }
+                else
+                {
+                    BlendingController.RemoveSelectedMotion(this);
+                }
+            });
+            WeightSlider.onValueChanged.AddListener(value =>
+            {
+                WeightValue.text = value.ToString("0.00");
+                BlendingController.OnWeightValueChanged(this);
+            });
+            BlendMode.onValueChanged.AddListener(value => BlendingController.OnBlendModeValueChanged(this));
+        }
     }
 }

@@ -1,3 +1,8 @@
+using Live2D_5.Cubism.Core;
+using Live2D_5.Cubism.Framework;
+using Live2D_5.Cubism.Framework.Json;
+using Live2D_5.Cubism.Framework.MouthMovement;
+using Live2D_5.Cubism.Rendering;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -32,7 +37,25 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
         /// </summary>
         public void SetMotionEntry(CubismViewerBlendingMotionEntry motionEntry)
         {
-            throw new System.NotImplementedException();
+            BlendingMotionEntry = motionEntry;
+            AnimationClip = new CubismViewerBlendingAnimationClip();
+
+            var json = CubismMotion3Json.LoadFrom(CubismViewerIo.LoadAsset<string>(motionEntry.Motion3JsonPath));
+            foreach (var curve in json.Curves)
+            {
+                var target = curve.Target == "Parameter" ? ("Parameters/" + curve.Id, typeof(CubismParameter), "Value")
+                    : curve.Target == "PartOpacity" ? ("Parts/" + curve.Id, typeof(CubismPart), "Opacity")
+                    : curve.Id == "Opacity" ? ("", typeof(CubismRenderController), "Opacity")
+                    : curve.Id == "EyeBlink" ? ("", typeof(CubismEyeBlinkController), "EyeOpening")
+                    : curve.Id == "LipSync" ? ("", typeof(CubismMouthController), "MouthOpening")
+                    : default;
+                if (target.Item2 == null)
+                {
+                    continue;
+                }
+                var keys = CubismMotion3Json.ConvertCurveSegmentsToKeyframes(curve.Segments);
+                AnimationClip.SetCurve(target.Item1, target.Item2, target.Item3, new AnimationCurve(keys));
+            }
         }
     }
 }
