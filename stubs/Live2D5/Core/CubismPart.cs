@@ -5,7 +5,7 @@ namespace Live2D_5.Cubism.Core
 {
     /// <summary>
     /// A part of the model, on the child object "Parts/&lt;Id&gt;" (id = name). Nothing is drawn: the
-    /// opacity is held, set by pose groups, PartOpacity curves and Reset.
+    /// opacity is held, set by PartOpacity curves and Reset.
     /// </summary>
     public class CubismPart : MonoBehaviour
     {

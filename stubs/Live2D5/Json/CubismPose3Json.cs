@@ -3,9 +3,10 @@
 namespace Live2D_5.Cubism.Framework.Json
 {
     /// <summary>
-    /// A pose3.json (the model3's FileReferences.Pose): in each group one part is shown (opacity 1),
-    /// the others hidden, and linked parts follow their part. CubismMotion3Json.ToAnimationClip
-    /// takes one (CubismViewerAnimator:309 passes null).
+    /// A pose3.json (the model3's FileReferences.Pose): groups of parts of which one is meant to be
+    /// shown, and linked parts that follow their part. CubismModel3Json.ToModel takes its part ids
+    /// (the stand-in applies no pose: every part starts at opacity 1); CubismMotion3Json.
+    /// ToAnimationClip takes one for the links (CubismViewerAnimator:309 passes null).
     /// </summary>
     public sealed class CubismPose3Json
     {
