@@ -199,6 +199,7 @@ namespace Live2D_5.Cubism.Viewer.MotionSync
             CubismMotionSyncController motionSyncController = this.Viewer.Model.gameObject.AddComponent<CubismMotionSyncController>();
 
             processor.MotionSyncAudioInput = input;
+            motionSyncController.MotionSyncData = CubismMotionSyncData.LoadFrom(File.ReadAllText(Path.Combine(Path.GetDirectoryName(this.Viewer.Model.jsonPath), filePath)));
 
             // The model's own AudioSource is used, or null if it has none. Both the entry and
             // micInput receive the same source.
