@@ -63,7 +63,33 @@ public class CameraDragMoveHelper : MonoBehaviour
         // Only checks on the press frame and returns false otherwise.
         if (Input.GetMouseButtonDown(0))
         {
-            return Utils.IsOnUI(graphicRaycaster, Input.mousePosition);
+            // Cast a ray to see if we hit UI or any other collider
+            PointerEventData pointerEventData = new PointerEventData(eventSystem)
+            {
+                position = Input.mousePosition
+            };
+
+            List<RaycastResult> raycastResults = new List<RaycastResult>();
+            graphicRaycaster.Raycast(pointerEventData, raycastResults);
+
+            if (raycastResults.Count > 0)
+            {
+                // UI element was hit
+                return true;
+            }
+            else
+            {
+                Ray ray = mainCamera.ScreenPointToRay(Input.mousePosition);
+                if (Physics.Raycast(ray, out RaycastHit hit))
+                {
+                    GameObject hitObject = hit.collider.gameObject;
+                    // 3D colliders on the "UI" layer also block a drag.
+                    if (hitObject.layer == LayerMask.NameToLayer("UI"))
+                        return true;
+                }
+
+                //UI element was not hit
+            }
         }
         return false;
     }

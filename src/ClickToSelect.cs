@@ -22,11 +22,24 @@ public class ClickToSelect : MonoBehaviour
     public Material highlightMaterial;
     public Action OnPickedItem;
     /// <summary>
-    /// True when the pointer is over UI (Utils.IsOnUI over every raycaster).
+    /// True when any UI raycast hit is on the layer named "UI"; hits on other layers do not block
+    /// the click.
     /// </summary>
     private bool IsPointerOverUI()
     {
-        return Utils.IsOnUI(null, Input.mousePosition);
+        PointerEventData eventData = new PointerEventData(EventSystem.current);
+        eventData.position = Input.mousePosition;
+
+        List<RaycastResult> results = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(eventData, results);
+        foreach (var result in results)
+        {
+            if (result.gameObject.layer == LayerMask.NameToLayer("UI"))
+            {
+                return true;
+            }
+        }
+        return false;
     }
     void Update()
     {

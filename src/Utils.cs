@@ -6,8 +6,7 @@ using UnityEngine.UI;
 public static class Utils
 {
     /// <summary>
-    /// True when a UI graphic of caster (of every raycaster when caster is null) or a 3D collider on
-    /// the "UI" layer is under screenPos.
+    /// True when a UI graphic of caster is under screenPos.
     /// </summary>
     public static bool IsOnUI(GraphicRaycaster caster, Vector3 screenPos)
     {
@@ -16,23 +15,7 @@ public static class Utils
             position = screenPos
         };
         List<RaycastResult> raycastResults = new List<RaycastResult>();
-        if (caster != null)
-        {
-            caster.Raycast(pointerEventData, raycastResults);
-        }
-        else if (EventSystem.current != null)
-        {
-            EventSystem.current.RaycastAll(pointerEventData, raycastResults);
-        }
-        if (raycastResults.Count > 0)
-        {
-            return true;
-        }
-        Camera cam = Camera.main;
-        if (cam != null && Physics.Raycast(cam.ScreenPointToRay(screenPos), out RaycastHit hit))
-        {
-            return hit.collider.gameObject.layer == LayerMask.NameToLayer("UI");
-        }
-        return false;
+        caster.Raycast(pointerEventData, raycastResults);
+        return raycastResults.Count > 0;
     }
 }
