@@ -658,10 +658,6 @@ public class FileOrganizer : MonoBehaviour
     public List<string> modelList;
     public void OnSelectRootFolder(nfd.NfdResult r, string path, string[] paths)
     {
-        if (r == nfd.NfdResult.NFD_OKAY)
-        {
-            ScanRootFolderAsync(path);
-        }
         // Shows the path even when the dialog was cancelled, even though no scan was started.
         scanPathText.text = "scan path:\n    " + path;
 
@@ -692,6 +688,13 @@ public class FileOrganizer : MonoBehaviour
                     OrganizeFiles(dirLevel, splitStrings.ToArray(), startIndex);
                 }
             };
+        }
+
+        // Started once the callback is set: a scan that ends before its await is reached goes on
+        // at once and calls the callback from inside this call.
+        if (r == nfd.NfdResult.NFD_OKAY)
+        {
+            ScanRootFolderAsync(path);
         }
     }
 
