@@ -55,8 +55,9 @@ public class ConfigController : MonoSingleton<ConfigController>
         bool useDefaults = allowedStrings == null || allowedStrings.Length == 0;
         string[] patterns = useDefaults ? defaultPatterns : allowedStrings;
         string[] renames = useDefaults ? null : renameStrings;
+        // The role configs that ModelShow writes beside each model ("<model>.cfg.json") are no models.
         string[] files = FileHelper.ScanAllowedFile(path, patterns, renames, SearchOption.AllDirectories)
-            .Distinct().OrderBy(f => f, StringComparer.Ordinal).ToArray();
+            .Where(f => !f.EndsWith("cfg.json", StringComparison.OrdinalIgnoreCase)).Distinct().OrderBy(f => f, StringComparer.Ordinal).ToArray();
 
         Dictionary<string, string[]> folderFiles = new Dictionary<string, string[]>();
         config.rootFolder = path;

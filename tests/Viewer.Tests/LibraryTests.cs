@@ -135,10 +135,15 @@ namespace Viewer.Tests
         public void SelectingModelsLoadsThem()
         {
             var play = new Play();
-            play.Run(Scan(Library(false)), "click ModelTree/knight.json", "wait 1");
+            var root = Library(false);
+            play.Run(Scan(root), "click ModelTree/knight.json", "wait 1");
             Assert.Equal(1f, SpineCreateControl.Instance.process);
             Assert.EndsWith("knight.json", SpineCreateControl.Instance.curSkelPath);
             Assert.True(SpineCreateControl.Instance.curControl.loaded);
+            // The role config that the load wrote beside the model is no model of the next scan.
+            Assert.True(File.Exists(Path.Combine(root, "spine", "hero42", "knight.cfg.json")));
+            play.Run(Scan(root));
+            Assert.DoesNotContain(ConfigController.Instance.config.modelConfigs, m => m.mocFile.EndsWith("cfg.json"));
 
             play.Run("click ModelTree/sample.moc");
             Assert.NotNull(LAppModelProxy5.Instance.GetModel()?.GetLive2DModelUnity());
