@@ -157,7 +157,7 @@ public class ConfigController : MonoSingleton<ConfigController>
 
     /// <summary>
     /// A dropped folder is scanned as the root; a dropped model file is added to the list (if new)
-    /// and selected.
+    /// and selected as a click on its tree row selects it.
     /// </summary>
     public void OnDragFile(string path)
     {
@@ -180,7 +180,12 @@ public class ConfigController : MonoSingleton<ConfigController>
             index = config.modelConfigs.Length - 1;
             onConfigChanged.Invoke(config, Live2DViewerConfigChangeType.ALL);
         }
-        OnSelectModel_i(index);
+        // The model's row in the model tree takes it as a click does, which also opens a package or
+        // lists the related files; with no such row (the tree hidden) the model is only loaded.
+        SpringGUI.UITreeNode row = FileCtrl.Instance.modelTree.GetComponentsInChildren<SpringGUI.UITreeNode>()
+            .FirstOrDefault(n => n.treeData?.state == index.ToString());
+        if (row != null) row.OnPointerClick(null);
+        else OnSelectModel_i(index);
     }
 
     public void OnSelectBackgroundPath(string path)

@@ -210,8 +210,9 @@ namespace Viewer.Tests
             Assert.Null(LAppModelProxy5.Instance.GetModel());
         }
 
-        // Job 6: a dropped folder is scanned, a dropped model file is added and loaded; the drop
-        // still works after the window's library was hidden and shown again.
+        // Job 6: a dropped folder is scanned, a dropped model file is added and selected as a click
+        // on its tree row selects it (a Live2D model lists its related files, a package opens); the
+        // drop still works after the window's library was hidden and shown again.
         [Fact]
         public void DroppedFolderAndFileAreTaken()
         {
@@ -226,6 +227,11 @@ namespace Viewer.Tests
             Assert.DoesNotContain("nothing takes", shown);
             Assert.Equal(3, ConfigController.Instance.config.modelConfigs.Length);
             Assert.NotNull(LAppModelProxy5.Instance.GetModel()?.GetLive2DModelUnity());
+            Assert.Contains("tap_00", Texts("Library/RelatedFileTree"));
+            var lpk = Path.Combine(root, "sample.lpk");
+            File.WriteAllBytes(lpk, Lpk("", "201_1", "201_2"));
+            play.Run($"drop \"{lpk}\"", "wait 0.1");
+            Assert.Equal(new[] { "201_1", "201_2" }, Texts("Library/PackageTree"));
         }
 
         // Job 7: play all loads each Spine model in turn and plays all its animations; Live2D
