@@ -23,6 +23,8 @@ namespace Player
             var unpack = Button("UnpackLpk", library.transform, "Unpack");
             unpack.onClick.AddListener(files.__OnUnpackLpk);
             files.unpackLpkBtn = unpack.gameObject;
+            // Hidden until a package opens (FileCtrl shows it).
+            unpack.gameObject.SetActive(false);
             Button("PlayAll", library.transform, "Play all").onClick.AddListener(files.OnLoopAllCharacters);
             files.modelTree = Tree("ModelTree", library.transform);
             files.modelTree.process = Slider("Process", files.modelTree.transform);

@@ -172,6 +172,7 @@ namespace Viewer.Tests
             Session.PutStubsOnPath();
             var play = new Play();
             var root = Library();
+            Assert.False(Session.Find("Library/UnpackLpk").activeSelf);
             play.Run(Scan(Path.Combine(root, "pkg")), "click ModelTree/sample.lpk", "wait 0.1");
             Assert.Equal(new[] { "201_1", "201_2" }, Texts("Library/PackageTree"));
             play.Run("click PackageTree/201_2");
