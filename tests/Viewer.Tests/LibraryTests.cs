@@ -135,10 +135,15 @@ namespace Viewer.Tests
         public void SelectingModelsLoadsThem()
         {
             var play = new Play();
-            play.Run(Scan(Library(false)), "click ModelTree/knight.json", "wait 1");
+            var root = Library(false);
+            play.Run(Scan(root), "click ModelTree/knight.json", "wait 1");
             Assert.Equal(1f, SpineCreateControl.Instance.process);
             Assert.EndsWith("knight.json", SpineCreateControl.Instance.curSkelPath);
             Assert.True(SpineCreateControl.Instance.curControl.loaded);
+            // The role config that the load wrote beside the model is no model of the next scan.
+            Assert.True(File.Exists(Path.Combine(root, "spine", "hero42", "knight.cfg.json")));
+            play.Run(Scan(root));
+            Assert.DoesNotContain(ConfigController.Instance.config.modelConfigs, m => m.mocFile.EndsWith("cfg.json"));
 
             play.Run("click ModelTree/sample.moc");
             Assert.NotNull(LAppModelProxy5.Instance.GetModel()?.GetLive2DModelUnity());
@@ -167,6 +172,7 @@ namespace Viewer.Tests
             Session.PutStubsOnPath();
             var play = new Play();
             var root = Library();
+            Assert.False(Session.Find("Library/UnpackLpk").activeSelf);
             play.Run(Scan(Path.Combine(root, "pkg")), "click ModelTree/sample.lpk", "wait 0.1");
             Assert.Equal(new[] { "201_1", "201_2" }, Texts("Library/PackageTree"));
             play.Run("click PackageTree/201_2");
@@ -205,8 +211,9 @@ namespace Viewer.Tests
             Assert.Null(LAppModelProxy5.Instance.GetModel());
         }
 
-        // Job 6: a dropped folder is scanned, a dropped model file is added and loaded; the drop
-        // still works after the window's library was hidden and shown again.
+        // Job 6: a dropped folder is scanned, a dropped model file is added and selected as a click
+        // on its tree row selects it (a Live2D model lists its related files, a package opens); the
+        // drop still works after the window's library was hidden and shown again.
         [Fact]
         public void DroppedFolderAndFileAreTaken()
         {
@@ -221,6 +228,11 @@ namespace Viewer.Tests
             Assert.DoesNotContain("nothing takes", shown);
             Assert.Equal(3, ConfigController.Instance.config.modelConfigs.Length);
             Assert.NotNull(LAppModelProxy5.Instance.GetModel()?.GetLive2DModelUnity());
+            Assert.Contains("tap_00", Texts("Library/RelatedFileTree"));
+            var lpk = Path.Combine(root, "sample.lpk");
+            File.WriteAllBytes(lpk, Lpk("", "201_1", "201_2"));
+            play.Run($"drop \"{lpk}\"", "wait 0.1");
+            Assert.Equal(new[] { "201_1", "201_2" }, Texts("Library/PackageTree"));
         }
 
         // Job 7: play all loads each Spine model in turn and plays all its animations; Live2D
