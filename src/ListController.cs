@@ -65,10 +65,8 @@ public class ListController : MonoBehaviour
         Transform parent = prefab.transform.parent.Find("Content");
         foreach (Transform child in parent)
         {
-            Text text = child.GetComponentInChildren<Text>();
-            // Matches on the label rather than the object name. Only the first matching row is
-            // destroyed.
-            if (text.text == Path.GetFileNameWithoutExtension(itemName))
+            // Matches on the object name, the full item string, as FindListItem does.
+            if (child.name == itemName)
             {
                 Destroy(child.gameObject);
                 targetList.Remove(itemName);

@@ -353,6 +353,12 @@ namespace Viewer.Tests
             var scene = ModelManager.Instance.CreateLeadingRoleModelCfg(ref leader);
             Assert.Equal(hero.modeCfg.model, leader);
             Assert.Equal(2, scene.Models.Count);
+
+            // Rows of the same model: deleting the selected one removes its own row.
+            play.Run("click 1/hero", "call ModelManager ModelManager.DelCurModel", "wait 0.1");
+            var rows = play.Run("show ModelList");
+            Assert.Contains("0/hero", rows);
+            Assert.DoesNotContain("1/hero", rows);
         }
     }
 }
