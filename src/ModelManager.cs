@@ -204,6 +204,7 @@ public class ModelManager : MonoBehaviour
                 curControl.DeHightlight();
 
             SetCurCtroller(CtrlDict[controllerId]);
+            SpineCreateControl.Instance.OnSelectModel(curControl.animTF.gameObject);
             if (curControl != null)
                 curControl.Hightlight();
         }
@@ -228,6 +229,7 @@ public class ModelManager : MonoBehaviour
                     curControl.DeHightlight();
 
                 SetCurCtroller(item);
+                SpineCreateControl.Instance.OnSelectModel(go);
 
                 if (curControl != null)
                     curControl.Hightlight(shader);

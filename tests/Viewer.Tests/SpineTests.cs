@@ -220,6 +220,8 @@ namespace Viewer.Tests
             Assert.True(hero.curSpineAnimTF.gameObject.activeInHierarchy);
             Assert.Same(knight, ModelManager.Instance.curControl);
 
+            play.Run("call ModelManager ModelManager.OnSelectModel @hero.json null");
+            Assert.Same(hero, Spine.curControl);
             play.Run("call ModelManager ModelManager.OnSelectModel 0/hero", "wait 0.1");
             Assert.Same(hero, ModelManager.Instance.curControl);
             Assert.Equal("Spine/Skeleton Fill", hero.curSpineAnimTF.GetComponent<MeshRenderer>().sharedMaterial.shader.name);
@@ -341,8 +343,9 @@ namespace Viewer.Tests
             var knight = Enter(play, Hero("4.0"), true);
             Assert.Contains("0/hero [button]", play.Run("show ModelList"));
 
-            play.Run("click 0/hero");
+            play.Run("click 0/hero", "call SpineCreateControl SpineCreateControl.PlayAnim walk");
             Assert.Same(hero, ModelManager.Instance.curControl);
+            Assert.Equal("walk", Track(hero, 0));
             Assert.Equal(new Color32(0, 255, 255, 100), (Color32)Session.Find("0/hero").GetComponent<Image>().color);
             Assert.Equal(new Color32(255, 255, 255, 160), (Color32)Session.Find("1/hero").GetComponent<Image>().color);
 
