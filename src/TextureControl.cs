@@ -602,9 +602,8 @@ public class TextureControl : MonoSingleton<TextureControl>
         int uvMaxX = (int)(Mathf.Max(uvs.Select(uv => uv.x).ToArray()) * texWidth);
         int uvMinY = (int)(Mathf.Min(uvs.Select(uv => uv.y).ToArray()) * texHeight);
         int uvMaxY = (int)(Mathf.Max(uvs.Select(uv => uv.y).ToArray()) * texHeight);
-        // The loops below run to uvMax inclusive, so the image is one pixel wider and taller than
-        // the UV span.
-        Texture2D output = new Texture2D(uvMaxX - uvMinX + 1, uvMaxY - uvMinY + 1);
+        // A part whose UVs cover less than one pixel on either axis gives a zero size here.
+        Texture2D output = new Texture2D(uvMaxX - uvMinX, uvMaxY - uvMinY);
         output = TextureUtils.TextureClear(output.width, output.height);
         if (isDemonstrate)
         {
@@ -642,9 +641,9 @@ public class TextureControl : MonoSingleton<TextureControl>
                 // edge in atlas pixels and the v0→v1 edge in scaled world units.
                 angle = Mathf.Rad2Deg * (Mathf.Atan2(uv1.y * texHeight - uv0.y * texHeight, uv1.x * texWidth - uv0.x * texWidth) - Mathf.Atan2(v1.y - v0.y, v1.x - v0.x));
             }
-            for (int x = minX; x <= maxX; x++)
+            for (int x = minX; x < maxX; x++)
             {
-                for (int y = minY; y <= maxY; y++)
+                for (int y = minY; y < maxY; y++)
                 {
                     // The returned point is discarded, so pixels are copied unwarped and only
                     // rotated afterwards.

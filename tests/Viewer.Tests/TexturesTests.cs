@@ -104,7 +104,7 @@ namespace Viewer.Tests
         }
 
         // The page of the test data: body (red) at the top left, body_alt (green) at the top right,
-        // cape (blue) at the bottom left. A part's first row and column come from its own region.
+        // cape (blue) at the bottom left. A part holds its own region's pixels only.
         [Theory]
         [InlineData("2.1")]
         [InlineData("3.8")]
@@ -119,8 +119,9 @@ namespace Viewer.Tests
             Assert.True(play.Until(() => Written(Path.Combine(parts, "outTexture.png"), Array.Empty<byte>())), shown);
             Assert.Equal(new[] { "body.png", "cape.png", "outTexture.png" }, Directory.GetFiles(parts).Select(Path.GetFileName).OrderBy(n => n));
             var body = Load(Path.Combine(parts, "body.png"));
-            // 32 pixels of region and the inclusive edge, one more for the rotation; row and column 0 stay clear.
-            Assert.Equal((34, 34), (body.width, body.height));
+            // 32 pixels of region, one more for the rotation; row and column 0 stay clear.
+            Assert.Equal((33, 33), (body.width, body.height));
+            Assert.DoesNotContain(body.GetPixels32(), p => p.g > 0 || p.b > 0);
             Assert.Equal(Red, (Color32)body.GetPixel(1, 16));
             Assert.Equal(Red, (Color32)body.GetPixel(16, 1));
             Assert.Equal(new Color32(0, 0, 255, 255), (Color32)Load(Path.Combine(parts, "cape.png")).GetPixel(16, 16));
