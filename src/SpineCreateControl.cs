@@ -1148,8 +1148,8 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
 
     void OnLoadingCfgLoaded(bool b)
     {
-        // Failure is told by isLoadFailed (the flag is false for thumbnails too). 2.1 reports before
-        // the coroutine has set tmpController: that report is passed over, the coroutine's follows.
+        // Failure is told by isLoadFailed (the flag is false for thumbnails too). A report before
+        // the coroutine has set a loaded tmpController is passed over.
         bool success = !isLoadFailed;
         if (success && (tmpController == null || !tmpController.loaded)) return;
 

@@ -89,8 +89,8 @@ public class SpineCreateControl21 : SpineControlBase
         GetSlotNames();
 
         loaded = true;
-        if(MonoSingleton<SpineCreateControl>.Instance.onSkelAnimLoaded != null)
-            MonoSingleton<SpineCreateControl>.Instance.onSkelAnimLoaded(true);
+        if (onSkelAnimCreate != null)
+            onSkelAnimCreate();
     }
 
     private void GetSlotNames()

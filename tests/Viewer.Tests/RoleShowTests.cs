@@ -92,6 +92,18 @@ namespace Viewer.Tests
         }
 
         [Fact]
+        public void A21RolesThumbnailIsMadeWhileAnotherRoleIsShownAndOpensNothing()
+        {
+            var play = ShowRole(out var model);
+            var old = Play.Data("spine/2.1");
+            play.Run($"call ConfigController ConfigController.OnSelectRootFolder NFD_OKAY \"{old}\" null", "wait 0.1",
+                "toggle ModelList/Viewport/Content/ModelItem(Clone) on", "wait 0.2");
+            Assert.NotNull(Content("PickedList").GetChild(0).GetChild(0).GetComponent<Image>().sprite);
+            Assert.False(File.Exists(Path.Combine(old, "hero.cfg.json")));
+            Assert.Equal(model, SpineCreateControl.Instance.curControl.mocFile);
+        }
+
+        [Fact]
         public void NameAndStoryComeFromThePromptAndAreSavedAndEditModeHidesTheEditPanels()
         {
             var play = new Play();
