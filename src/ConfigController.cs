@@ -55,8 +55,9 @@ public class ConfigController : MonoSingleton<ConfigController>
         bool useDefaults = allowedStrings == null || allowedStrings.Length == 0;
         string[] patterns = useDefaults ? defaultPatterns : allowedStrings;
         string[] renames = useDefaults ? null : renameStrings;
+        // The role configs that ModelShow writes beside each model ("<model>.cfg.json") are no models.
         string[] files = FileHelper.ScanAllowedFile(path, patterns, renames, SearchOption.AllDirectories)
-            .Distinct().OrderBy(f => f, StringComparer.Ordinal).ToArray();
+            .Where(f => !f.EndsWith("cfg.json", StringComparison.OrdinalIgnoreCase)).Distinct().OrderBy(f => f, StringComparer.Ordinal).ToArray();
 
         Dictionary<string, string[]> folderFiles = new Dictionary<string, string[]>();
         config.rootFolder = path;
@@ -156,7 +157,7 @@ public class ConfigController : MonoSingleton<ConfigController>
 
     /// <summary>
     /// A dropped folder is scanned as the root; a dropped model file is added to the list (if new)
-    /// and selected.
+    /// and selected as a click on its tree row selects it.
     /// </summary>
     public void OnDragFile(string path)
     {
@@ -179,7 +180,12 @@ public class ConfigController : MonoSingleton<ConfigController>
             index = config.modelConfigs.Length - 1;
             onConfigChanged.Invoke(config, Live2DViewerConfigChangeType.ALL);
         }
-        OnSelectModel_i(index);
+        // The model's row in the model tree takes it as a click does, which also opens a package or
+        // lists the related files; with no such row (the tree hidden) the model is only loaded.
+        SpringGUI.UITreeNode row = FileCtrl.Instance.modelTree.GetComponentsInChildren<SpringGUI.UITreeNode>()
+            .FirstOrDefault(n => n.treeData?.state == index.ToString());
+        if (row != null) row.OnPointerClick(null);
+        else OnSelectModel_i(index);
     }
 
     public void OnSelectBackgroundPath(string path)
