@@ -17,6 +17,8 @@ namespace Viewer.Tests
 
         public Play(bool cubism = false)
         {
+            // Each test's program keeps its settings in a folder of its own.
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "viewer-tests", Guid.NewGuid().ToString("N"), "persistent");
             Session = new Session(output);
             Session.Start(cubism);
         }

@@ -56,6 +56,7 @@ namespace UnityEngine
             Coroutines.Clear();
             Time.Reset();
             Input.Reset();
+            Screen.SetResolution(1920, 1080, false);
             QuitRequested = false;
             context = new UnitySynchronizationContext();
             System.Threading.SynchronizationContext.SetSynchronizationContext(context);

@@ -56,7 +56,13 @@ namespace UnityEngine
         public static string version => "1.0";
         public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Viewer_Data").Replace('\\', '/');
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
-        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "Viewer").Replace('\\', '/');
+        static string persistentData = Path.Combine(Path.GetTempPath(), "Viewer").Replace('\\', '/');
+        // Unity makes the folder before the program starts, so it is always there.
+        public static string persistentDataPath
+        {
+            get { Directory.CreateDirectory(persistentData); return persistentData; }
+            set => persistentData = value;
+        }
         public static string temporaryCachePath => Path.GetTempPath().Replace('\\', '/');
         public static void Quit() => Engine.QuitRequested = true;
         public static void Quit(int exitCode) => Quit();
