@@ -206,6 +206,14 @@ namespace Live2D_5.Cubism.Viewer
             // has finished.
             var isMotionPlaying = false;
 
+            // Every value any clip animates goes back to its base first (weight 0 keeps the base),
+            // so a later clip on a value the first does not animate blends over the base, not over
+            // its own result of the last frame.
+            for (var i = 0; i < SelectedBlendingMotions.Count; ++i)
+            {
+                SelectedBlendingMotions[i].AnimationClip.Evaluate(PlayTime, CubismViewerBlendingAnimationClip.BlendMode.Overwrite, 0.0f, true, _viewer.Model);
+            }
+
             for (var i = 0; i < SelectedBlendingMotions.Count; ++i)
             {
                 var entry = SelectedBlendingMotions[i];
@@ -287,9 +295,7 @@ namespace Live2D_5.Cubism.Viewer
                     Motion3JsonPathes.Add(paths[i]);
                 }
             }
-            // paths[0] is the first file Directory.GetFiles returns. It need not be the dropped
-            // file, and that order is not guaranteed.
-            MakeAnimationClips(paths[0], model);
+            MakeAnimationClips(absolutePath, model);
         }
 
         /// <summary>
