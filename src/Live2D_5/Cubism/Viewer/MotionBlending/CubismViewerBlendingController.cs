@@ -420,6 +420,9 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
         
         public void OnBlendModeValueChanged(CubismViewerBlendingMotionEntry blendingMotionEntry)
         {
+            // Entry.Index indexes the settings arrays, which were sized in OnEnable.
+            _blendingMotionSettings.BlendModes[blendingMotionEntry.Index] = blendingMotionEntry.BlendMode.value;
+
             var blendingMotionsContentTF = BlendingMotionsContentTF;
 
             if (blendingMotionsContentTF == null)
@@ -432,15 +435,16 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
                     continue;
                 
                 selectedEntries[i].BlendMode.value = blendingMotionEntry.BlendMode.value;
-                // Entry.Index indexes the settings arrays, which were sized in OnEnable. Settings
-                // are written only when the motion is also queued.
-                _blendingMotionSettings.BlendModes[blendingMotionEntry.Index] = blendingMotionEntry.BlendMode.value;
                 break;
             }
         }
 
         public void OnWeightValueChanged(CubismViewerBlendingMotionEntry blendingMotionEntry)
         {
+            // float.Parse follows the current culture, so the weight text must use that
+            // culture's number format.
+            _blendingMotionSettings.Weights[blendingMotionEntry.Index] = float.Parse(blendingMotionEntry.WeightValue.text);
+
             var blendingMotionsContentTF = BlendingMotionsContentTF;
 
             if (blendingMotionsContentTF == null)
@@ -453,9 +457,6 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
                     continue;
                 
                 selectedEntries[i].Weight.text = blendingMotionEntry.WeightValue.text;
-                // float.Parse follows the current culture, so the weight text must use that
-                // culture's number format.
-                _blendingMotionSettings.Weights[blendingMotionEntry.Index] = float.Parse(blendingMotionEntry.WeightValue.text);
                 break;
             }
         }

@@ -40,12 +40,13 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
 
         /// <summary>
         /// Queues the motions of the chosen list: ticks the motion entries whose names it holds and
-        /// unticks the others (CubismViewerBlendingController:126,231). Without lists the queue stays.
+        /// unticks the others (CubismViewerBlendingController:126,231). Without lists, or with an empty
+        /// one (a new list before Save), the queue stays.
         /// </summary>
         public void RecreateSelectedMotionsList()
         {
             var motionList = BlendingController.GetSelectedMotionsList(MotionListSelector.value);
-            if (motionList == null)
+            if (motionList == null || motionList.Length < 1)
             {
                 return;
             }
@@ -100,7 +101,7 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
             }
         }
 
-        /// <summary>Removes the chosen list.</summary>
+        /// <summary>Removes the chosen list; the one chosen after it is queued.</summary>
         public void RemoveMotionList()
         {
             if (MotionListSelector.options.Count < 1)
@@ -110,6 +111,7 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
             BlendingController.RemoveSelectedMotionListEntry(MotionListSelector.value);
             MotionListSelector.options.RemoveAt(MotionListSelector.value);
             InitializeSelectedMotionList(MotionListSelector.options.Select(option => option.text).ToArray());
+            RecreateSelectedMotionsList();
         }
 
         private CubismViewerBlendingMotionEntry[] MotionEntries()
