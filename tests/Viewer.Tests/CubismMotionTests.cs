@@ -54,6 +54,9 @@ namespace Viewer.Tests
             // Overwrite at half weight: halfway between the base and the curve.
             play.Run($"choose {Row("idle", "BlendMode")} 0", "wait 0.2");
             Assert.Equal(5 + 0.5f * Idle, P("ParamAngleX"), 2);
+            // The model opened again: the blend drives the new one, over its own values.
+            play.Run($"drop {data}/sample.model3.json", "wait 0.1");
+            Assert.Equal(0.5f * Idle, P("ParamAngleX"), 2);
         }
 
         [Fact]

@@ -404,9 +404,10 @@ namespace Live2D_5.Cubism.Viewer
             }
             var parts = _viewer.Model.Parts;
             var parameters = _viewer.Model.Parameters;
-            // The lists are rebuilt when missing or when the model's counts change, e.g. after a
-            // different model is loaded.
-            if (ViewerParameters == null || ViewerParts == null || parts.Length != ViewerParts.Count || parameters.Length != ViewerParameters.Count)
+            // The lists are rebuilt when missing or when they are not this model's, e.g. after a
+            // different model (or the same one again) is loaded.
+            if (ViewerParameters == null || ViewerParts == null || parts.Length != ViewerParts.Count || parameters.Length != ViewerParameters.Count
+                || (parameters.Length > 0 && ViewerParameters[0].gameObject != parameters[0].gameObject))
             {
                 SaveCurrentValues();
             }
