@@ -269,6 +269,7 @@ namespace Live2D_5.Cubism.Viewer.Gems
             if (Controller != null && !isPopluate)
             {
                 PopluateData();
+                isPopluate = true;
             }
 
             if (!isPopluate)
@@ -363,6 +364,9 @@ namespace Live2D_5.Cubism.Viewer.Gems
             for (int i = 0; i < parameters.Length; ++i)
             {
                 var parameter = parameters[i];
+                // Off first, so that a row turned on again takes its axis, weight and sign afresh.
+                Items[i].ParameterReverse.isOn = false;
+                Items[i].LookAt.isOn = false;
 
                 if (parameter.Id == "ParamAngleX" || parameter.Id == "PARAM_ANGLE_X" ||
                     parameter.Id == "ParamEyeBallX" || parameter.Id == "PARAM_EYE_BALL_X" ||
@@ -427,11 +431,6 @@ namespace Live2D_5.Cubism.Viewer.Gems
                 item.transform.localPosition = itemPos;
 
                 var viewerLookParameter = item.GetComponent<CubismViewerLookParameter>();
-                if (viewerLookParameter != null && cdiParameterIds != null && cdiParameterNames != null)
-                {
-                    viewerLookParameter.ParameterId = cdiParameterIds[i];
-                    viewerLookParameter.ParameterName = cdiParameterNames[i];
-                }
 
                 Items[i].Parameter = parameters[i];
                 Items[i].LookAt = item.transform.Find("LookAt").GetComponent<Toggle>();
@@ -450,6 +449,11 @@ namespace Live2D_5.Cubism.Viewer.Gems
                     if (index >= 0)
                     {
                         cdiParameterName = cdiParameterNames[index];
+                        if (viewerLookParameter != null)
+                        {
+                            viewerLookParameter.ParameterId = cdiParameterIds[index];
+                            viewerLookParameter.ParameterName = cdiParameterName;
+                        }
                     }
                 }
                 Items[i].ParameterName.text = String.IsNullOrEmpty(cdiParameterName) ? parameters[i].name : cdiParameterName;
