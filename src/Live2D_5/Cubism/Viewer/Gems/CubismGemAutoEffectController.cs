@@ -69,6 +69,8 @@ namespace Live2D_5.Cubism.Viewer.Gems
             if (AutoBlinkInput != null)
             {
                 AutoBlinkInput.enabled = value;
+                // Open, as the input stopped mid-blink would leave the eyes where it was.
+                EyeBlinkController.EyeOpening = 1.0f;
             }
         }
 
