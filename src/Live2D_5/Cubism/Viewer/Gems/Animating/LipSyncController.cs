@@ -67,8 +67,8 @@ namespace Live2D_5.Cubism.Viewer.Gems.Animating
             mouthController.BlendMode = CubismParameterBlendMode.Override;
             mouthInput = (CubismAudioMouthInput)model.gameObject.AddComponent(typeof(CubismAudioMouthInput));
             mouthInput.AudioInput = audioSource;
-            mouthInput.Gain = 7.3f;
-            mouthInput.Smoothing = 0.3f;
+            mouthInput.Gain = GetLipsyncGain();
+            mouthInput.Smoothing = GetLipsyncSmoothing();
             // Any descendant named after one of the mouthParams entries becomes a driven mouth
             // parameter.
             foreach (Transform t in model.GetComponentsInChildren<Transform>())
