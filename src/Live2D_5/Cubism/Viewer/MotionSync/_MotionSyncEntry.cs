@@ -151,19 +151,19 @@ namespace Live2D_5.Cubism.Viewer.MotionSync
         }
 
         /// <summary>
-        /// Shows the play sprite for as long as the source is playing, and the stop sprite once it
+        /// Shows the stop sprite for as long as the source is playing, and the play sprite once it
         /// stops.
         /// </summary>
         IEnumerator ChangePlayerBtnImg()
         {
-            PlayButtonImage.sprite = PlayButtonStatePlay;
+            PlayButtonImage.sprite = PlayButtonStateStop;
 
             while (_AudioSource.isPlaying)
             {
                 yield return null;
             }
 
-            PlayButtonImage.sprite = PlayButtonStateStop;
+            PlayButtonImage.sprite = PlayButtonStatePlay;
         }
 
 
@@ -195,7 +195,7 @@ namespace Live2D_5.Cubism.Viewer.MotionSync
                 {
                     // Typed values are clamped to the slider's range, and the text box is
                     // rewritten with the clamped value.
-                    InputFieldValueChanged(BlendRatioSlider, BlendRatioInputField, currentValue, BlendRatioSlider.minValue, BlendRatioSlider.maxValue);
+                    currentValue = InputFieldValueChanged(BlendRatioSlider, BlendRatioInputField, currentValue, BlendRatioSlider.minValue, BlendRatioSlider.maxValue);
                     MotionSyncController.MotionSyncData.Settings[0].PostProcessing.BlendRatio = currentValue;
                 }
             });
@@ -214,7 +214,7 @@ namespace Live2D_5.Cubism.Viewer.MotionSync
                 {
                     // Setting slider.value inside the clamp fires the slider listener, which
                     // writes the text and the setting a second time.
-                    InputFieldValueChanged(SampleRateSlider, SampleRateInputField, currentValue, (int)SampleRateSlider.minValue, SampleRateSlider.maxValue);
+                    currentValue = (int)InputFieldValueChanged(SampleRateSlider, SampleRateInputField, currentValue, (int)SampleRateSlider.minValue, SampleRateSlider.maxValue);
                     MotionSyncController.MotionSyncData.Settings[0].PostProcessing.SampleRate = currentValue;
                 }
             });
@@ -231,7 +231,7 @@ namespace Live2D_5.Cubism.Viewer.MotionSync
             {
                 if (int.TryParse(value, out var currentValue))
                 {
-                    InputFieldValueChanged(SmoothingSlider, SmoothingInputField, currentValue, (int)SmoothingSlider.minValue, SmoothingSlider.maxValue);
+                    currentValue = (int)InputFieldValueChanged(SmoothingSlider, SmoothingInputField, currentValue, (int)SmoothingSlider.minValue, SmoothingSlider.maxValue);
                     MotionSyncController.MotionSyncData.Settings[0].PostProcessing.Smoothing = currentValue;
                 }
             });
@@ -248,9 +248,7 @@ namespace Live2D_5.Cubism.Viewer.MotionSync
                 // or 1 even though the slider takes fractions.
                 if (int.TryParse(value, out var currentValue))
                 {
-                    InputFieldValueChanged(EmphasisSlider, EmphasisInputField, currentValue, 0, 1);
-                    // This stores the value before clamping, so typing 5 puts 1 in the slider and
-                    // text box but 5 in the setting.
+                    currentValue = InputFieldValueChanged(EmphasisSlider, EmphasisInputField, currentValue, 0, 1);
                     MotionSyncController.MotionSyncData.Settings[0].EmphasisLevel = currentValue;
                 }
             });
