@@ -47,9 +47,9 @@ namespace Live2D_5.Cubism.Viewer
         }
 
         /// <summary>
-        /// 無効化された。
+        /// 破棄された。
         /// </summary>
-        private void OnDisable()
+        private void OnDestroy()
         {
             _dropdown.onValueChanged.RemoveAllListeners();
         }

@@ -213,8 +213,8 @@ namespace Live2D_5.Cubism.Viewer.Parameters
             {
                 return;
             }
-            // A listener is added on every rebuild and only cleared in OnDisable, so several
-            // rebuilds in one enabled period make reset run more than once per click.
+            // A listener is added on every rebuild and only cleared in OnDestroy, so after several
+            // rebuilds reset runs more than once per click.
             button.gameObject.GetComponent<Button>().onClick.AddListener(OnResetParameters);
 
             #endregion
@@ -277,7 +277,7 @@ namespace Live2D_5.Cubism.Viewer.Parameters
         /// <summary>
         /// コンポーネントの破棄処理。
         /// </summary>
-        private void OnDisable()
+        private void OnDestroy()
         {
             // Removes all listeners from the reset button, including any attached somewhere other
             // than this component.

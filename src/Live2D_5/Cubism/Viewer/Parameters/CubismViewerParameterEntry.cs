@@ -130,8 +130,9 @@ namespace Live2D_5.Cubism.Viewer.Parameters
                 return;
             }
             // Setting the slider raises OnSliderValueChanged, which rewrites the text box with two
-            // decimals while the user is still typing.
-            ViewerParameter.Value = _slider.value = value;
+            // decimals while the user is still typing. The slider holds the value within its range.
+            _slider.value = value;
+            ViewerParameter.Value = _slider.value;
 
             // 強制的に更新。これが無いと一時停止などで表示が追従してこない。  
             _model.ForceUpdateNow();
@@ -177,9 +178,9 @@ namespace Live2D_5.Cubism.Viewer.Parameters
         /// <summary>
         /// コンポーネントの破棄処理。
         /// </summary>
-        private void OnDisable()
+        private void OnDestroy()
         {
-            // GameObjectが非アクティブになるタイミングでSliderについたメソッド登録を解除
+            // GameObjectが破棄されるタイミングでSliderについたメソッド登録を解除
             if (_inputField != null)
             {
                 _inputField.onValueChanged.RemoveAllListeners();

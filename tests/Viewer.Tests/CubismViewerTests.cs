@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using Live2D_5.Cubism.Core;
+using Live2D_5.Cubism.Viewer;
+using Player;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Viewer.Tests
+{
+    /// <summary>The Cubism 5 viewer (--cubism): opening a model, the parameter panel, part opacity,
+    /// the window size and the panels' states, the palette.</summary>
+    public class CubismViewerTests
+    {
+        const string Row = "ParameterEntry(Clone)/";
+
+        // A cubism Player with the test model dropped on it; data is the copy of its folder.
+        static Play Open(out string data)
+        {
+            var play = new Play(cubism: true);
+            data = Play.Data("live2d5");
+            play.Run($"drop {data}/sample.model3.json");
+            return play;
+        }
+
+        static CubismViewer Viewer => Session.Find("GameObject").GetComponent<CubismViewer>();
+        static float Value(string id) => Viewer.Model.Parameters.FindById(id).Value;
+        static float Part(string id) => Array.Find(Viewer.Model.Parts, p => p.name == id).Opacity;
+        static string Text(string path) => Session.Find(path).GetComponent<Text>().text;
+        static bool On(string path) => Session.Find(path).GetComponent<Toggle>().isOn;
+
+        [Fact]
+        public void ADroppedModelFillsThePanelsWithItsCdiNamesAndABadOneShowsADialogThatAClickRemoves()
+        {
+            var play = Open(out var data);
+            var model = Viewer.Model;
+            Assert.Equal("sample", model.name);
+            Assert.Equal("Angle X", Text(Row + "Name[0]"));
+            Assert.Equal("Mouth Open", Text(Row + "Name[8]"));
+            play.Run("choose Palette 1");
+            Assert.Equal("Eyeball X", Text("Item(Clone)/ParameterName[4]"));
+
+            play.Run($"drop {data}/bad.model3.json", $"drop {data}/none.model3.json");
+            Assert.Single(Scene.Canvas.transform.Cast<Transform>(), t => t.name == "ErrorDialog(Clone)");
+            Assert.StartsWith("none.model3.json could not be loaded.", Text("ErrorDialog(Clone)/Message"));
+            Assert.Same(model, Viewer.Model);
+            play.Run("click ErrorDialog(Clone)/Message");
+            Assert.DoesNotContain("ErrorDialog(Clone)", play.Run("show Canvas"));
+        }
+
+        [Fact]
+        public void ARowSetsItsParameterWithinItsRangeResetRestoresTheDefaultsAndTheNameShowsATooltip()
+        {
+            var play = Open(out _);
+            play.Run("slide " + Row + "Slider[0] 12");
+            Assert.Equal(12, Value("ParamAngleX"));
+            play.Run("type " + Row + "Value[1] 99");
+            Assert.Equal(30, Value("ParamAngleY"));
+            Assert.Equal("30.00", Session.Find(Row + "Value[1]").GetComponent<InputField>().text);
+
+            play.Run("hover " + Row + "Name[2]");
+            Assert.Equal("Left Eye Open  (ParamEyeLOpen)", Text("Tooltip(Clone)/Text"));
+            play.Run("hover");
+            Assert.DoesNotContain("Tooltip(Clone)", play.Run("show Canvas"));
+
+            play.Run("click ParameterReset");
+            Assert.Equal(0, Value("ParamAngleX"));
+            Assert.Equal(0, Value("ParamAngleY"));
+            Assert.Equal(0, Session.Find(Row + "Slider[1]").GetComponent<Slider>().value);
+        }
+
+        [Fact]
+        public void APartOpacityCurveMovesItsPartAndResetPutsItBack()
+        {
+            var play = Open(out var data);
+            // wave (PartArmB 1, then 0 from 0.5 s) listed after idle, which plays as dropped.
+            Directory.CreateDirectory(Path.Combine(data, "motions", "sub"));
+            File.Move(Path.Combine(data, "motions", "wave.motion3.json"), Path.Combine(data, "motions", "sub", "wave.motion3.json"));
+            play.Run($"drop {data}/motions/idle.motion3.json", "choose Palette 4", "toggle MotionEntry(Clone)/IsSelected[1] on",
+                "toggle IsLoop off", "click Blending/Play", "wait 0.2");
+            Assert.Equal(1, Part("PartArmB"));
+            play.Run("wait 1.3");
+            Assert.Equal(0, Part("PartArmB"));
+            Assert.Equal(1, Part("PartArmA"));
+            play.Run("choose Palette 0", "click ParameterReset", "wait 0.2");
+            Assert.Equal(1, Part("PartArmB"));
+            Assert.Equal(0, Value("ParamAngleY"));
+        }
+
+        [Fact]
+        public void ThePaletteShowsOnlyTheChosenPanelAndAShownAgainPanelStillWorks()
+        {
+            var play = Open(out _);
+            string[] panels = { "Parameters", "Look", "Effects", "Sync", "Blending" };
+            for (int i = panels.Length - 1; i >= 0; i--)
+            {
+                play.Run("choose Palette " + i);
+                foreach (var panel in panels) Assert.Equal(panel == panels[i], Session.Find("ControlUI/" + panel).activeSelf);
+            }
+
+            // Shown again: its rows and Reset still reach the model.
+            play.Run("slide " + Row + "Slider[0] 5");
+            Assert.Equal(5, Value("ParamAngleX"));
+            play.Run("click ParameterReset");
+            Assert.Equal(0, Value("ParamAngleX"));
+
+            // The UI hidden and shown by right clicks on the model: the palette still switches.
+            play.Run("mouse 270 360", "key Mouse1", "key Mouse1", "choose Palette 1");
+            Assert.True(Session.Find("ControlUI/Look").activeSelf);
+            Assert.False(Session.Find("ControlUI/Parameters").activeSelf);
+        }
+    }
+}
