@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Live2D_5.Cubism.Core;
 using Live2D_5.Cubism.Viewer;
+using Live2D_5.Cubism.Viewer.MotionBlending;
 using Player;
 using UnityEngine;
 using UnityEngine.UI;
@@ -87,6 +88,69 @@ namespace Viewer.Tests
             play.Run("choose Palette 0", "click ParameterReset", "wait 0.2");
             Assert.Equal(1, Part("PartArmB"));
             Assert.Equal(0, Value("ParamAngleY"));
+        }
+
+        [Fact]
+        public void TheWindowSizeIsKeptForTheNextStartAndABrokenConfigGivesTheDefault()
+        {
+            var play = new Play(cubism: true);
+            Assert.Equal((540, 720), (Screen.width, Screen.height));
+            Screen.SetResolution(800, 600, false);
+            play.Run("wait 0.1");
+            var config = Path.Combine(Application.persistentDataPath, "CubismViewerConfig.json");
+            Assert.Equal("{\"ScreenWidth\":800,\"ScreenHeight\":600}", File.ReadAllText(config));
+
+            new Session(new StringWriter()).Start(cubism: true);
+            Assert.Equal((800, 600), (Screen.width, Screen.height));
+            File.WriteAllText(config, "{ broken");
+            new Session(new StringWriter()).Start(cubism: true);
+            Assert.Equal((540, 720), (Screen.width, Screen.height));
+        }
+
+        [Fact]
+        public void SavedStatesComeBackAfterChangesEvenToPanelsNotYetShown()
+        {
+            var play = Open(out var data);
+            var states = Path.Combine(data, "states.json");
+            var load = $"call GameObject CubismViewer.LoadStates NFD_OKAY {states} null";
+            // Saved with Look and Blending never shown: their states hold no rows.
+            play.Run($"drop {data}/motions/idle.motion3.json", "choose Palette 2", "toggle Breath off", "choose Palette 0",
+                "slide " + Row + "Slider[5] 0.6", $"call GameObject CubismViewer.SaveStates NFD_OKAY {states} null", "slide " + Row + "Slider[5] 0.1");
+            Assert.Equal(0.1f, Value("ParamEyeBallY"));
+            // Loaded while the parameter panel is hidden and Blending lists two motions.
+            play.Run("choose Palette 2", "toggle Breath on", "choose Palette 4", "slide MotionEntry(Clone)/Weight[1] 0.4", load);
+            Assert.False(On("Effects/Breath"));
+            Assert.Equal(1, Session.Find("MotionEntry(Clone)/Weight[1]").GetComponent<Slider>().value);
+            Assert.Equal(0.6f, Value("ParamEyeBallY"));
+            play.Run("choose Palette 0", "choose Palette 4");
+            Assert.Equal(2, Session.Find("Blending/Motions/Content").transform.childCount);
+            play.Run("choose Palette 0");
+            Assert.Equal(0.6f, Session.Find(Row + "Slider[5]").GetComponent<Slider>().value);
+            play.Run("slide " + Row + "Slider[5] 0.3");
+            Assert.Equal(0.3f, Value("ParamEyeBallY"));
+
+            // Loaded before the parameter panel has rows: the other panels still load.
+            play = new Play(cubism: true);
+            play.Run("choose Palette 2", $"drop {data}/sample.model3.json", load);
+            Assert.False(On("Effects/Breath"));
+        }
+
+        [Fact]
+        public void PackagedStatesFindTheirMotionsBesideTheStatesFile()
+        {
+            var play = Open(out var data);
+            var package = Path.Combine(Path.GetDirectoryName(data), "package");
+            Directory.CreateDirectory(package);
+            play.Run($"drop {data}/motions/idle.motion3.json", "choose Palette 1", "toggle Item(Clone)/LookAt[8] on",
+                $"call GameObject CubismViewer.SavePackagedStates NFD_OKAY {package}/states.json null");
+            foreach (var motion in Directory.GetFiles(Path.Combine(data, "motions"))) File.Copy(motion, Path.Combine(package, Path.GetFileName(motion)));
+
+            play.Run("toggle Item(Clone)/LookAt[8] off", $"call GameObject CubismViewer.LoadStates NFD_OKAY {package}/states.json null");
+            Assert.True(On("Item(Clone)/LookAt[8]"));
+            play.Run("choose Palette 4");
+            var motions = Session.Find("Blending/Motions/Content").GetComponentsInChildren<CubismViewerBlendingMotionEntry>();
+            Assert.Equal(2, motions.Length);
+            Assert.All(motions, motion => Assert.Equal(package, Path.GetDirectoryName(motion.Motion3JsonPath)));
         }
 
         [Fact]

@@ -322,12 +322,16 @@ namespace Live2D_5.Cubism.Viewer.Gems
         /// <summary>
         /// Saved rows are matched to current rows by parameter name. Saved rows with no match are
         /// ignored, and unmatched current rows keep their values. Setting the UI values fires the
-        /// handlers that apply them.
+        /// handlers that apply them. Without rows (the panel never shown) only Enabled is loaded.
         /// </summary>
         private void OnLoadStates(CubismViewer sender, object states)
         {
             var myStates = (SerializableStates)states;
             EnableToggle.isOn = myStates.Enabled;
+            if (Items == null)
+            {
+                return;
+            }
 
             for (int i = 0; i < Items.Length; ++i)
             {

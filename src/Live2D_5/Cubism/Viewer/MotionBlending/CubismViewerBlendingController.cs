@@ -105,9 +105,15 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
             CubismViewer sender,
             object states)
         {
-            // Assumes the restored arrays have at least as many items as there are motion entries
-            // in the UI. A shorter array throws here.
+            // Motions listed now beyond the restored arrays (saved before they were listed) start
+            // at full weight with Overwrite, as OnEnable starts a motion new to the list, so the
+            // arrays stay as long as Motion3JsonPathes.
             _blendingMotionSettings = (SerializableStates)states;
+            for (int i = _blendingMotionSettings.Weights.Length; i < Motion3JsonPathes.Length; i++)
+            {
+                _blendingMotionSettings.Weights = _blendingMotionSettings.Weights.Append(1.0f).ToArray();
+                _blendingMotionSettings.BlendModes = _blendingMotionSettings.BlendModes.Append(0).ToArray();
+            }
             var motionEntries = MotionsContentTF.GetComponentsInChildren<CubismViewerBlendingMotionEntry>();
             for (int i = 0; i < motionEntries.Length; i++)
             {

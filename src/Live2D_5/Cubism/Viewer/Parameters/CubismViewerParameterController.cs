@@ -128,12 +128,15 @@ namespace Live2D_5.Cubism.Viewer.Parameters
 
         /// <summary>
         /// Restores values by matching ids; saved ids that the current model lacks are ignored.
-        /// Requires that the list has been built, because _parameterEntries is dereferenced without
-        /// a check.
+        /// Before the list has been built (the panel not yet shown), nothing is restored.
         /// </summary>
         void OnLoadStates(CubismViewer sender, object states)
         {
             var serializableStates = (SerializableStates)states;
+            if (_parameterEntries == null)
+            {
+                return;
+            }
             var parameterIds = sender.CdiJson == null ? null : sender.CdiJson.ParameterIds;
             var parameterNames = sender.CdiJson == null ? null : sender.CdiJson.ParameterNames;
 

@@ -83,15 +83,15 @@ namespace Live2D_5.Cubism.Viewer.Parameters
             _parameterId = _parameter.name;
             _parameterName = parameterName;
             // The early returns below mean that a row without a slider or a "Name" child gets no
-            // listeners at all.
-            _inputField = gameObject.GetComponentInChildren<InputField>();
+            // listeners at all. A row of a hidden panel (states loaded meanwhile) finds them too.
+            _inputField = gameObject.GetComponentInChildren<InputField>(true);
             if (_inputField == null)
             {
                 return;
             }
             _inputField.text = _parameter.Value.ToString();
 
-            _slider = gameObject.GetComponentInChildren<Slider>();
+            _slider = gameObject.GetComponentInChildren<Slider>(true);
             if (_slider == null)
             {
                 return;
