@@ -128,12 +128,15 @@ namespace Live2D_5.Cubism.Viewer.Parameters
 
         /// <summary>
         /// Restores values by matching ids; saved ids that the current model lacks are ignored.
-        /// Requires that the list has been built, because _parameterEntries is dereferenced without
-        /// a check.
+        /// Before the list has been built (the panel not yet shown), nothing is restored.
         /// </summary>
         void OnLoadStates(CubismViewer sender, object states)
         {
             var serializableStates = (SerializableStates)states;
+            if (_parameterEntries == null)
+            {
+                return;
+            }
             var parameterIds = sender.CdiJson == null ? null : sender.CdiJson.ParameterIds;
             var parameterNames = sender.CdiJson == null ? null : sender.CdiJson.ParameterNames;
 
@@ -213,8 +216,8 @@ namespace Live2D_5.Cubism.Viewer.Parameters
             {
                 return;
             }
-            // A listener is added on every rebuild and only cleared in OnDisable, so several
-            // rebuilds in one enabled period make reset run more than once per click.
+            // A listener is added on every rebuild and only cleared in OnDestroy, so after several
+            // rebuilds reset runs more than once per click.
             button.gameObject.GetComponent<Button>().onClick.AddListener(OnResetParameters);
 
             #endregion
@@ -277,7 +280,7 @@ namespace Live2D_5.Cubism.Viewer.Parameters
         /// <summary>
         /// コンポーネントの破棄処理。
         /// </summary>
-        private void OnDisable()
+        private void OnDestroy()
         {
             // Removes all listeners from the reset button, including any attached somewhere other
             // than this component.
