@@ -128,6 +128,9 @@ namespace Viewer.Tests
             Assert.Equal(0.6f, Session.Find(Row + "Slider[5]").GetComponent<Slider>().value);
             play.Run("slide " + Row + "Slider[5] 0.3");
             Assert.Equal(0.3f, Value("ParamEyeBallY"));
+            // Loaded with the look panel shown now: its saved state holds no rows, and the rest loads.
+            play.Run("choose Palette 2", "toggle Breath on", "choose Palette 1", load);
+            Assert.False(On("Effects/Breath"));
 
             // Loaded before the parameter panel has rows: the other panels still load.
             play = new Play(cubism: true);
@@ -141,12 +144,13 @@ namespace Viewer.Tests
             var play = Open(out var data);
             var package = Path.Combine(Path.GetDirectoryName(data), "package");
             Directory.CreateDirectory(package);
-            play.Run($"drop {data}/motions/idle.motion3.json", "choose Palette 1", "toggle Item(Clone)/LookAt[8] on",
+            play.Run($"drop {data}/motions/idle.motion3.json", "choose Palette 1", "toggle Item(Clone)/LookAt[8] on", "toggle Item(Clone)/ParameterReverse[0] on",
                 $"call GameObject CubismViewer.SavePackagedStates NFD_OKAY {package}/states.json null");
             foreach (var motion in Directory.GetFiles(Path.Combine(data, "motions"))) File.Copy(motion, Path.Combine(package, Path.GetFileName(motion)));
 
-            play.Run("toggle Item(Clone)/LookAt[8] off", $"call GameObject CubismViewer.LoadStates NFD_OKAY {package}/states.json null");
+            play.Run("toggle Item(Clone)/LookAt[8] off", "toggle Item(Clone)/ParameterReverse[0] off", $"call GameObject CubismViewer.LoadStates NFD_OKAY {package}/states.json null");
             Assert.True(On("Item(Clone)/LookAt[8]"));
+            Assert.Equal(-30, Viewer.Model.Parameters.FindById("ParamAngleX").GetComponent<Live2D_5.Cubism.Framework.LookAt.CubismLookParameter>().Factor);
             play.Run("choose Palette 4");
             var motions = Session.Find("Blending/Motions/Content").GetComponentsInChildren<CubismViewerBlendingMotionEntry>();
             Assert.Equal(2, motions.Length);

@@ -45,8 +45,5 @@ namespace UnityEngine.Audio
         /// the value (no sound is mixed here).
         /// </summary>
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
-
-        /// <summary>The value last set under the name; false if none was set.</summary>
-        public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
     }
 }

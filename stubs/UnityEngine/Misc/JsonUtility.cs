@@ -24,9 +24,21 @@ namespace UnityEngine
                         p.Readable = p.Writable = true;
                         p.Ignored = false;
                         p.Converter = null;
+                        // Unity writes a null array or list as an empty one.
+                        if (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                            p.ValueProvider = new EmptyWhenNull(p.ValueProvider, f.FieldType);
                         return p;
                     }).ToList();
             }
+        }
+
+        sealed class EmptyWhenNull : IValueProvider
+        {
+            readonly IValueProvider field;
+            readonly Type type;
+            public EmptyWhenNull(IValueProvider field, Type type) { this.field = field; this.type = type; }
+            public object GetValue(object target) => field.GetValue(target) ?? (type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+            public void SetValue(object target, object value) => field.SetValue(target, value);
         }
 
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings

@@ -348,6 +348,8 @@ namespace Live2D_5.Cubism.Viewer.Gems
                         // Setting text from code does not raise onEndEdit, so the weight is
                         // applied explicitly.
                         WeightInputFieldChanged(i, myStates.Items[j].SerializableWeight.ToString());//更新
+                        // The weight takes the sign off: the reverse goes back on after it.
+                        ParameterReverseToggleChanged(i, myStates.Items[j].SerializableParameterReverse);
                         break;
                     }
                 }
