@@ -13,7 +13,6 @@ using Live2D_5.Cubism.Viewer.MotionSync;
 using Live2D_5.Cubism.Viewer.Parameters;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Player
@@ -24,15 +23,7 @@ namespace Player
         {
             Engine.BuildScene(() =>
             {
-                var cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
-                cameraObject.transform.position = new Vector3(0, 0, -10);
-                MainCamera = cameraObject.AddComponent<Camera>();
-                MainCamera.orthographic = true;
-                MainCamera.orthographicSize = 5;
-                new GameObject("EventSystem").AddComponent<EventSystem>();
-                Canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
-                Canvas.gameObject.AddComponent<GraphicRaycaster>();
-                Canvas.gameObject.layer = LayerMask.NameToLayer("UI");
+                BuildCameraAndCanvas();
 
                 var viewer = new GameObject("GameObject").AddComponent<CubismViewer>();
                 var animator = viewer.gameObject.AddComponent<CubismViewerAnimator>();

@@ -18,15 +18,7 @@ namespace Player
         {
             Engine.BuildScene(() =>
             {
-                var cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
-                cameraObject.transform.position = new Vector3(0, 0, -10);
-                MainCamera = cameraObject.AddComponent<Camera>();
-                MainCamera.orthographic = true;
-                MainCamera.orthographicSize = 5;
-                new GameObject("EventSystem").AddComponent<EventSystem>();
-                Canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
-                Canvas.gameObject.AddComponent<GraphicRaycaster>();
-                Canvas.gameObject.layer = LayerMask.NameToLayer("UI");
+                BuildCameraAndCanvas();
                 BuildManagers();
                 BuildAudio();
                 BuildSpine();
@@ -36,6 +28,20 @@ namespace Player
                 BuildLive2D();
                 BuildWindows();
             });
+        }
+
+        /// <summary>The main camera, the event system and the canvas that every scene has.</summary>
+        static void BuildCameraAndCanvas()
+        {
+            var cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
+            cameraObject.transform.position = new Vector3(0, 0, -10);
+            MainCamera = cameraObject.AddComponent<Camera>();
+            MainCamera.orthographic = true;
+            MainCamera.orthographicSize = 5;
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            Canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+            Canvas.gameObject.AddComponent<GraphicRaycaster>();
+            Canvas.gameObject.layer = LayerMask.NameToLayer("UI");
         }
 
         // Each area's screens and objects (Scene.<Area>.cs).

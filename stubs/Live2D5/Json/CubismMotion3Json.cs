@@ -2,7 +2,6 @@
 // clip made from it.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Live2D_5.Cubism.Core;
 using Live2D_5.Cubism.Framework.MouthMovement;
 using Live2D_5.Cubism.Rendering;
@@ -30,10 +29,9 @@ namespace Live2D_5.Cubism.Framework.Json
         /// ("Parameters/" + Id, CubismParameter, "Value"), "PartOpacity" -> ("Parts/" + Id,
         /// CubismPart, "Opacity"), "Model" Opacity / EyeBlink / LipSync -> ("",
         /// CubismRenderController "Opacity" / CubismEyeBlinkController "EyeOpening" /
-        /// CubismMouthController "MouthOpening"); pose3 groups, when given, hold their parts
-        /// (CubismViewerAnimator:309 passes false, false, false, null: the three flags change
-        /// nothing in this stand-in); a PartOpacity curve of a pose3 part also drives the parts
-        /// linked to it. Model curves of other ids are left out.
+        /// CubismMouthController "MouthOpening"). Model curves of other ids are left out.
+        /// CubismViewerAnimator:309 passes false, false, false and no pose: the flags and the pose
+        /// change nothing in this stand-in.
         /// </summary>
         public AnimationClip ToAnimationClip(bool option1, bool option2, bool option3, CubismPose3Json poseJson)
         {
@@ -48,11 +46,6 @@ namespace Live2D_5.Cubism.Framework.Json
                 else if (curve.Target == "PartOpacity")
                 {
                     clip.SetCurve("Parts/" + curve.Id, typeof(CubismPart), "Opacity", animationCurve);
-                    var links = poseJson?.Groups?.Where(g => g != null).SelectMany(g => g).Where(p => p.Id == curve.Id && p.Link != null).SelectMany(p => p.Link);
-                    foreach (var link in links ?? new string[0])
-                    {
-                        clip.SetCurve("Parts/" + link, typeof(CubismPart), "Opacity", animationCurve);
-                    }
                 }
                 else if (curve.Target == "Model" && curve.Id == "Opacity")
                 {
