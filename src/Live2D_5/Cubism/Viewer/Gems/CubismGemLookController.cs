@@ -269,6 +269,7 @@ namespace Live2D_5.Cubism.Viewer.Gems
             if (Controller != null && !isPopluate)
             {
                 PopluateData();
+                isPopluate = true;
             }
 
             if (!isPopluate)
@@ -322,12 +323,16 @@ namespace Live2D_5.Cubism.Viewer.Gems
         /// <summary>
         /// Saved rows are matched to current rows by parameter name. Saved rows with no match are
         /// ignored, and unmatched current rows keep their values. Setting the UI values fires the
-        /// handlers that apply them.
+        /// handlers that apply them. Without rows (the panel never shown) only Enabled is loaded.
         /// </summary>
         private void OnLoadStates(CubismViewer sender, object states)
         {
             var myStates = (SerializableStates)states;
             EnableToggle.isOn = myStates.Enabled;
+            if (Items == null)
+            {
+                return;
+            }
 
             for (int i = 0; i < Items.Length; ++i)
             {
@@ -343,6 +348,8 @@ namespace Live2D_5.Cubism.Viewer.Gems
                         // Setting text from code does not raise onEndEdit, so the weight is
                         // applied explicitly.
                         WeightInputFieldChanged(i, myStates.Items[j].SerializableWeight.ToString());//更新
+                        // The weight takes the sign off: the reverse goes back on after it.
+                        ParameterReverseToggleChanged(i, myStates.Items[j].SerializableParameterReverse);
                         break;
                     }
                 }
@@ -363,6 +370,9 @@ namespace Live2D_5.Cubism.Viewer.Gems
             for (int i = 0; i < parameters.Length; ++i)
             {
                 var parameter = parameters[i];
+                // Off first, so that a row turned on again takes its axis, weight and sign afresh.
+                Items[i].ParameterReverse.isOn = false;
+                Items[i].LookAt.isOn = false;
 
                 if (parameter.Id == "ParamAngleX" || parameter.Id == "PARAM_ANGLE_X" ||
                     parameter.Id == "ParamEyeBallX" || parameter.Id == "PARAM_EYE_BALL_X" ||
@@ -427,11 +437,6 @@ namespace Live2D_5.Cubism.Viewer.Gems
                 item.transform.localPosition = itemPos;
 
                 var viewerLookParameter = item.GetComponent<CubismViewerLookParameter>();
-                if (viewerLookParameter != null && cdiParameterIds != null && cdiParameterNames != null)
-                {
-                    viewerLookParameter.ParameterId = cdiParameterIds[i];
-                    viewerLookParameter.ParameterName = cdiParameterNames[i];
-                }
 
                 Items[i].Parameter = parameters[i];
                 Items[i].LookAt = item.transform.Find("LookAt").GetComponent<Toggle>();
@@ -450,6 +455,11 @@ namespace Live2D_5.Cubism.Viewer.Gems
                     if (index >= 0)
                     {
                         cdiParameterName = cdiParameterNames[index];
+                        if (viewerLookParameter != null)
+                        {
+                            viewerLookParameter.ParameterId = cdiParameterIds[index];
+                            viewerLookParameter.ParameterName = cdiParameterName;
+                        }
                     }
                 }
                 Items[i].ParameterName.text = String.IsNullOrEmpty(cdiParameterName) ? parameters[i].name : cdiParameterName;

@@ -105,9 +105,15 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
             CubismViewer sender,
             object states)
         {
-            // Assumes the restored arrays have at least as many items as there are motion entries
-            // in the UI. A shorter array throws here.
+            // Motions listed now beyond the restored arrays (saved before they were listed) start
+            // at full weight with Overwrite, as OnEnable starts a motion new to the list, so the
+            // arrays stay as long as Motion3JsonPathes.
             _blendingMotionSettings = (SerializableStates)states;
+            for (int i = _blendingMotionSettings.Weights.Length; i < Motion3JsonPathes.Length; i++)
+            {
+                _blendingMotionSettings.Weights = _blendingMotionSettings.Weights.Append(1.0f).ToArray();
+                _blendingMotionSettings.BlendModes = _blendingMotionSettings.BlendModes.Append(0).ToArray();
+            }
             var motionEntries = MotionsContentTF.GetComponentsInChildren<CubismViewerBlendingMotionEntry>();
             for (int i = 0; i < motionEntries.Length; i++)
             {
@@ -420,6 +426,9 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
         
         public void OnBlendModeValueChanged(CubismViewerBlendingMotionEntry blendingMotionEntry)
         {
+            // Entry.Index indexes the settings arrays, which were sized in OnEnable.
+            _blendingMotionSettings.BlendModes[blendingMotionEntry.Index] = blendingMotionEntry.BlendMode.value;
+
             var blendingMotionsContentTF = BlendingMotionsContentTF;
 
             if (blendingMotionsContentTF == null)
@@ -432,15 +441,16 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
                     continue;
                 
                 selectedEntries[i].BlendMode.value = blendingMotionEntry.BlendMode.value;
-                // Entry.Index indexes the settings arrays, which were sized in OnEnable. Settings
-                // are written only when the motion is also queued.
-                _blendingMotionSettings.BlendModes[blendingMotionEntry.Index] = blendingMotionEntry.BlendMode.value;
                 break;
             }
         }
 
         public void OnWeightValueChanged(CubismViewerBlendingMotionEntry blendingMotionEntry)
         {
+            // float.Parse follows the current culture, so the weight text must use that
+            // culture's number format.
+            _blendingMotionSettings.Weights[blendingMotionEntry.Index] = float.Parse(blendingMotionEntry.WeightValue.text);
+
             var blendingMotionsContentTF = BlendingMotionsContentTF;
 
             if (blendingMotionsContentTF == null)
@@ -453,9 +463,6 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
                     continue;
                 
                 selectedEntries[i].Weight.text = blendingMotionEntry.WeightValue.text;
-                // float.Parse follows the current culture, so the weight text must use that
-                // culture's number format.
-                _blendingMotionSettings.Weights[blendingMotionEntry.Index] = float.Parse(blendingMotionEntry.WeightValue.text);
                 break;
             }
         }

@@ -5,7 +5,6 @@ using Live2D_5.Cubism.Framework.MouthMovement;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Android;
 using UnityEngine.Audio;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -68,8 +67,8 @@ namespace Live2D_5.Cubism.Viewer.Gems.Animating
             mouthController.BlendMode = CubismParameterBlendMode.Override;
             mouthInput = (CubismAudioMouthInput)model.gameObject.AddComponent(typeof(CubismAudioMouthInput));
             mouthInput.AudioInput = audioSource;
-            mouthInput.Gain = 7.3f;
-            mouthInput.Smoothing = 0.3f;
+            mouthInput.Gain = GetLipsyncGain();
+            mouthInput.Smoothing = GetLipsyncSmoothing();
             // Any descendant named after one of the mouthParams entries becomes a driven mouth
             // parameter.
             foreach (Transform t in model.GetComponentsInChildren<Transform>())
@@ -167,9 +166,7 @@ namespace Live2D_5.Cubism.Viewer.Gems.Animating
 
             if (microphoneName != "-")
             {
-                // The coroutine is started by name, so renaming StartPlayback stops playback from
-                // starting without a compile error.
-                StartCoroutine("StartPlayback");
+                StartCoroutine(StartPlayback());
             }
         }
 
