@@ -1041,6 +1041,8 @@ public class AdvanceAnimMixer : MonoBehaviour
             mixConfig = new MixConfig();
         }
         mixConfig.LoadJsonFile(filePath);
+        // The file's bars take the place of those shown (OnMixAnim, which Tap and Action call too, leaves them).
+        RemoveAllChildren((mixConfig.mixState == 0 ? skinSwitchBar_Temp : AnimMixBar_T).transform.parent.Find("Content").gameObject);
 
         foreach (MixCtrlBarStruct barStruct in mixConfig.MixCtrlBarStructs)
         {

@@ -169,6 +169,7 @@ public class ModelManager : MonoBehaviour
                     tmpCtrl = item;
                 }
                 SetCurCtroller(tmpCtrl);
+                SpineCreateControl.Instance.OnSelectModel(tmpCtrl.animTF.gameObject);
             }
 
 

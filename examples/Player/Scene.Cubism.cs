@@ -163,12 +163,12 @@ namespace Player
             return dropdown;
         }
 
-        // A play/stop button: its image shows the play sprite until it plays.
+        // A play/stop button: its image shows the play sprite (src/Resources/CubismViewer) until it plays.
         static void PlayButton(Button button, out Image image, out Sprite play, out Sprite stop)
         {
             image = button.GetComponent<Image>();
-            image.sprite = play = Icon("play");
-            stop = Icon("stop");
+            image.sprite = play = Resources.Load<Sprite>("CubismViewer/play");
+            stop = Resources.Load<Sprite>("CubismViewer/stop");
         }
     }
 }

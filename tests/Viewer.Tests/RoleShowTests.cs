@@ -140,6 +140,9 @@ namespace Viewer.Tests
             play.Run("click ActionMaker/AddSkin", "click ActionMaker/AddAnim", $"call VoiceList ListUIUtil.OnValueChanged \"{voices}\"");
             Assert.Equal(new[] { "default_SKIN", "alt_SKIN", "idle_ANIM", "walk_ANIM" }, Content("ActionMaker/Items").Cast<Transform>().Select(t => t.name));
             Assert.Equal("hello", Content("VoiceList").GetChild(0).name);
+            play.Run("click ActionMaker/AddIcon");
+            Assert.Equal(12, Content("ActionMaker/IconList").childCount);
+            Assert.DoesNotContain(Content("ActionMaker/IconList").Cast<Transform>(), t => t.GetComponent<FloatUtil>().information == "play");
 
             Command(play, "ActionBtn", "Action", "Hello");
             play.Run("drag Items/Content/walk_ANIM Commands/Content/Action(Clone)", "drag VoiceList/Content/hello Commands/Content/Action(Clone)");
@@ -286,6 +289,12 @@ namespace Viewer.Tests
             Assert.Equal("Outfit", Text("MixBars/Content/SkinBar(Clone)/Title"));
             var bar = JObject.Parse(File.ReadAllText(file))["MixCtrlBarStructs"].Single();
             Assert.Equal(new[] { "default" }, bar["pickedList"].Values<string>());
+
+            // An animation bar saved, the mixer opened again and the file loaded: the bar shows once.
+            play.Run("click AdvanceAnimMixer/MixAnim", "wait 0.1", "toggle Mixer/Items/Content/AnimItem(Clone) on", "type Mixer/GroupName Dance",
+                "call AdvanceAnimMixer AdvanceAnimMixer.OnClickCreate", "call AdvanceAnimMixer AdvanceAnimMixer.OnCreateJsonFile", "click AdvanceAnimMixer/MixAnim",
+                $"call AdvanceAnimMixer AdvanceAnimMixer.OnSelectJsonFilePath NFD_OKAY \"{file}\" null", "wait 0.1");
+            Assert.Equal(new[] { "AnimBar(Clone)" }, Content("RoleShow/MixBars").Cast<Transform>().Select(t => t.name));
         }
 
         [Fact]

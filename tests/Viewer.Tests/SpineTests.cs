@@ -231,6 +231,7 @@ namespace Viewer.Tests
             play.Run("call ModelManager ModelManager.DelCurModel", "wait 0.1");
             Assert.Equal(new[] { "1/knight" }, ModelManager.Instance.CtrlDict.Keys);
             Assert.Same(knight, ModelManager.Instance.curControl);
+            Assert.Same(knight, Spine.curControl);
             Assert.False(heroObject);
             Assert.DoesNotContain(hero, Spine.ControllerDict);
         }
