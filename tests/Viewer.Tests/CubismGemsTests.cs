@@ -30,7 +30,8 @@ namespace Viewer.Tests
         public void LookFollowsTheCursorOrAnAltDragByEachRowsAxisWeightAndSign()
         {
             var play = new Play(cubism: true);
-            play.Run($"drop {Data()}/sample.model3.json", "choose Palette 1", "toggle FollowCursor on", "mouse 540 720", "wait 1");
+            var dir = Data();
+            play.Run($"drop {dir}/sample.model3.json", "choose Palette 1", "toggle FollowCursor on", "mouse 540 720", "wait 1");
             Near(30, "ParamAngleX"); Near(30, "ParamAngleY"); Near(1, "ParamEyeBallX"); Near(30, "ParamBodyAngleX");
             play.Run("toggle FollowCursor off", "wait 1");
             Near(0, "ParamAngleX");
@@ -43,6 +44,11 @@ namespace Viewer.Tests
             Near(30, "ParamAngleX"); Near(30, "ParamAngleY"); Near(1, "ParamEyeBallX");
             play.Run("toggle Look/Enable off", "wait 1");
             Near(0, "ParamAngleY"); Near(0, "ParamBodyAngleX");
+            // A model opened while Enable is off does not follow either, until Enable is on.
+            play.Run($"drop {dir}/sample.model3.json", "wait 1");
+            Near(0, "ParamAngleY");
+            play.Run("toggle Look/Enable on", "wait 1");
+            Near(30, "ParamAngleY");
         }
 
         [Fact]

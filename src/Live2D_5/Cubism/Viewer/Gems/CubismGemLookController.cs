@@ -290,6 +290,7 @@ namespace Live2D_5.Cubism.Viewer.Gems
         private void OnNewModel(CubismViewer sender, CubismModel model)
         {
             Controller = Viewer.Model.gameObject.AddComponent<CubismLookController>();
+            Controller.enabled = EnableToggle.isOn;
             if (this.gameObject.activeInHierarchy)
             {
                 PopluateData();
