@@ -80,7 +80,8 @@ namespace Player
                 effects.ControlUI = ui.gameObject;
 
                 // Voice: lip sync from a microphone or clip, or motion sync for a model that has it; the
-                // microphone list serves both.
+                // microphone list serves both. The lip sync's sound plays on the viewer, which stays
+                // active while another panel is shown.
                 var sync = Node<_MotionSyncController>("Sync", ui);
                 var microphone = Choices("Microphone", sync.transform);
                 sync.micInput = sync.gameObject.AddComponent<MotionSyncMicInput>();
@@ -88,7 +89,7 @@ namespace Player
                 var lip = Node<LipSyncController>("LipSync", sync.transform);
                 sync.lipGo = lip.gameObject;
                 lip.Viewer = viewer;
-                lip.audioSource = lip.gameObject.AddComponent<AudioSource>();
+                lip.audioSource = viewer.gameObject.AddComponent<AudioSource>();
                 lip.masterMixer = new AudioMixer { name = "Master" };
                 lip.lipSyncDropdown = microphone;
                 microphone.onValueChanged.AddListener(value => lip.MicrophoneSelectedInDropdown(microphone));

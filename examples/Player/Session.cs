@@ -96,6 +96,7 @@ namespace Player
                             else HostInput.Press(key);
                         });
                         break;
+                    case "microphone": Microphone.Plug(words[1]); break;
                     case "drop":
                         Act(() =>
                         {

@@ -108,6 +108,19 @@ namespace Viewer.Tests
         }
 
         [Fact]
+        public void LipSyncFollowsAMicrophoneWhileAnotherPanelIsShown()
+        {
+            var play = new Play(cubism: true);
+            var dir = Data(1);
+            play.Run($"microphone {dir}/tone.wav", "choose Palette 3", "toggle MouthSync on", "slide LipSync/Gain 0.05",
+                $"drop {dir}/sample.model3.json", "choose Microphone 1", "wait 0.5", "choose Palette 0", "wait 0.2");
+            Near(0.28f, "ParamMouthOpenY");
+            // The recording is silent after the file's end.
+            play.Run("wait 1");
+            Near(0, "ParamMouthOpenY");
+        }
+
+        [Fact]
         public void MotionSyncShowsForAModelWithItPlaysALoadedClipIntoTheMouthAndItsSlidersEditTheSetting()
         {
             var play = new Play(cubism: true);

@@ -45,7 +45,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object at once and resets time, input and the quit request.</summary>
+        /// <summary>Destroys every object at once and resets time, input, the plugged-in microphones
+        /// and the quit request.</summary>
         public static void Reset()
         {
             foreach (var go in gameObjects.ToArray())
@@ -56,6 +57,7 @@ namespace UnityEngine
             Coroutines.Clear();
             Time.Reset();
             Input.Reset();
+            Microphone.Reset();
             Screen.SetResolution(1920, 1080, false);
             QuitRequested = false;
             context = new UnitySynchronizationContext();
