@@ -64,6 +64,19 @@ namespace Viewer.Tests
             Near(30, "ParamAngleX"); Near(30, "ParamAngleY");
         }
 
+        // The viewer leaves a parameter that is looked at and blinks to the SDK: its value before the
+        // look, plus the look's offset, times the blink, steady from frame to frame.
+        [Fact]
+        public void ALookedAtBlinkingParameterHoldsItsValuePlusTheLookOffset()
+        {
+            var play = new Play(cubism: true);
+            play.Run($"drop {Data()}/sample.model3.json", "slide ParameterEntry(Clone)/Slider[2] 0.5", "choose Palette 1", "toggle FollowCursor on",
+                "toggle Item(Clone)/LookAt[2] on", "mouse 540 720", "wait 1");
+            Near(1.5f, "ParamEyeLOpen");
+            play.Run("wait 0.5");
+            Near(1.5f, "ParamEyeLOpen");
+        }
+
         [Fact]
         public void AutoEffectsBreatheAndBlinkUntilTurnedOffAndARightClickOnTheModelTogglesTheControls()
         {

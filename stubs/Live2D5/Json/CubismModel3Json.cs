@@ -131,6 +131,7 @@ namespace Live2D_5.Cubism.Framework.Json
             var root = new GameObject(name.EndsWith(".model3.json") ? name.Substring(0, name.Length - ".model3.json".Length) : name);
             var model = root.AddComponent<CubismModel>();
             model.jsonPath = assetPath;
+            root.AddComponent<CubismParameterStore>();
             root.AddComponent<CubismRenderController>();
             model.Parameters = MakeChildren<CubismParameter>(root, "Parameters", parameterIds);
             foreach (var parameter in model.Parameters)
