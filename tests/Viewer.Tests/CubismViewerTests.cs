@@ -113,7 +113,7 @@ namespace Viewer.Tests
             var play = Open(out var data);
             var states = Path.Combine(data, "states.json");
             var load = $"call GameObject CubismViewer.LoadStates NFD_OKAY {states} null";
-            // Saved with Look and Blending never shown: their states hold no rows.
+            // Saved with Look and Blending never shown: Look builds its rows to save them, Blending saves no rows.
             play.Run($"drop {data}/motions/idle.motion3.json", "choose Palette 2", "toggle Breath off", "choose Palette 0",
                 "slide " + Row + "Slider[5] 0.6", $"call GameObject CubismViewer.SaveStates NFD_OKAY {states} null", "slide " + Row + "Slider[5] 0.1");
             Assert.Equal(0.1f, Value("ParamEyeBallY"));
@@ -128,7 +128,7 @@ namespace Viewer.Tests
             Assert.Equal(0.6f, Session.Find(Row + "Slider[5]").GetComponent<Slider>().value);
             play.Run("slide " + Row + "Slider[5] 0.3");
             Assert.Equal(0.3f, Value("ParamEyeBallY"));
-            // Loaded with the look panel shown now: its saved state holds no rows, and the rest loads.
+            // Loaded with the look panel shown now: the rest loads.
             play.Run("choose Palette 2", "toggle Breath on", "choose Palette 1", load);
             Assert.False(On("Effects/Breath"));
 
@@ -136,6 +136,28 @@ namespace Viewer.Tests
             play = new Play(cubism: true);
             play.Run("choose Palette 2", $"drop {data}/sample.model3.json", load);
             Assert.False(On("Effects/Breath"));
+        }
+
+        [Fact]
+        public void StatesAreSavedAndLoadedWhicheverPanelIsShownAndHoweverItsRowsAreBuilt()
+        {
+            var play = Open(out var data);
+            var states = Path.Combine(data, "states.json");
+            var load = $"call GameObject CubismViewer.LoadStates NFD_OKAY {states} null";
+            // Saved with the look panel shown.
+            play.Run($"drop {data}/motions/idle.motion3.json", "slide " + Row + "Slider[8] 0.35", "choose Palette 4", "slide MotionEntry(Clone)/Weight[1] 0.45",
+                "choose MotionEntry(Clone)/BlendMode[1] 1", "choose Palette 1", "toggle Item(Clone)/LookAt[3] on", $"call GameObject CubismViewer.SaveStates NFD_OKAY {states} null");
+            // The model dropped again and loaded while neither the parameter nor the look panel is shown.
+            play.Run("choose Palette 2", $"drop {data}/sample.model3.json", load, "choose Palette 1");
+            Assert.Equal(0.35f, Value("ParamMouthOpenY"));
+            Assert.True(On("Item(Clone)/LookAt[3]"));
+            Assert.Equal(9, Session.Find("Look/Scroll View/Viewport/Content").transform.childCount);
+
+            // A new start, loaded with the blending panel shown.
+            play = new Play(cubism: true);
+            play.Run("choose Palette 4", $"drop {data}/sample.model3.json", load);
+            Assert.Equal(0.45f, Session.Find("MotionEntry(Clone)/Weight[1]").GetComponent<Slider>().value);
+            Assert.Equal(1, Session.Find("MotionEntry(Clone)/BlendMode[1]").GetComponent<Dropdown>().value);
         }
 
         [Fact]

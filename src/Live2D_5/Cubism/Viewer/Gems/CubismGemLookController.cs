@@ -157,7 +157,7 @@ namespace Live2D_5.Cubism.Viewer.Gems
 
         /// <summary>
         /// True once rows exist for the current model; OnNewModel clears it when the panel is
-        /// inactive so that OnEnable builds them later.
+        /// inactive so that OnEnable, or a store or load of states, builds them later.
         /// </summary>
         private bool isPopluate = false;
         #endregion
@@ -315,20 +315,34 @@ namespace Live2D_5.Cubism.Viewer.Gems
         }
 
 
+        /// <summary>
+        /// Rows not built for the open model are built first, as when the panel is shown.
+        /// </summary>
         private void OnStoreStates(CubismViewer sender, out object target, Boolean isPackaging)
         {
+            if (Controller != null && !isPopluate)
+            {
+                PopluateData();
+                isPopluate = true;
+            }
             target = _serializableStates;
         }
 
         /// <summary>
         /// Saved rows are matched to current rows by parameter name. Saved rows with no match are
         /// ignored, and unmatched current rows keep their values. Setting the UI values fires the
-        /// handlers that apply them. Without rows (the panel never shown) only Enabled is loaded.
+        /// handlers that apply them. Rows not built for the open model are built first, as when the
+        /// panel is shown; without a model only Enabled is loaded.
         /// </summary>
         private void OnLoadStates(CubismViewer sender, object states)
         {
             var myStates = (SerializableStates)states;
             EnableToggle.isOn = myStates.Enabled;
+            if (Controller != null && !isPopluate)
+            {
+                PopluateData();
+                isPopluate = true;
+            }
             if (Items == null)
             {
                 return;
@@ -401,13 +415,16 @@ namespace Live2D_5.Cubism.Viewer.Gems
 
         private void ClearAllItems()
         {
-            // GetComponentsInChildren skips inactive objects by default, so an inactive row
-            // template under the root is kept.
-            var viewerLookParameters = ItemRootObject.gameObject.GetComponentsInChildren<CubismViewerLookParameter>();
+            // The rows of a hidden panel (states stored or loaded meanwhile) are found too; an
+            // inactive row template under the root is kept.
+            var viewerLookParameters = ItemRootObject.gameObject.GetComponentsInChildren<CubismViewerLookParameter>(true);
 
             foreach (var parameter in viewerLookParameters)
             {
-                UnityEngine.Object.DestroyImmediate(parameter.gameObject);
+                if (parameter.gameObject.activeSelf)
+                {
+                    UnityEngine.Object.DestroyImmediate(parameter.gameObject);
+                }
             }
         }
 

@@ -105,20 +105,21 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
             CubismViewer sender,
             object states)
         {
-            // Motions listed now beyond the restored arrays (saved before they were listed) start
-            // at full weight with Overwrite, as OnEnable starts a motion new to the list, so the
-            // arrays stay as long as Motion3JsonPathes.
+            // The saved arrays go with the motion list that the animator's handler has just
+            // loaded. Motions listed beyond the restored arrays (saved before they were listed)
+            // start at full weight with Overwrite, as OnEnable starts a motion new to the list, so
+            // the arrays stay as long as Motion3JsonPathes.
             _blendingMotionSettings = (SerializableStates)states;
+            Motion3JsonPathes = GameObject.Find("GameObject").GetComponent<CubismViewerAnimator>().Motion3JsonPathes.ToArray();
             for (int i = _blendingMotionSettings.Weights.Length; i < Motion3JsonPathes.Length; i++)
             {
                 _blendingMotionSettings.Weights = _blendingMotionSettings.Weights.Append(1.0f).ToArray();
                 _blendingMotionSettings.BlendModes = _blendingMotionSettings.BlendModes.Append(0).ToArray();
             }
-            var motionEntries = MotionsContentTF.GetComponentsInChildren<CubismViewerBlendingMotionEntry>();
-            for (int i = 0; i < motionEntries.Length; i++)
+            // Shown entries are rebuilt for the loaded list, as when the panel is shown.
+            if (gameObject.activeInHierarchy)
             {
-                motionEntries[i].gameObject.GetComponentInChildren<Dropdown>().value = _blendingMotionSettings.BlendModes[i];
-                motionEntries[i].gameObject.GetComponentInChildren<Slider>().value = _blendingMotionSettings.Weights[i];
+                OnEnable();
             }
 
             var uiList = new List<string>();

@@ -31,7 +31,8 @@ namespace Live2D_5.Cubism.Viewer.Parameters
             _viewer = GameObject.Find("GameObject").GetComponent<CubismViewer>();
 
             // isPopluate keeps the list from being rebuilt on every enable; OnNewModel clears it
-            // while the panel is hidden, so the next enable rebuilds the list.
+            // while the panel is hidden, so the next enable, or store or load of states, rebuilds
+            // the list.
             if (_viewer != null && _viewer.Model != null && !isPopluate)
             {
                 if (ViewerAnimator == null)
@@ -86,11 +87,13 @@ namespace Live2D_5.Cubism.Viewer.Parameters
         }
 
         /// <summary>
-        /// Saves one id/value pair for each entry under content; with no content or no entries, the
-        /// saved target is null.
+        /// Saves one id/value pair for each entry under content, shown or not; with no content or no
+        /// entries, the saved target is null. A list not built for the open model is built first, as
+        /// when the panel is shown.
         /// </summary>
         void OnStoreStates(CubismViewer sender, out object target, bool isPackaging)
         {
+            OnEnable();
             var transform = content;
             if (transform == null)
             {
@@ -98,7 +101,7 @@ namespace Live2D_5.Cubism.Viewer.Parameters
                 return;
             }
 
-            var arrays = transform.GetComponentsInChildren<CubismViewerParameterEntry>();
+            var arrays = transform.GetComponentsInChildren<CubismViewerParameterEntry>(true);
             if (arrays.Length < 1)
             {
                 target = null;
@@ -128,11 +131,13 @@ namespace Live2D_5.Cubism.Viewer.Parameters
 
         /// <summary>
         /// Restores values by matching ids; saved ids that the current model lacks are ignored.
-        /// Before the list has been built (the panel not yet shown), nothing is restored.
+        /// A list not built for the open model is built first, as when the panel is shown; without
+        /// a model, nothing is restored.
         /// </summary>
         void OnLoadStates(CubismViewer sender, object states)
         {
             var serializableStates = (SerializableStates)states;
+            OnEnable();
             if (_parameterEntries == null)
             {
                 return;
