@@ -43,7 +43,7 @@ public class FileOrganizer : MonoBehaviour
     void Start()
     {
         // Each finished edit appends a new pattern even if it repeats an earlier one, so
-        // duplicates are scanned twice and their files listed twice.
+        // duplicates are scanned twice; the scan lists each file once.
         allowedStrInput?.onEndEdit.AddListener(OnEndEdit);
         splitStrInput?.onEndEdit.AddListener(OnEndEdit1);
         outputPathInput?.onEndEdit.AddListener(OnEndEdit2);
@@ -759,7 +759,8 @@ public class FileOrganizer : MonoBehaviour
             }
         }
 
-        modelList = foundFiles.ToList();
+        // A file that more than one pattern matches (such as "*.*" and "*.png") is listed once.
+        modelList = foundFiles.Distinct().ToList();
 
         scanDir = rootDir;
         process = 1;

@@ -254,7 +254,8 @@ namespace Viewer.Tests
         }
 
         // Job 8: the organizer previews the grouping, then Done moves the files into
-        // <out>/<first part>/<first part>_<second part>/.
+        // <out>/<first part>/<first part>_<second part>/; a file that two patterns match is
+        // listed and moved once.
         [Fact]
         public void OrganizerPreviewsAndMovesFiles()
         {
@@ -264,7 +265,7 @@ namespace Viewer.Tests
             foreach (var name in new[] { "115166_02_a.png", "115166_03_a.png", "200001_01_a.png", "sub/115166_03_c.png" })
                 File.WriteAllText(Path.Combine(folder, name), name);
             var output = Path.GetFullPath(Path.Combine(folder, "..", "out"));
-            play.Run("type Organizer/SplitInput _", $"type Organizer/OutputInput \"{output}\"",
+            play.Run("type Organizer/AllowedInput *.png", "type Organizer/SplitInput _", $"type Organizer/OutputInput \"{output}\"",
                 $"call Organizer FileOrganizer.OnSelectRootFolder NFD_OKAY \"{folder}\" null");
             Assert.True(play.Until(() => Session.Find("Organizer/ResultTree").transform.childCount > 1));
             Assert.Equal(new[] { "115166", "115166_02", "115166_02_a.png", "115166_03", "115166_03_a.png", "115166_03_c.png", "200001", "200001_01", "200001_01_a.png" },
