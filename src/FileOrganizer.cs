@@ -285,17 +285,17 @@ public class FileOrganizer : MonoBehaviour
             // 需要拜访在同一目录下
             case 1:
                 // The path relative to scanDir starts with a separator, so element [0] is empty
-                // and [1] is the first folder name. A file directly under scanDir makes this index
-                // throw.
-                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\')[1], splitStr, startIndex));
+                // and [1] is the first folder name. A file directly under scanDir has none and
+                // goes into the output folder itself.
+                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\').ElementAtOrDefault(1) ?? "", splitStr, startIndex));
                 break;
             // 把*_*_*下的 *.ext 按第二种层级重新分配
             // 一般用于二分类 针对整合包的模组 日常还有四层
             // 需要拜访在同一目录下
             case 2:
-                // Element [2] is the second folder level, so every file must sit at least two
-                // folders deep.
-                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\')[2], splitStr, startIndex));
+                // Element [2] is the second folder level; a file less than two folders deep has
+                // none and goes into the output folder itself.
+                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\').ElementAtOrDefault(2) ?? "", splitStr, startIndex));
                 break;
             default:
                 throw new ArgumentException("Invalid dirLevel value.");
@@ -327,8 +327,9 @@ public class FileOrganizer : MonoBehaviour
                             replaced = replaced.Substring(1);
                         }
                         var dirName0 = replaced.Split('\\')[0];
-                        // Drops the first folder, so "A\B\f.moc" goes to outPath\<group>\B\f.moc.
-                        replaced = replaced.Substring(dirName0.Length + 1);
+                        // Drops the first folder, so "A\B\f.moc" goes to outPath\<group>\B\f.moc; a
+                        // file directly under scanDir has no folder to drop.
+                        replaced = dirName0 == replaced ? replaced : replaced.Substring(dirName0.Length + 1);
                         newFilePath = Path.Combine(dirPath, replaced);
                     }
                     else
@@ -435,13 +436,13 @@ public class FileOrganizer : MonoBehaviour
             // 一般用于模组分类 主要是针对任务模组 如果是日常那么需要两层
             // 需要拜访在同一目录下
             case 1:
-                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\')[1], splitStr));
+                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\').ElementAtOrDefault(1) ?? "", splitStr));
                 break;
             // 把*_*_*下的 *.ext 按第二种层级重新分配
             // 一般用于二分类 针对整合包的模组 日常还有四层
             // 需要拜访在同一目录下
             case 2:
-                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\')[2], splitStr));
+                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\').ElementAtOrDefault(2) ?? "", splitStr));
                 break;
             default:
                 throw new ArgumentException("Invalid dirLevel value.");
@@ -472,7 +473,7 @@ public class FileOrganizer : MonoBehaviour
                             replaced = replaced.Substring(1);
                         }
                         var dirName0 = replaced.Split('\\')[0];
-                        replaced = replaced.Substring(dirName0.Length + 1);
+                        replaced = dirName0 == replaced ? replaced : replaced.Substring(dirName0.Length + 1);
                         newFilePath = Path.Combine(dirPath, replaced);
                     }
                     else
