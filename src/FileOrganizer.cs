@@ -367,7 +367,8 @@ public class FileOrganizer : MonoBehaviour
             else
             {
                 // Level 0 forms a second folder from the next segment. For example "115166_02_a"
-                // goes into "115166\115166_02".
+                // goes into "115166\115166_02_a" split at "_", into "115166\115166_02" split at "_"
+                // twice.
                 var groupFile0 = group.GroupBy(file => GetPrefix(Path.GetFileNameWithoutExtension(file), splitStr, startIndex + 1));
                 foreach (var fileGroup in groupFile0)
                 {
@@ -552,9 +553,9 @@ public class FileOrganizer : MonoBehaviour
     }
 
     /// <summary>
-    /// Splits step by step, with the nth separator applied once to the rest. Returns segment i, or
-    /// "" when there are fewer segments. For example "a_b_c" with ["_"] and i=1 gives "" because
-    /// the single separator yields only two parts, "a" and "b_c".
+    /// Splits step by step, with the nth separator applied once to the rest; the text after the
+    /// last separator is the last segment. Returns segment i, or "" when there are fewer segments.
+    /// For example "a_b_c" with ["_"] gives "a" and "b_c": i=1 gives "b_c", i=2 gives "".
     /// </summary>
     private string GetPrefix(string fileName, string[] splitStr, int i)
     {
@@ -592,7 +593,7 @@ public class FileOrganizer : MonoBehaviour
                 }
             }
         }
-        return "";
+        return i == results.Count ? input : "";
     }
 
     private string GetPrefix(string input, string[] splitStr)

@@ -276,6 +276,23 @@ namespace Viewer.Tests
             Assert.False(File.Exists(Path.Combine(folder, "115166_02_a.png")));
         }
 
+        // With the one default separator, the text after it names the second folder.
+        [Fact]
+        public void OrganizerDefaultSeparatorKeepsLastPart()
+        {
+            var play = new Play();
+            var folder = Path.Combine(Path.GetDirectoryName(Play.Data("spine/3.8")), "in");
+            Directory.CreateDirectory(folder);
+            foreach (var name in new[] { "115166_02.png", "115166_03.png" })
+                File.WriteAllText(Path.Combine(folder, name), name);
+            var output = Path.GetFullPath(Path.Combine(folder, "..", "out"));
+            play.Run($"type Organizer/OutputInput \"{output}\"", $"call Organizer FileOrganizer.OnSelectRootFolder NFD_OKAY \"{folder}\" null");
+            Assert.True(play.Until(() => Session.Find("Organizer/ResultTree").transform.childCount > 1));
+            play.Run("click Organizer/Done");
+            Assert.True(File.Exists(Path.Combine(output, "115166", "115166_02", "115166_02.png")));
+            Assert.True(File.Exists(Path.Combine(output, "115166", "115166_03", "115166_03.png")));
+        }
+
         // A folder that is not there gives a message instead of a scan that never ends.
         [Fact]
         public void OrganizerReportsMissingFolder()
