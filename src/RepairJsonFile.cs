@@ -185,8 +185,8 @@ public class RepairJsonFile
 
                                             if (boneValue.ContainsKey("translate") || boneValue.ContainsKey("scale")) 
                                             {
-                                                // Translate and scale keys are treated alike: a
-                                                // missing x or y is filled with 1.
+                                                // A missing x or y is filled with the value that
+                                                // leaves the bone as it is: 0 to translate, 1 to scale.
                                                 foreach (var key in new string[] { "translate", "scale" })
                                                 {
                                                     if (boneValue.ContainsKey(key))
@@ -201,11 +201,11 @@ public class RepairJsonFile
                                                                 {
                                                                     if (!translate.ContainsKey("x"))
                                                                     {
-                                                                        translate["x"] = 1f;
+                                                                        translate["x"] = key == "scale" ? 1f : 0f;
                                                                     }
                                                                     if (!translate.ContainsKey("y"))
                                                                     {
-                                                                        translate["y"] = 1f;
+                                                                        translate["y"] = key == "scale" ? 1f : 0f;
                                                                     }
                                                                 }
                                                             }
