@@ -60,6 +60,7 @@ public class ZipReader : IDisposable
 
     public List<string> GetFileNames()
     {
+        fileList.Clear();
         foreach (ZipArchiveEntry entry in _zipArchive.Entries)
         {
             fileList.Add(entry.FullName);
