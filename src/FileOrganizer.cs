@@ -615,8 +615,8 @@ public class FileOrganizer : MonoBehaviour
     }
 
     /// <summary>
-    /// Fixed "_" grouping into scanDir itself. A name without "_" makes [1] throw and stops the
-    /// loop part way through.
+    /// Fixed "_" grouping into scanDir itself. A name without "_" has no second part and goes into
+    /// a folder named after the name plus "_".
     /// </summary>
     public void OrganizeFiles0()
     {
@@ -631,7 +631,7 @@ public class FileOrganizer : MonoBehaviour
             string dirPath = Path.Combine(scanDir, prefix0);
             Directory.CreateDirectory(dirPath);
 
-            var groupFile0 = group.GroupBy(file => Path.GetFileNameWithoutExtension(file).Split('_')[1]);
+            var groupFile0 = group.GroupBy(file => Path.GetFileNameWithoutExtension(file).Split('_').ElementAtOrDefault(1) ?? "");
             foreach (var fileGroup in groupFile0)
             {
                 string prefix1 = fileGroup.Key;
