@@ -43,7 +43,7 @@ public class FileOrganizer : MonoBehaviour
     void Start()
     {
         // Each finished edit appends a new pattern even if it repeats an earlier one, so
-        // duplicates are scanned twice and their files listed twice.
+        // duplicates are scanned twice; the scan lists each file once.
         allowedStrInput?.onEndEdit.AddListener(OnEndEdit);
         splitStrInput?.onEndEdit.AddListener(OnEndEdit1);
         outputPathInput?.onEndEdit.AddListener(OnEndEdit2);
@@ -285,17 +285,17 @@ public class FileOrganizer : MonoBehaviour
             // 需要拜访在同一目录下
             case 1:
                 // The path relative to scanDir starts with a separator, so element [0] is empty
-                // and [1] is the first folder name. A file directly under scanDir makes this index
-                // throw.
-                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\')[1], splitStr, startIndex));
+                // and [1] is the first folder name. A file directly under scanDir has none and
+                // goes into the output folder itself.
+                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\').ElementAtOrDefault(1) ?? "", splitStr, startIndex));
                 break;
             // 把*_*_*下的 *.ext 按第二种层级重新分配
             // 一般用于二分类 针对整合包的模组 日常还有四层
             // 需要拜访在同一目录下
             case 2:
-                // Element [2] is the second folder level, so every file must sit at least two
-                // folders deep.
-                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\')[2], splitStr, startIndex));
+                // Element [2] is the second folder level; a file less than two folders deep has
+                // none and goes into the output folder itself.
+                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\').ElementAtOrDefault(2) ?? "", splitStr, startIndex));
                 break;
             default:
                 throw new ArgumentException("Invalid dirLevel value.");
@@ -327,8 +327,9 @@ public class FileOrganizer : MonoBehaviour
                             replaced = replaced.Substring(1);
                         }
                         var dirName0 = replaced.Split('\\')[0];
-                        // Drops the first folder, so "A\B\f.moc" goes to outPath\<group>\B\f.moc.
-                        replaced = replaced.Substring(dirName0.Length + 1);
+                        // Drops the first folder, so "A\B\f.moc" goes to outPath\<group>\B\f.moc; a
+                        // file directly under scanDir has no folder to drop.
+                        replaced = dirName0 == replaced ? replaced : replaced.Substring(dirName0.Length + 1);
                         newFilePath = Path.Combine(dirPath, replaced);
                     }
                     else
@@ -366,7 +367,8 @@ public class FileOrganizer : MonoBehaviour
             else
             {
                 // Level 0 forms a second folder from the next segment. For example "115166_02_a"
-                // goes into "115166\115166_02".
+                // goes into "115166\115166_02_a" split at "_", into "115166\115166_02" split at "_"
+                // twice.
                 var groupFile0 = group.GroupBy(file => GetPrefix(Path.GetFileNameWithoutExtension(file), splitStr, startIndex + 1));
                 foreach (var fileGroup in groupFile0)
                 {
@@ -435,13 +437,13 @@ public class FileOrganizer : MonoBehaviour
             // 一般用于模组分类 主要是针对任务模组 如果是日常那么需要两层
             // 需要拜访在同一目录下
             case 1:
-                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\')[1], splitStr));
+                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\').ElementAtOrDefault(1) ?? "", splitStr));
                 break;
             // 把*_*_*下的 *.ext 按第二种层级重新分配
             // 一般用于二分类 针对整合包的模组 日常还有四层
             // 需要拜访在同一目录下
             case 2:
-                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\')[2], splitStr));
+                groupedFiles = files.GroupBy(file => GetPrefix(Path.GetDirectoryName(file).Replace(scanDir, "").Split('\\').ElementAtOrDefault(2) ?? "", splitStr));
                 break;
             default:
                 throw new ArgumentException("Invalid dirLevel value.");
@@ -472,7 +474,7 @@ public class FileOrganizer : MonoBehaviour
                             replaced = replaced.Substring(1);
                         }
                         var dirName0 = replaced.Split('\\')[0];
-                        replaced = replaced.Substring(dirName0.Length + 1);
+                        replaced = dirName0 == replaced ? replaced : replaced.Substring(dirName0.Length + 1);
                         newFilePath = Path.Combine(dirPath, replaced);
                     }
                     else
@@ -551,9 +553,9 @@ public class FileOrganizer : MonoBehaviour
     }
 
     /// <summary>
-    /// Splits step by step, with the nth separator applied once to the rest. Returns segment i, or
-    /// "" when there are fewer segments. For example "a_b_c" with ["_"] and i=1 gives "" because
-    /// the single separator yields only two parts, "a" and "b_c".
+    /// Splits step by step, with the nth separator applied once to the rest; the text after the
+    /// last separator is the last segment. Returns segment i, or "" when there are fewer segments.
+    /// For example "a_b_c" with ["_"] gives "a" and "b_c": i=1 gives "b_c", i=2 gives "".
     /// </summary>
     private string GetPrefix(string fileName, string[] splitStr, int i)
     {
@@ -591,7 +593,7 @@ public class FileOrganizer : MonoBehaviour
                 }
             }
         }
-        return "";
+        return i == results.Count ? input : "";
     }
 
     private string GetPrefix(string input, string[] splitStr)
@@ -613,8 +615,8 @@ public class FileOrganizer : MonoBehaviour
     }
 
     /// <summary>
-    /// Fixed "_" grouping into scanDir itself. A name without "_" makes [1] throw and stops the
-    /// loop part way through.
+    /// Fixed "_" grouping into scanDir itself. A name without "_" has no second part and goes into
+    /// a folder named after the name plus "_".
     /// </summary>
     public void OrganizeFiles0()
     {
@@ -629,7 +631,7 @@ public class FileOrganizer : MonoBehaviour
             string dirPath = Path.Combine(scanDir, prefix0);
             Directory.CreateDirectory(dirPath);
 
-            var groupFile0 = group.GroupBy(file => Path.GetFileNameWithoutExtension(file).Split('_')[1]);
+            var groupFile0 = group.GroupBy(file => Path.GetFileNameWithoutExtension(file).Split('_').ElementAtOrDefault(1) ?? "");
             foreach (var fileGroup in groupFile0)
             {
                 string prefix1 = fileGroup.Key;
@@ -759,7 +761,8 @@ public class FileOrganizer : MonoBehaviour
             }
         }
 
-        modelList = foundFiles.ToList();
+        // A file that more than one pattern matches (such as "*.*" and "*.png") is listed once.
+        modelList = foundFiles.Distinct().ToList();
 
         scanDir = rootDir;
         process = 1;
