@@ -259,7 +259,8 @@ public class AudioManager : MonoBehaviour
         VoicePlayer.Stop();
         VoicePlayer.PlayOneShot(Resources.Load<AudioClip>("AudioClip/" + ClipName));
         // VoiceEndAction fires once the voice source stops, after PlayOneShot has started
-        // playback.
+        // playback; the wait for a voice this one cut off is dropped, so it fires once.
+        StopAllCoroutines();
         StartCoroutine(WaitVoiceEnd());
     }
     private IEnumerator WaitVoiceEnd()

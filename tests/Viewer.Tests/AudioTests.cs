@@ -112,6 +112,19 @@ namespace Viewer.Tests
         }
 
         [Fact]
+        public void ResourceVoicePlayedAgainEndsOnce()
+        {
+            var play = new Play();
+            int ended = 0;
+            Audio.VoiceEndAction.AddListener(() => ended++);
+            // Field2 lasts 2 s; the second call cuts the first one off.
+            play.Run("call AudioManager AudioManager.PlayVoice bgm/Field2", "wait 0.5",
+                "call AudioManager AudioManager.PlayVoice bgm/Field2", "wait 2.5");
+            Assert.False(Audio.VoicePlayer.isPlaying);
+            Assert.Equal(1, ended);
+        }
+
+        [Fact]
         public void WaveformDrawsThePlayingVoice()
         {
             var play = new Play();
