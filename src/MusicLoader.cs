@@ -15,6 +15,7 @@ public class MusicLoader : MonoSingleton<MusicLoader>
     public Action OnMusicFileLoaded;
     public AudioClip loadedAudioClip;
     public int loadedAudioPrior;
+    private Coroutine musicLoad;
     /// <summary>
     /// A null path fires the callback at once, with loadedAudioClip null.
     /// </summary>
@@ -28,8 +29,8 @@ public class MusicLoader : MonoSingleton<MusicLoader>
             return;
         }
         // Stops any earlier load so that only the latest request can set loadedAudioClip.
-        StopAllCoroutines();
-        StartCoroutine(LoadAudios1(filePath, name));
+        if (musicLoad != null) StopCoroutine(musicLoad);
+        musicLoad = StartCoroutine(LoadAudios1(filePath, name));
     }
     public IEnumerator LoadAudios1(string file, string name = "")
     {
@@ -92,7 +93,7 @@ public class MusicLoader : MonoSingleton<MusicLoader>
             // logged.
             if (!File.Exists(filepaths[i]))
             {
-                filepaths[i] = FindSameNameFileWithoutExtention(filepaths[i]);
+                filepaths[i] = FindSameNameFileWithoutExtention(filepaths[i]) ?? filepaths[i];
             }
             if (File.Exists(filepaths[i]))
             {
