@@ -24,6 +24,8 @@ public class ListType2 : MonoBehaviour
     private KeyCode preKey;
     public int curSelectedSibling;
     private Transform m_container;
+    private Coroutine fill;
+    private Coroutine sliderFill;
     /// <summary>
     /// Activating the object here matters because PopulateData refuses to run while the object is
     /// inactive in the hierarchy.
@@ -104,11 +106,10 @@ public class ListType2 : MonoBehaviour
             return;
         }
 
-        // StopCoroutine is handed a new enumerator, not the running one, so an earlier fill
-        // already in progress keeps going.
-        this.StopCoroutine(ShownList(itemPrefab, slotNames, curSelectedObj, callback));
+        // An earlier fill still in progress is stopped, so only this one fills the container.
+        if (fill != null) this.StopCoroutine(fill);
 
-        this.StartCoroutine(ShownList(itemPrefab, slotNames, curSelectedObj, callback));
+        fill = this.StartCoroutine(ShownList(itemPrefab, slotNames, curSelectedObj, callback));
     }
     
     private IEnumerator ShownList(GameObject prefab,  List<string> fileNames, GameObject curSelectedObj , Action<string> callback) 
@@ -161,8 +162,8 @@ public class ListType2 : MonoBehaviour
         {
             return;
         }
-        this.StopCoroutine(ShownSliderList(sliderPrefab, slotNames, curSelectedObj, callback));
-        this.StartCoroutine(ShownSliderList(sliderPrefab, slotNames, curSelectedObj, callback));
+        if (sliderFill != null) this.StopCoroutine(sliderFill);
+        sliderFill = this.StartCoroutine(ShownSliderList(sliderPrefab, slotNames, curSelectedObj, callback));
     }
     private IEnumerator ShownSliderList(GameObject prefab, List<string> fileNames, GameObject curSelectedObj, Action<string,float> callback)
     {

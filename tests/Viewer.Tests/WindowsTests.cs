@@ -159,6 +159,8 @@ namespace Viewer.Tests
             var list = Get<ListType2>("Canvas/GenericList");
             var picked = new List<string>();
             play.Run("call Canvas/GenericList ListType2.SetKey DownArrow UpArrow");
+            // A fill still running gives way to the next one: the rows are the later list's only.
+            list.PopulateData(new List<string> { "old.json" }, picked.Add);
             list.PopulateData(new List<string> { "a/idle.json", "walk.json", "run.json" }, picked.Add);
             play.Run("wait 0.1");
             var rows = Session.Find("Canvas/GenericList/Items/Content").transform;
@@ -170,6 +172,7 @@ namespace Viewer.Tests
             Assert.True(rows.GetChild(1).GetComponent<Toggle>().isOn);
 
             var set = new List<string>();
+            list.PopulateSliderData(new List<string> { "old" }, (name, value) => set.Add($"{name} {value}"));
             list.PopulateSliderData(new List<string> { "hair", "face" }, (name, value) => set.Add($"{name} {value}"));
             play.Run("wait 0.1", "slide Canvas/GenericList/Sliders/Content/Slider(Clone) 0.25");
             list.SetSliderListItem(1, 0.75f);
