@@ -68,7 +68,7 @@ public class BagPanel : MonoBehaviour
 		this.endRaw = (int)((this.bgContent.anchoredPosition.y + this.contentHeight) / (this.itemWidth + (float)this.downOffset));
 		this.StartIndex = Mathf.Clamp(this.startRaw * this.rowCount, 0, this.count);
 		// Capped at count − 1 so AddShow never asks for an index past the last item.
-		this.EndIndex = Mathf.Clamp(this.endRaw * this.rowCount, 0, this.count - 1);
+		this.EndIndex = Mathf.Clamp(this.endRaw * this.rowCount + this.rowCount - 1, 0, this.count - 1);
 		// Hide first, so slots freed by scrolling are back in the pool before new indices claim
 		// them.
 		this.ClearHide();

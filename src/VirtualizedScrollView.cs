@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Creates totalItemCount items when enabled. On each frame, only items inside the scrolled window
-/// are active, and each is placed at index × itemWidth.
+/// Creates totalItemCount items when first enabled. On each frame, only items inside the scrolled
+/// window are active, and each is placed at index × itemWidth.
 /// </summary>
 public class VirtualizedScrollView : MonoBehaviour
 {
@@ -16,7 +16,7 @@ public class VirtualizedScrollView : MonoBehaviour
 
     void OnEnable()
     {
-        for (int i = 0; i < totalItemCount; i++)
+        for (int i = itemPool.Count; i < totalItemCount; i++)
         {
             GameObject item = Instantiate(itemPrefab, contentPanel);
             item.SetActive(false);

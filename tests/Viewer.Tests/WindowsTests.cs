@@ -197,6 +197,34 @@ namespace Viewer.Tests
             Assert.Equal(new[] { "walk" }, picked);
         }
 
+        [Fact]
+        public void DemoListsShowWholeRowsAndMakeTheirItemsOnce()
+        {
+            var play = new Play();
+            var item = Scene.Node("Item", null);
+            item.SetActive(false);
+            ((RectTransform)item.transform).sizeDelta = new Vector2(20, 30);
+
+            // Four rows of 30 + 25 make a 220 high view: rows 0 to 3 and row 4 from 180 on.
+            var bag = Scene.Node("Bag", null);
+            Scene.Node("Content", Scene.Node("Viewport", bag.transform).transform);
+            var panel = bag.AddComponent<BagPanel>();
+            panel.itemPrefab = item;
+            play.Run("wait 0.1");
+            Assert.Equal(20, panel.showPoolItem.Count);
+
+            var host = Scene.Node("View", null);
+            host.SetActive(false);
+            var view = host.AddComponent<VirtualizedScrollView>();
+            (view.contentPanel, view.itemPrefab, view.totalItemCount, view.itemWidth)
+                = ((RectTransform)Scene.Node("Content", host.transform).transform, item, 5, 50);
+            host.SetActive(true);
+            host.SetActive(false);
+            host.SetActive(true);
+            play.Run("wait 0.1");
+            Assert.Equal(5, view.contentPanel.childCount);
+        }
+
         static string[] Labels(Transform rows)
         {
             var labels = new string[rows.childCount];
