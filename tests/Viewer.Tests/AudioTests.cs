@@ -93,6 +93,18 @@ namespace Viewer.Tests
         }
 
         [Fact]
+        public void FileLoadLeavesABatchLoadRunning()
+        {
+            var play = new Play();
+            var dir = AudioData();
+            var loader = MusicLoader.Instance;
+            loader.StartCoroutine(loader.LoadAudio($"{dir}/bgm.mp3"));
+            play.Run($"call AudioManager AudioManager.PlayVoiceFromFile {dir}/voice.wav 0", "wait 0.2");
+            Assert.Equal("voice_Voice", Audio.VoicePlayer.clip.name);
+            Assert.True(loader.audioClipDict.ContainsKey("bgm"));
+        }
+
+        [Fact]
         public void LoaderFindsAMissingFileByItsNameAndRenamesByTheHeader()
         {
             var play = new Play();
@@ -109,6 +121,19 @@ namespace Viewer.Tests
             play.Run($"call AudioManager AudioManager.PlaySEFromFile {dir}/door");
             Assert.Equal("door_SE", Audio.SEPlayer.clip?.name);
             Assert.True(File.Exists($"{dir}/door.wav"));
+        }
+
+        [Fact]
+        public void ResourceVoicePlayedAgainEndsOnce()
+        {
+            var play = new Play();
+            int ended = 0;
+            Audio.VoiceEndAction.AddListener(() => ended++);
+            // Field2 lasts 2 s; the second call cuts the first one off.
+            play.Run("call AudioManager AudioManager.PlayVoice bgm/Field2", "wait 0.5",
+                "call AudioManager AudioManager.PlayVoice bgm/Field2", "wait 2.5");
+            Assert.False(Audio.VoicePlayer.isPlaying);
+            Assert.Equal(1, ended);
         }
 
         [Fact]

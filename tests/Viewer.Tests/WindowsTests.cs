@@ -159,6 +159,8 @@ namespace Viewer.Tests
             var list = Get<ListType2>("Canvas/GenericList");
             var picked = new List<string>();
             play.Run("call Canvas/GenericList ListType2.SetKey DownArrow UpArrow");
+            // A fill still running gives way to the next one: the rows are the later list's only.
+            list.PopulateData(new List<string> { "old.json" }, picked.Add);
             list.PopulateData(new List<string> { "a/idle.json", "walk.json", "run.json" }, picked.Add);
             play.Run("wait 0.1");
             var rows = Session.Find("Canvas/GenericList/Items/Content").transform;
@@ -170,6 +172,7 @@ namespace Viewer.Tests
             Assert.True(rows.GetChild(1).GetComponent<Toggle>().isOn);
 
             var set = new List<string>();
+            list.PopulateSliderData(new List<string> { "old" }, (name, value) => set.Add($"{name} {value}"));
             list.PopulateSliderData(new List<string> { "hair", "face" }, (name, value) => set.Add($"{name} {value}"));
             play.Run("wait 0.1", "slide Canvas/GenericList/Sliders/Content/Slider(Clone) 0.25");
             list.SetSliderListItem(1, 0.75f);
@@ -192,6 +195,34 @@ namespace Viewer.Tests
             Assert.Empty(picked);
             play.Run("key UpArrow");
             Assert.Equal(new[] { "walk" }, picked);
+        }
+
+        [Fact]
+        public void DemoListsShowWholeRowsAndMakeTheirItemsOnce()
+        {
+            var play = new Play();
+            var item = Scene.Node("Item", null);
+            item.SetActive(false);
+            ((RectTransform)item.transform).sizeDelta = new Vector2(20, 30);
+
+            // Four rows of 30 + 25 make a 220 high view: rows 0 to 3 and row 4 from 180 on.
+            var bag = Scene.Node("Bag", null);
+            Scene.Node("Content", Scene.Node("Viewport", bag.transform).transform);
+            var panel = bag.AddComponent<BagPanel>();
+            panel.itemPrefab = item;
+            play.Run("wait 0.1");
+            Assert.Equal(20, panel.showPoolItem.Count);
+
+            var host = Scene.Node("View", null);
+            host.SetActive(false);
+            var view = host.AddComponent<VirtualizedScrollView>();
+            (view.contentPanel, view.itemPrefab, view.totalItemCount, view.itemWidth)
+                = ((RectTransform)Scene.Node("Content", host.transform).transform, item, 5, 50);
+            host.SetActive(true);
+            host.SetActive(false);
+            host.SetActive(true);
+            play.Run("wait 0.1");
+            Assert.Equal(5, view.contentPanel.childCount);
         }
 
         static string[] Labels(Transform rows)
