@@ -77,6 +77,9 @@ public class Live2DModelCtrl : MonoBehaviour {
         mainMotionManager = new L2DMotionManager();
         expressionManager = new L2DMotionManager();
 
+        // Set before the load below, which places the view under it.
+        parent = gameObject;
+
         // Loads here only when a moc path is set in the inspector; otherwise CreateLive2dInstance
         // loads it later.
         if (!String.IsNullOrEmpty(mocFilePath)) {
@@ -84,8 +87,6 @@ public class Live2DModelCtrl : MonoBehaviour {
         }
 
         CanHitModel();
-
-        parent = gameObject;
     }
 
     /// <summary>
@@ -345,8 +346,8 @@ public class Live2DModelCtrl : MonoBehaviour {
         }
 
         // Run last before update so pose part switching has the final word.
-        if (pose != null) {
-            pose.updateParam(live2DModel);
+        if (live2dPose != null) {
+            live2dPose.updateParam(live2DModel);
         }
         live2DModel.update();
     }
