@@ -40,6 +40,9 @@ namespace Viewer.Tests
             play.Run("mouse 540 720 up", "key LeftAlt up", "toggle FollowCursor on", "toggle Item(Clone)/LookAt[0] off",
                 "toggle Item(Clone)/ParameterReverse[1] on", "type Item(Clone)/Weight[4] 10", "wait 1");
             Near(0, "ParamAngleX"); Near(-30, "ParamAngleY"); Near(10, "ParamEyeBallX");
+            // A weight typed on a reversed row keeps the reverse.
+            play.Run("type Item(Clone)/Weight[1] 20", "wait 1");
+            Near(-20, "ParamAngleY");
             play.Run("click Look/Reset", "wait 1");
             Near(30, "ParamAngleX"); Near(30, "ParamAngleY"); Near(1, "ParamEyeBallX");
             play.Run("toggle Look/Enable off", "wait 1");

@@ -169,9 +169,8 @@ namespace Live2D_5.Cubism.Viewer.Gems
         #endregion
         #region UI event handle 
         /// <summary>
-        /// Turning on adds a look parameter and replays axis, weight and reverse onto it. Weight
-        /// goes before reverse because the weight handler drops the sign. Turning off uses
-        /// DestroyImmediate so that Refresh no longer sees the component in this frame.
+        /// Turning on adds a look parameter and replays axis, weight and reverse onto it. Turning off
+        /// uses DestroyImmediate so that Refresh no longer sees the component in this frame.
         /// </summary>
         private void LookAtToggleChanged(Int32 index, Boolean value)
         {
@@ -239,9 +238,9 @@ namespace Live2D_5.Cubism.Viewer.Gems
 
             if (lookParameter != null)
             {
-                // The factor takes only the magnitude, while the saved weight keeps the typed
-                // sign; a typed negative weight is not a reversal.
-                lookParameter.Factor = Mathf.Abs(Single.Parse(value));
+                // The factor takes the magnitude and the row's reverse sign, while the saved weight
+                // keeps the typed sign; a typed negative weight is not a reversal.
+                lookParameter.Factor = Mathf.Abs(Single.Parse(value)) * (Items[index].ParameterReverse.isOn ? -1.0f : 1.0f);
                 Items[index].SerializableWeight = Single.Parse(value);
             }
         }
@@ -363,8 +362,6 @@ namespace Live2D_5.Cubism.Viewer.Gems
                         // Setting text from code does not raise onEndEdit, so the weight is
                         // applied explicitly.
                         WeightInputFieldChanged(i, myStates.Items[j].SerializableWeight.ToString());//更新
-                        // The weight takes the sign off: the reverse goes back on after it.
-                        ParameterReverseToggleChanged(i, myStates.Items[j].SerializableParameterReverse);
                         break;
                     }
                 }
