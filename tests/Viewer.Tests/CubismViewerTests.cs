@@ -60,6 +60,10 @@ namespace Viewer.Tests
             play.Run("type " + Row + "Value[1] 99");
             Assert.Equal(30, Value("ParamAngleY"));
             Assert.Equal("30.00", Session.Find(Row + "Value[1]").GetComponent<InputField>().text);
+            // Text being typed within the range is not rounded or rewritten.
+            play.Run("type " + Row + "Value[2] 0.125", "type " + Row + "Value[3] 1.");
+            Assert.Equal(0.125f, Value("ParamEyeLOpen"));
+            Assert.Equal(("0.125", "1."), (Session.Find(Row + "Value[2]").GetComponent<InputField>().text, Session.Find(Row + "Value[3]").GetComponent<InputField>().text));
 
             play.Run("hover " + Row + "Name[2]");
             Assert.Equal("Left Eye Open  (ParamEyeLOpen)", Text("Tooltip(Clone)/Text"));

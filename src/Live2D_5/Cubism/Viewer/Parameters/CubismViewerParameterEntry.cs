@@ -129,8 +129,8 @@ namespace Live2D_5.Cubism.Viewer.Parameters
             {
                 return;
             }
-            // Setting the slider raises OnSliderValueChanged, which rewrites the text box with two
-            // decimals while the user is still typing. The slider holds the value within its range.
+            // Setting the slider raises OnSliderValueChanged, which leaves the typed text as it is
+            // unless the slider held the value within its range.
             _slider.value = value;
             ViewerParameter.Value = _slider.value;
 
@@ -150,7 +150,11 @@ namespace Live2D_5.Cubism.Viewer.Parameters
             }
 
             ViewerParameter.Value = _slider.value;
-            _inputField.text = _slider.value.ToString("#0.00");
+            // Text that already reads this value (being typed, e.g. "0.125" or "1.") stays as it is.
+            if (!float.TryParse(_inputField.text, out var shown) || shown != _slider.value)
+            {
+                _inputField.text = _slider.value.ToString("#0.00");
+            }
 
             // 強制的に更新。これが無いと一時停止などで表示が追従してこない。  
             _model.ForceUpdateNow();
