@@ -165,6 +165,11 @@ namespace Viewer.Tests
             var setting = Model.GetComponent<CubismMotionSyncController>().MotionSyncData.Settings[0];
             play.Run("slide MotionSync/Smoothing 5", "type BlendRatioInput 7", "type SampleRateInput 500", "type Emphasis/Input 5");
             Assert.Equal(new float[] { 5, 1, 120, 1 }, new[] { setting.PostProcessing.Smoothing, setting.PostProcessing.BlendRatio, setting.PostProcessing.SampleRate, setting.EmphasisLevel });
+            // A fraction typed within the range is kept as typed, and so is a trailing point.
+            play.Run("type BlendRatioInput 0.125");
+            Assert.Equal((0.125f, 0.125f), (setting.PostProcessing.BlendRatio, Session.Find("MotionSync/BlendRatio").GetComponent<UnityEngine.UI.Slider>().value));
+            play.Run("type BlendRatioInput 0.");
+            Assert.Equal("0.", Session.Find("BlendRatioInput").GetComponent<UnityEngine.UI.InputField>().text);
         }
     }
 }

@@ -263,12 +263,13 @@ namespace Live2D_5.Cubism.Viewer.MotionSync
         }
         #region BlendRatio
         /// <summary>
-        /// Shows two decimals unless useInt is set, for example 0.5 is shown as "0.50".
+        /// Shows two decimals unless useInt is set, for example 0.5 is shown as "0.50"; text that
+        /// already reads the value (being typed, e.g. "0.125") stays as it is.
         /// </summary>
         private float SliderValueChanged(Slider slider, InputField inputField, float currentValue, bool useInt = false)
         {
             if (useInt) inputField.text = Mathf.RoundToInt(currentValue).ToString();
-            else inputField.text = currentValue.ToString("F2");
+            else if (!float.TryParse(inputField.text, out var shown) || shown != currentValue) inputField.text = currentValue.ToString("F2");
 
             return currentValue;
         }
@@ -280,14 +281,15 @@ namespace Live2D_5.Cubism.Viewer.MotionSync
         }
 
         /// <summary>
-        /// Rewriting inputField.text here raises onValueChanged again; the value is already
-        /// clamped, so the repeat call produces the same text.
+        /// The text is rewritten only when clamping changed the value, so partly typed text such as
+        /// "0." stays as typed. Rewriting it raises onValueChanged again; the value is already
+        /// clamped, so the repeat call leaves the text.
         /// </summary>
         private float InputFieldValueChanged(Slider slider, InputField inputField, float currentValue, float clampMinValue, float clampMaxValue)
         {
             currentValue = Mathf.Clamp(currentValue, clampMinValue, clampMaxValue);
 
-            inputField.text = currentValue.ToString();
+            if (!float.TryParse(inputField.text, out var typed) || typed != currentValue) inputField.text = currentValue.ToString();
 
 
 
