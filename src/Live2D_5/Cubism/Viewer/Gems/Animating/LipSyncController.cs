@@ -178,8 +178,9 @@ namespace Live2D_5.Cubism.Viewer.Gems.Animating
             int minfreq, maxfreq;
             Microphone.GetDeviceCaps(activeMicrophoneName, out minfreq, out maxfreq);
 
-            // Records into a looping 100-second clip, so the buffer wraps instead of stopping.
-            AudioClip microphoneClip = Microphone.Start(activeMicrophoneName, true, 100, maxfreq);
+            // Records into a looping 100-second clip, so the buffer wraps instead of stopping. Zero
+            // caps mean the device takes any rate.
+            AudioClip microphoneClip = Microphone.Start(activeMicrophoneName, true, 100, maxfreq > 0 ? maxfreq : 44100);
 
             // Short wait so the microphone has begun filling the clip before playback starts.
             yield return new WaitForSeconds(0.135f);
