@@ -51,7 +51,11 @@ namespace Live2D_5.Cubism.Viewer
         /// </summary>
         private void OnDestroy()
         {
-            _dropdown.onValueChanged.RemoveAllListeners();
+            // Start leaves it unset when it returns early.
+            if (_dropdown != null)
+            {
+                _dropdown.onValueChanged.RemoveAllListeners();
+            }
         }
 
         /// <summary>
