@@ -682,7 +682,8 @@ public class AdvanceAnimMixer : MonoBehaviour
     void OnPickedTapArea()
     {
         var parent = selectedSlotPrefab.transform.parent.Find("Content");
-        if (ClickToSelect.selectedGOs.Count < 1) { return; }
+        // With nothing selected there is still an entry to remove when the last part was deselected.
+        if (ClickToSelect.selectedGOs.Count < 1 && TapAreaDict.Count < 1) { return; }
 
         /* 动态删除 */
         foreach (var item in new List<GameObject>(TapAreaDict.Keys))

@@ -47,8 +47,9 @@ namespace Viewer.Tests
             play.Run("type Mixer/GroupName Dance", "call AdvanceAnimMixer AdvanceAnimMixer.OnClickCreate", "wait 0.1", "click AdvanceAnimMixer/Action");
         }
 
-        // The cape picked (the parts unfolded so that the pointer is over it alone) and made a tap area.
-        static GameObject TapArea(Play play)
+        // The cape picked (the parts unfolded so that the pointer is over it alone) and made a tap
+        // area (returned); or deselected by a second click before picking ends (none returned).
+        static GameObject TapArea(Play play, bool deselect = false)
         {
             play.Run("click AdvanceAnimMixer/Tap", "toggle TapMaker/PickSlot on");
             SpineCreateControl.Instance.curControl.UnfoldingSlot(2);
@@ -56,8 +57,9 @@ namespace Viewer.Tests
             var at = Camera.main.WorldToScreenPoint(Find("hero.json/cape").GetComponent<BoxCollider2D>().bounds.center);
             play.Run(string.Format(CultureInfo.InvariantCulture, "mouse {0} {1}", at.x, at.y), "key Mouse0");
             Assert.Equal("cape", Text("Selected/Content/SelectedSlot(Clone)/Label"));
+            if (deselect) play.Run("key Mouse0");
             play.Run("toggle TapMaker/PickSlot off", "wait 0.1");
-            return Find("hero.json/cape");
+            return deselect ? null : Find("hero.json/cape");
         }
 
         static string Wav(string name)
@@ -238,6 +240,15 @@ namespace Viewer.Tests
             Assert.Equal("Ouch", Caption);
             Assert.Null(ActionMgr.Instance.curInteration);
             Assert.False(ActionMgr.Instance.resetMouse);
+        }
+
+        [Fact]
+        public void APartDeselectedWhilePickingLeavesTheListAndIsNoTapArea()
+        {
+            var play = ShowRole(out _);
+            TapArea(play, deselect: true);
+            Assert.Equal(0, Content("TapMaker/Selected").childCount);
+            Assert.Equal(0, Content("TapMaker/TapAreas").childCount);
         }
 
         [Fact]
