@@ -385,12 +385,12 @@ public class ItemSlot : MonoBehaviour, IDropHandler, IPointerClickHandler, IPoin
             return true;
         }
 
-        // 容器项已装载物品时
+        // 容器项已装载物品时 (without infoDict it holds its own item alone, wrapped as CreateActionInfo does)
         if (EquipedItem.ItemInfo.infoDict == null)
         {
             EquipedItem.ItemInfo.infoDict = new Dictionary<string, List<string>>
             {
-                { dropedItemBase.ItemInfo.ItemType.ToString(), dropedItemBase.ItemInfo.shortInfo }
+                { EquipedItem.ItemInfo.ItemType.ToString(), EquipedItem.ItemInfo.shortInfo ?? new List<string>() }
             };
         }
         var EquipedItemInfoDic = EquipedItem.ItemInfo.infoDict ?? new Dictionary<string, List<string>>();
