@@ -169,9 +169,8 @@ public class ItemBase : MonoBehaviour{
         };
         if (ItemInfo.ItemType == ItemType.MODEL)
         {
-            // With shortInfo null the comparison is false, so execution goes on and indexing
-            // shortInfo throws.
-            if (ItemInfo.shortInfo?.Count <1)
+            // No model path (shortInfo null or empty): nothing to load.
+            if ((ItemInfo.shortInfo?.Count ?? 0) <1)
                 return;
             ModelShow.Instance.CreateRoleShowInfo(false);
             MonoSingleton<SpineCreateControl>.Instance.LoadSpine(ItemInfo.shortInfo[0]);
@@ -179,7 +178,7 @@ public class ItemBase : MonoBehaviour{
         }
         if (ItemInfo.ItemType == ItemType.SKIN)
         {
-            if (ItemInfo.shortInfo?.Count < 1)
+            if ((ItemInfo.shortInfo?.Count ?? 0) < 1)
                 return;
             MonoSingleton<SpineCreateControl>.Instance.SelectSkin(ItemInfo.shortInfo[0]);
             return;
@@ -233,6 +232,8 @@ public class ItemBase : MonoBehaviour{
         if(actionInfo == null) 
         {
             CreateActionInfo();
+            // A lone command builds no action: there is nothing to start.
+            if (actionInfo == null) return;
         }
 
         Debug.Log("  CreateAnimInfo();   " + actionInfo.type);
