@@ -189,8 +189,8 @@ public  class ItemInfo
 
 
     /// <summary>
-    /// Saves only the sprite's name, and for models strips root from the path so saved data does
-    /// not depend on the install folder.
+    /// Saves only the sprite's name, and for models makes the path relative to root (with or without
+    /// a trailing separator) so saved data does not depend on the install folder.
     /// </summary>
     public ItemInfo Serialize(string root="")
     {
@@ -198,8 +198,8 @@ public  class ItemInfo
         if (!string.IsNullOrEmpty(root) && ItemType == ItemType.MODEL && shortInfo.Count > 0)
         {
             // Changes shortInfo in place, so this object itself keeps the relative path after
-            // saving.
-            shortInfo[0] = shortInfo[0].Replace(root, "");
+            // saving (and a second save leaves it as it is).
+            shortInfo[0] = Path.IsPathRooted(shortInfo[0]) ? Path.GetRelativePath(root, shortInfo[0]) : shortInfo[0];
         }
         return this;
 
