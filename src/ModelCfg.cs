@@ -48,9 +48,10 @@ public class ModelCfg
         if (path == null) return;
 
 
-        // Paths under the model's folder become relative; this mutates this instance, so after the
-        // call model no longer holds an absolute path.
-        ToRelativePath(model);
+        // Paths under the config file's folder become relative, as GenerateAbsolutePath reads them
+        // back; this mutates this instance, so after the call a model in that folder no longer holds
+        // an absolute path.
+        ToRelativePath(path);
 
         string folderPath = Path.GetDirectoryName(path);
 
@@ -277,7 +278,7 @@ public class ModelCfg
         };
 
         // 将对象序列化为 JSON 字符串
-        string jsonString = JsonConvert.SerializeObject(myObj, Formatting.Indented);
+        string jsonString = JsonConvert.SerializeObject(myObj, Formatting.Indented, new Vector3Converter());
         // 将 JSON 字符串保存到文件中
         File.WriteAllText("path/to/your/output/file.json", jsonString);
         Debug.Log(jsonString);
