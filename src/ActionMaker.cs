@@ -169,11 +169,10 @@ public class ActionMaker : MonoBehaviour
             //Interactive信号
             CopyItem(interactivePrefab);
         });
-        // This uses ActionPrefab, while AddTheInitialCommand copies actionPrefab.
         actionBtn.onClick.AddListener(() =>
         {
             //action信号
-            CopyItem(ActionPrefab);
+            CopyItem(actionPrefab);
         });
         #endregion
     }
