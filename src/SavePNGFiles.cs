@@ -55,11 +55,14 @@ public class SavePNGFiles : MonoBehaviour
         bool isSaved = false;
         Thread thread = new Thread(() =>
         {
-            File.WriteAllBytes(filePath, data);
+            // A write that fails (an unwritable folder, a full disk) is logged, and the wait
+            // below still ends.
+            try { File.WriteAllBytes(filePath, data); }
+            catch (System.Exception e) { Debug.LogException(e); }
             isSaved = true;
         });
         thread.Start();
-        while (!isSaved) 
+        while (!Volatile.Read(ref isSaved)) 
         { 
         }
         return true;

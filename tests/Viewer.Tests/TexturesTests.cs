@@ -216,7 +216,9 @@ namespace Viewer.Tests
             var save = Session.Find("SavePNGFiles");
             var component = save.GetComponent<SavePNGFiles>();
             component.saveDirectory = folder;
-            component.texturesToSave = new[] { Current.textures2[0], null };
+            // A folder of the file's name is in the way of the first write, which fails.
+            Directory.CreateDirectory(Path.Combine(folder, "texture_page.png"));
+            component.texturesToSave = new[] { new Texture2D(2, 2) { name = "page" }, Current.textures2[0], null };
 
             save.SetActive(true);
             play.Run("wait 0.2");
