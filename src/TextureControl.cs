@@ -317,6 +317,9 @@ public class TextureControl : MonoSingleton<TextureControl>
     }
 
 
+    // The reveal running, and where it found the camera.
+    Coroutine showParts;
+    Vector3 showPartsCameraPos;
     /// <summary>
     /// 导出 源 图片
     /// </summary>
@@ -326,7 +329,7 @@ public class TextureControl : MonoSingleton<TextureControl>
         // then put back after the last part is shown.
         IEnumerator ShowPartsOneByOne()
         {
-            Vector3 cameraPos = (Camera.main).transform.position;
+            Vector3 cameraPos = showPartsCameraPos = (Camera.main).transform.position;
             Camera.main.transform.position = new Vector3(SliceMeshToObjPos.x, SliceMeshToObjPos.y, cameraPos.z);
             yield return new WaitForEndOfFrame();
             foreach (var item in meshsObj)
@@ -335,6 +338,7 @@ public class TextureControl : MonoSingleton<TextureControl>
                 item.gameObject.SetActive(true);
             }
             Camera.main.transform.position = cameraPos;
+            showParts = null;
         }
         void ShowAllParts()
         {
@@ -351,12 +355,16 @@ public class TextureControl : MonoSingleton<TextureControl>
         {
             item.gameObject.SetActive(false);
         }
+        // A reveal still going (over the parts just destroyed) is stopped, and the camera put
+        // back where that reveal found it.
+        if (showParts != null)
+        {
+            StopCoroutine(showParts);
+            Camera.main.transform.position = showPartsCameraPos;
+        }
         if (!isAutoSaveToFile)
         {
-            // StopCoroutine is given a new iterator instance, so it does not stop a run that is
-            // already going. Two quick calls can both be animating.
-            StopCoroutine(ShowPartsOneByOne());
-            StartCoroutine(ShowPartsOneByOne());
+            showParts = StartCoroutine(ShowPartsOneByOne());
         }
         //激活物体
         ShowAllParts();

@@ -157,6 +157,11 @@ namespace Viewer.Tests
             Assert.Equal(2, GameObject.Find("spinePartMeshObj").transform.childCount);
             Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(skel), "hero")));
             Assert.Equal(new Vector3(0, 0, -10), Camera.main.transform.position);
+
+            // Split again while the parts are still being shown: the camera goes back all the same.
+            play.Run("call TextureControl TextureControl.OnSplitTexture false", "call TextureControl TextureControl.OnSplitTexture false", "wait 0.5");
+            Assert.Equal(2, GameObject.Find("spinePartMeshObj").transform.childCount);
+            Assert.Equal(new Vector3(0, 0, -10), Camera.main.transform.position);
         }
 
         [Fact]
