@@ -430,7 +430,8 @@ public class ModelManager : MonoBehaviour
     // 处理下一个队列项
     private void ProcessNextQueueItem()
     {
-        isLoading = false;
+        // A load started during the delay is still running: its own finish comes back here.
+        if (isLoading) return;
         if (isDebug) Debug.Log("ProcessNextQueueItem");
         if (loadQueue.Count > 0)
         {
