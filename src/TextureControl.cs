@@ -178,6 +178,9 @@ public class TextureControl : MonoSingleton<TextureControl>
                     objUVs[vertexIndex] = new Vector2(meshUVs[ii], meshUVs[ii + 1]);
                     vertexIndex++;
                 }
+                // The material is counted as for the other attachments: one more per '*' slot up
+                // to this one.
+                HookMeshAttachment(worldVertices, attachment.Name, m.triangles, vertexCount, m.uvs, zOffset, ms[drawOrder.Take(i + 1).Count(s => s.Data.name[0] == '*')]);
             }
             else if (attachment is Spine21.SkinnedMeshAttachment)
             {

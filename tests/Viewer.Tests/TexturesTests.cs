@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Player;
@@ -107,10 +108,20 @@ namespace Viewer.Tests
         // cape (blue) at the bottom left. A part holds its own region's pixels only.
         [Theory]
         [InlineData("2.1")]
+        [InlineData("2.1", true)]
         [InlineData("3.8")]
-        public void ModelIsSplitIntoPartImages(string version)
+        public void ModelIsSplitIntoPartImages(string version, bool plainMesh = false)
         {
             var skel = Model(version);
+            if (plainMesh)
+            {
+                // The 2.1 cape as a plain mesh: its corners where the weighted mesh puts them.
+                var json = JObject.Parse(File.ReadAllText(skel));
+                var cape = json["skins"]["default"]["cape"]["cape"];
+                cape["type"] = "mesh";
+                cape["vertices"] = new JArray(-80, -20, 80, -20, 80, 20, -80, 20);
+                File.WriteAllText(skel, json.ToString());
+            }
             var parts = Path.Combine(Path.GetDirectoryName(skel), "hero", "imge");
             var play = Loaded(skel, autoSave: true);
 
