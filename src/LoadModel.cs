@@ -215,14 +215,14 @@ public class LoadModel : MonoBehaviour
         {
             texturesMatch.gameObject.SetActive(false);
 
-            // The result mixes "-----Size" header lines with file paths, so clicking a header line
-            // also passes it on as a texture path.
+            // The result mixes "-----Size" header lines with file paths; a header line clicked is
+            // no texture and is passed over.
             string[] foundFiles = FileHelper.ScanAllowedFile(path, new string[] { "*.png" }, null, SearchOption.AllDirectories);
             var foundFile = FilterFilesBySizes(foundFiles.ToList(),sizes);
 
             CreateListItemUI(atlasListPreb, foundFile.ToList(), null, (go, item) =>
             {
-                OnSubmitTexturePath(item);
+                if (!item.StartsWith("-----Size ")) OnSubmitTexturePath(item);
             });
 
             texturesMatch.gameObject.SetActive(true);

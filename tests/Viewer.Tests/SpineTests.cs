@@ -324,6 +324,8 @@ namespace Viewer.Tests
             Assert.Equal("Unmatch", Session.Find("TexturesMatch").GetComponent<Text>().text);
             play.Run($"call ImportWizard LoadModel.OnMatchTexture NFD_OKAY {dir} null", "wait 0.1");
             Assert.Equal("matching textures", Session.Find("TexturesMatch").GetComponent<Text>().text);
+            play.Run("click \"-----Size 64,64\"");
+            Assert.DoesNotContain("-----Size", Session.Find("SelectedTextures").GetComponent<Text>().text);
             play.Run($"click {dir}/hero.png");
             Assert.Contains($"{dir}/hero.png", Session.Find("SelectedTextures").GetComponent<Text>().text);
             Assert.True(Session.Find("ArchivingPanel").activeInHierarchy);
