@@ -373,7 +373,10 @@ public class LoadModel : MonoBehaviour
             Texture2D texture = LoadTexture(filePath);
             if (texture != null)
             {
-                return string.Format("{0},{1}", texture.width, texture.height);
+                // Only the size is wanted: the texture is let go at once.
+                string size = string.Format("{0},{1}", texture.width, texture.height);
+                Destroy(texture);
+                return size;
             }
             else
             {
