@@ -44,8 +44,9 @@ public class CreateThumbnail : MonoBehaviour
 
     private void CreateAndSetThumbnail()
     {
-        // Requires at least one child. The first Image under that child receives the sprite.
-        var image = transform.GetChild(0).GetComponentInChildren<Image>();
+        // Requires at least one child. The first Image under that child, shown or hidden,
+        // receives the sprite.
+        var image = transform.GetChild(0).GetComponentInChildren<Image>(true);
         if (image != null)
         {
             image.gameObject.SetActive(true);

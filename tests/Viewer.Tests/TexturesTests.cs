@@ -201,12 +201,18 @@ namespace Viewer.Tests
             var icon = Scene.Node<Image>("Icon", Scene.Node("Frame", row.transform).transform);
             var title = Scene.Label("Title", row.transform, "hero");
             var thumbnail = row.GetComponent<CreateThumbnail>();
+            // A row whose icon is hidden until its thumbnail is set.
+            var hiddenRow = Scene.Node("HiddenRow", Scene.Canvas.transform, typeof(CreateThumbnail));
+            var hiddenIcon = Scene.Node<Image>("Icon", Scene.Node("Frame", hiddenRow.transform).transform);
+            hiddenIcon.gameObject.SetActive(false);
 
             thumbnail.UpdataData(skel, 120, 90, true);
             thumbnail.HideTitleText(title);
+            hiddenRow.GetComponent<CreateThumbnail>().UpdataData(skel, 120, 90, true);
 
-            Assert.True(play.Until(() => icon.sprite != null));
+            Assert.True(play.Until(() => icon.sprite != null && hiddenIcon.sprite != null));
             Assert.Equal((120, 90), (icon.sprite.texture.width, icon.sprite.texture.height));
+            Assert.True(hiddenIcon.gameObject.activeSelf);
             Assert.False(title.gameObject.activeSelf);
             play.Run("wait 0.1");
             Assert.Null(GameObject.Find("hero.json"));
