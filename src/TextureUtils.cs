@@ -384,7 +384,7 @@ public class TextureUtils
         float rotationAngle = Mathf.Atan2(AB.y, AB.x) - Mathf.Atan2(EF.y, EF.x);
 
         // 创建缩放和旋转矩阵
-        Matrix4x4 scalingAndRotation = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(rotationAngle, Vector3.forward), Vector3.one * scale);
+        Matrix4x4 scalingAndRotation = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(rotationAngle * Mathf.Rad2Deg, Vector3.forward), Vector3.one * scale);
         // 根据得到的矩阵来创建变换矩阵
         Matrix4x4 translationMatrix = Matrix4x4.TRS(E - A, Quaternion.identity, Vector3.one);
 
