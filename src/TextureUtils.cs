@@ -601,6 +601,8 @@ public class TextureUtils
         Marshal.Copy(pixels, 0, data.Scan0, pixels.Length);
 
         bitmap.UnlockBits(data);
+        // Texture rows run from the bottom up, bitmap rows from the top down.
+        bitmap.RotateFlip(RotateFlipType.RotateNoneFlipY);
 
         // 调整颜色通道顺序
         for (int y = 0; y < bitmap.Height; y++)
