@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Player;
@@ -107,10 +108,20 @@ namespace Viewer.Tests
         // cape (blue) at the bottom left. A part holds its own region's pixels only.
         [Theory]
         [InlineData("2.1")]
+        [InlineData("2.1", true)]
         [InlineData("3.8")]
-        public void ModelIsSplitIntoPartImages(string version)
+        public void ModelIsSplitIntoPartImages(string version, bool plainMesh = false)
         {
             var skel = Model(version);
+            if (plainMesh)
+            {
+                // The 2.1 cape as a plain mesh: its corners where the weighted mesh puts them.
+                var json = JObject.Parse(File.ReadAllText(skel));
+                var cape = json["skins"]["default"]["cape"]["cape"];
+                cape["type"] = "mesh";
+                cape["vertices"] = new JArray(-80, -20, 80, -20, 80, 20, -80, 20);
+                File.WriteAllText(skel, json.ToString());
+            }
             var parts = Path.Combine(Path.GetDirectoryName(skel), "hero", "imge");
             var play = Loaded(skel, autoSave: true);
 
@@ -126,6 +137,16 @@ namespace Viewer.Tests
             Assert.Equal(Red, (Color32)body.GetPixel(16, 1));
             Assert.Equal(new Color32(0, 0, 255, 255), (Color32)Load(Path.Combine(parts, "cape.png")).GetPixel(16, 16));
             Assert.Equal(2, GameObject.Find("spinePartMeshObj").transform.childCount);
+        }
+
+        // The split's matrix from a triangle's atlas edges to its mesh edges turns by the angle
+        // between the edges (nothing of the split uses it yet, so it is asked directly).
+        [Fact]
+        public void TransformationMatrixTurnsByTheAngleBetweenTheEdges()
+        {
+            var matrix = TextureUtils.GetTransformationMatrix(Vector2.zero, Vector2.right, Vector2.up, Vector2.zero, Vector2.up, Vector2.left);
+            var turned = matrix.MultiplyPoint3x4(Vector2.right);
+            Assert.Equal((0f, 1f), ((float)Math.Round(turned.x, 3), (float)Math.Round(Math.Abs(turned.y), 3)));
         }
 
         [Fact]
@@ -157,6 +178,11 @@ namespace Viewer.Tests
             Assert.Equal(2, GameObject.Find("spinePartMeshObj").transform.childCount);
             Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(skel), "hero")));
             Assert.Equal(new Vector3(0, 0, -10), Camera.main.transform.position);
+
+            // Split again while the parts are still being shown: the camera goes back all the same.
+            play.Run("call TextureControl TextureControl.OnSplitTexture false", "call TextureControl TextureControl.OnSplitTexture false", "wait 0.5");
+            Assert.Equal(2, GameObject.Find("spinePartMeshObj").transform.childCount);
+            Assert.Equal(new Vector3(0, 0, -10), Camera.main.transform.position);
         }
 
         [Fact]
@@ -185,12 +211,18 @@ namespace Viewer.Tests
             var icon = Scene.Node<Image>("Icon", Scene.Node("Frame", row.transform).transform);
             var title = Scene.Label("Title", row.transform, "hero");
             var thumbnail = row.GetComponent<CreateThumbnail>();
+            // A row whose icon is hidden until its thumbnail is set.
+            var hiddenRow = Scene.Node("HiddenRow", Scene.Canvas.transform, typeof(CreateThumbnail));
+            var hiddenIcon = Scene.Node<Image>("Icon", Scene.Node("Frame", hiddenRow.transform).transform);
+            hiddenIcon.gameObject.SetActive(false);
 
             thumbnail.UpdataData(skel, 120, 90, true);
             thumbnail.HideTitleText(title);
+            hiddenRow.GetComponent<CreateThumbnail>().UpdataData(skel, 120, 90, true);
 
-            Assert.True(play.Until(() => icon.sprite != null));
+            Assert.True(play.Until(() => icon.sprite != null && hiddenIcon.sprite != null));
             Assert.Equal((120, 90), (icon.sprite.texture.width, icon.sprite.texture.height));
+            Assert.True(hiddenIcon.gameObject.activeSelf);
             Assert.False(title.gameObject.activeSelf);
             play.Run("wait 0.1");
             Assert.Null(GameObject.Find("hero.json"));
@@ -216,7 +248,9 @@ namespace Viewer.Tests
             var save = Session.Find("SavePNGFiles");
             var component = save.GetComponent<SavePNGFiles>();
             component.saveDirectory = folder;
-            component.texturesToSave = new[] { Current.textures2[0], null };
+            // A folder of the file's name is in the way of the first write, which fails.
+            Directory.CreateDirectory(Path.Combine(folder, "texture_page.png"));
+            component.texturesToSave = new[] { new Texture2D(2, 2) { name = "page" }, Current.textures2[0], null };
 
             save.SetActive(true);
             play.Run("wait 0.2");
