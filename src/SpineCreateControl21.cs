@@ -62,11 +62,10 @@ public class SpineCreateControl21 : SpineControlBase
 
         AnimSkinNameFilter();
 
-        // The same fallback applies to the animation, and an empty animation list would throw here
-        // too.
+        // The same fallback applies to the animation; with no animations, none is played.
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
         {
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         }
         else
         {

@@ -62,11 +62,11 @@ public class SpineCreateControl34 : SpineControlBase
 
         AnimSkinNameFilter();
 
-        // Falls back to the first animation when none is chosen or the saved one is absent. An
-        // empty animation list would throw here.
+        // Falls back to the first animation when none is chosen or the saved one is absent; with
+        // no animations, none is played.
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
         {
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         }
         else
         {

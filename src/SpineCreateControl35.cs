@@ -91,11 +91,11 @@ public class SpineCreateControl35 : SpineControlBase
 
         AnimSkinNameFilter();
 
-        // anims2 and skins2 are indexed at 0 as the fallback, so a skeleton with no animations or
-        // skins, or a filter that empties them, throws here.
+        // anims2 and skins2 are indexed at 0 as the fallback (no animation is played when anims2 is
+        // empty), so a skeleton with no skins, or a filter that empties them, throws here.
         if (string.IsNullOrEmpty(this.selectedAnim) || !anims2.Contains(this.selectedAnim))
         {
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         }
         else
         {

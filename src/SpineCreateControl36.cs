@@ -88,7 +88,7 @@ public class SpineCreateControl36 : SpineControlBase
 
         if (string.IsNullOrEmpty(this.selectedAnim) || !anims2.Contains(this.selectedAnim))
         {
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         }
         else
         {

@@ -65,8 +65,8 @@ public class SpineCreateControl37 : SpineControlBase
 
         spineAnimation.loop = loopSingleAnim;
 
-        // Both name lists are rebuilt from the data on every load; anims2[0] and skins2[0] below
-        // throw if the filter leaves them empty.
+        // Both name lists are rebuilt from the data on every load; skins2[0] below throws if the
+        // filter leaves it empty (an empty anims2 plays no animation).
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
         skins = spineAnimation.skeleton.Data.Skins;
 
@@ -88,7 +88,7 @@ public class SpineCreateControl37 : SpineControlBase
         // A remembered selection survives reloads only if the new model still has that name;
         // otherwise the first entry is used.
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         else
             PlayAnim(selectedAnim);
 

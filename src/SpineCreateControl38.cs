@@ -57,8 +57,8 @@ public class SpineCreateControl38 : SpineControlBase
 
         var animState = spineAnimation.AnimationState;
         Spine.Skeleton skeleton = spineAnimation.Skeleton;
-        // Name lists are rebuilt per load; anims2[0] and skins2[0] below throw if they end up
-        // empty.
+        // Name lists are rebuilt per load; skins2[0] below throws if it ends up empty (an empty
+        // anims2 plays no animation).
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
         skins = spineAnimation.skeleton.Data.Skins;
 
@@ -82,7 +82,7 @@ public class SpineCreateControl38 : SpineControlBase
 
         // Keeps the previous selection only when the new model has it.
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         else
             PlayAnim(selectedAnim);
 

@@ -82,7 +82,7 @@ public class SpineCreateControl40 :SpineControlBase
 
 		if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
 		{
-			PlayAnim(anims2[0]);
+			PlayAnim(anims2.Count > 0 ? anims2[0] : null);
 		}
 		else
 		{

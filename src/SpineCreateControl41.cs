@@ -81,7 +81,7 @@ public class SpineCreateControl41 :SpineControlBase
 
 		if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
 		{
-			PlayAnim(anims2[0]);
+			PlayAnim(anims2.Count > 0 ? anims2[0] : null);
 		}
 		else
 		{

@@ -74,7 +74,7 @@ public class SpineCreateControl42 : SpineControlBase
         {
             // Falls back to the first animation when none is selected or the saved name isn't in
             // this skeleton.
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         }
         else
         {
