@@ -155,7 +155,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
             Init2();
         }
 
-        if (string.IsNullOrEmpty(skelFile))
+        if (string.IsNullOrEmpty(skelFile) || !File.Exists(skelFile))
         {
             var str = skelFile + " is not available!";
             onSkelAnimLoadedFail?.Invoke(str);

@@ -122,6 +122,7 @@ namespace Viewer.Tests
             var unsupported = Path.Combine(dir, "hero.json");
             File.WriteAllText(unsupported, File.ReadAllText(unsupported).Replace("\"3.0.10\"", "\"2.0.0\""));
             var done = new List<string>();
+            Spine.EnterQueue(Path.Combine(dir, "missing.json"), () => done.Add("missing"));
             Spine.EnterQueue(unsupported, () => done.Add("old"));
             Spine.EnterQueue(Hero("3.8"), () => done.Add("hero"));
             Assert.True(play.Until(() => done.Count > 0, 2));
