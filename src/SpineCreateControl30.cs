@@ -141,7 +141,7 @@ public class SpineCreateControl30 : SpineControlBase
         {
             if (AnimNames[i] != "<Empty>")
             {
-                spineAnimation.state.SetAnimation(i, "", false);
+                spineAnimation.state.ClearTrack(i);
                 spineAnimation.state.SetAnimation(i, AnimNames[i], loop);
             }
             else

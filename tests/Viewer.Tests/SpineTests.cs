@@ -203,6 +203,15 @@ namespace Viewer.Tests
             Assert.Equal("walk", Track(control, 0));
             Assert.Null(Track(control, 1));
             Assert.Equal("idle", Track(control, 2));
+
+            // The older runtimes' controllers clear a track before playing on it.
+            foreach (var version in new[] { "2.1", "3.0", "3.4" })
+            {
+                var old = Load(play, Hero(version));
+                old.CombineAnim(new List<string> { "walk", "<Empty>", "idle" });
+                Assert.Equal("walk", Track(old, 0));
+                Assert.Equal("idle", Track(old, 2));
+            }
         }
 
         [Fact]

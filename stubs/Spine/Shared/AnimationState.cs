@@ -159,15 +159,9 @@ namespace Spine42
             if (skeleton == null) throw new ArgumentNullException(nameof(skeleton), "skeleton cannot be null.");
         }
 
-        // Plays the named animation from its start on the track. An empty name clears the track and
-        // returns null; an unknown name throws.
+        // Plays the named animation from its start on the track. An unknown (or empty) name throws.
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
-            if (string.IsNullOrEmpty(animationName))
-            {
-                ClearTrack(trackIndex);
-                return null;
-            }
             var animation = data.skeletonData.FindAnimation(animationName);
             if (animation == null) throw new ArgumentException("Animation not found: " + animationName, nameof(animationName));
             return SetAnimation(trackIndex, animation, loop);
