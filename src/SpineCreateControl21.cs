@@ -173,13 +173,13 @@ public class SpineCreateControl21 : SpineControlBase
         if (string.IsNullOrEmpty(name))
             return;
 
+        spineAnimation.loop = loopSingleAnim;
+
         if (anims2.Contains(name))
         {
             spineAnimation.AnimationName = "";    //先设为空，再设为需要的动画名字，为了解决播放同名动作（如果不希望播放同名动作，则删除这两行代码）
             spineAnimation.AnimationName = name;
         }
-
-        spineAnimation.loop = loopSingleAnim;
 
 
         // "<setLoop>" is a marker rather than an animation name. It restarts the first animation
@@ -242,6 +242,7 @@ public class SpineCreateControl21 : SpineControlBase
         curAnimIndex = 0;
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
+        spineAnimation.state.Complete -= OnAnimationComplete;
         spineAnimation.state.Complete += OnAnimationComplete;
     }
 

@@ -296,6 +296,7 @@ public class SpineCreateControl35 : SpineControlBase
         PlayNextAnimation();
 
         // 连接到AnimationState的Complete事件
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 

@@ -272,6 +272,7 @@ public class SpineCreateControl36 : SpineControlBase
         PlayNextAnimation();
 
         // 连接到AnimationState的Complete事件
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 

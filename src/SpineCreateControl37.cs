@@ -247,6 +247,7 @@ public class SpineCreateControl37 : SpineControlBase
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
 
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
        
     }

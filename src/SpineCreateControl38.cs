@@ -224,6 +224,7 @@ public class SpineCreateControl38 : SpineControlBase
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
 
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 

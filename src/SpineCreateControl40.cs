@@ -227,6 +227,7 @@ public class SpineCreateControl40 :SpineControlBase
 		spineAnimation.AnimationName = "";
 		PlayNextAnimation();
 
+		spineAnimation.AnimationState.Complete -= OnAnimationComplete;
 		spineAnimation.AnimationState.Complete += OnAnimationComplete;
 	}
 

@@ -226,6 +226,7 @@ public class SpineCreateControl41 :SpineControlBase
 		spineAnimation.AnimationName = "";
 		PlayNextAnimation();
 
+		spineAnimation.AnimationState.Complete -= OnAnimationComplete;
 		spineAnimation.AnimationState.Complete += OnAnimationComplete;
 	}
 

@@ -229,6 +229,7 @@ public class SpineCreateControl42 : SpineControlBase
         // PlayNextAnimation.
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 

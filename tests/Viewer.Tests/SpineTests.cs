@@ -185,6 +185,19 @@ namespace Viewer.Tests
             Assert.False(Spine.IsAllAnimsFinished());
             play.Run("wait 2.5");
             Assert.True(Spine.IsAllAnimsFinished());
+
+            // Played all twice, each animation still plays in turn; then, with looping on, a picked animation loops.
+            foreach (var version in new[] { "2.1", "3.4", "4.2" })
+            {
+                control = Load(play, Hero(version));
+                control.SetSingleLoop(true);
+                play.Run("call SpineCreateControl SpineCreateControl.PlayAllAnims", "call SpineCreateControl SpineCreateControl.PlayAllAnims", "wait 1.5");
+                Assert.Equal("walk", Track(control, 0));
+                Assert.False(Spine.IsAllAnimsFinished());
+                play.Run("wait 2.5", "call SpineCreateControl SpineCreateControl.PlayAnim walk");
+                Assert.True(Spine.IsAllAnimsFinished());
+                Assert.True(Anim(control).state.GetCurrent(0).Loop);
+            }
         }
 
         [Fact]
