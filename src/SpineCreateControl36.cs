@@ -437,9 +437,9 @@ public class SpineCreateControl36 : SpineControlBase
                 this.partGos = new List<GameObject>();
                 for (int i = 1; i < partRenders.Count; ++i)
                 {
-                    // The bound of slotList.Count skips the last part renderer, and slotList[i -
-                    // 1] names each part after the separator before it.
-                    if(i < slotList.Count)
+                    // Parts past the picked slots are skipped, and slotList[i - 1] names each part
+                    // after the separator before it.
+                    if(i - 1 < slotList.Count)
                     {
                         this.partGos.Add(partRenders[i].gameObject);
                         partRenders[i].gameObject.name = slotList[i - 1];

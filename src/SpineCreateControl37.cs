@@ -422,7 +422,7 @@ public class SpineCreateControl37 : SpineControlBase
 
                 for (int i = 1; i < partRenders.Count ; ++i)
                 {
-                    if (i < newSlotNames.Count)
+                    if (i - 1 < newSlotNames.Count)
                     {
                         partGos.Add(partRenders[i].gameObject);
                         partRenders[i].gameObject.name = newSlotNames[i - 1];

@@ -392,7 +392,7 @@ public class SpineCreateControl38 : SpineControlBase
 
                 for (int i = 1; i < partRenders.Count ; ++i)
                 {
-                    if (i < newSlotNames.Count)
+                    if (i - 1 < newSlotNames.Count)
                     {
                         partGos.Add(partRenders[i].gameObject);
                         partRenders[i].gameObject.name = newSlotNames[i - 1];

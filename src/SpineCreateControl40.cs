@@ -396,7 +396,7 @@ public class SpineCreateControl40 :SpineControlBase
 			partGos = new List<GameObject>();
 			for (int i = 1; i < skeletonPartsList.Count; i++)
 			{
-				if (i >= pickedSlotNames2.Count) { break; }
+				if (i - 1 >= pickedSlotNames2.Count) { break; }
 
 				partGos.Add(skeletonPartsList[i].gameObject);
 				skeletonPartsList[i].gameObject.name = pickedSlotNames2[i - 1];

@@ -239,6 +239,14 @@ namespace Viewer.Tests
             Assert.All(control.partGos, p => Assert.Same(control.curSpineAnimTF, p.transform.parent));
             var x = control.curSpineAnimTF.position.x;
             Assert.Equal(new[] { x - 1, x }, control.partGos.Select(p => p.transform.position.x));
+
+            // Picked slots (as tap areas pick them): the picked slot and the one after it each make a part.
+            foreach (var version in new[] { "3.6", "3.7", "3.8", "4.0", "4.1" })
+            {
+                control = Load(play, Hero(version));
+                control.ModelToParts(new List<string> { "cape" });
+                Assert.Equal(new[] { "cape", "body" }, control.partGos.Select(p => p.name));
+            }
         }
 
         [Fact]
