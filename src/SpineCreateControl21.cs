@@ -119,6 +119,7 @@ public class SpineCreateControl21 : SpineControlBase
 
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Reset();
+        SelectSkin(selectedSkin);
     }
 
     public override void FixAnimSpeed(float radio)

@@ -123,6 +123,7 @@ public class SpineCreateControl30 : SpineControlBase
         spineAnimation.Initialize(true);
 
         Init();
+        SelectSkin(selectedSkin);
     }
 
     public override void FixAnimSpeed(float radio)

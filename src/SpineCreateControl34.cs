@@ -123,6 +123,7 @@ public class SpineCreateControl34 : SpineControlBase
         spineAnimation.Initialize(true);
 
         Init();
+        SelectSkin(selectedSkin);
     }
 
     public override void FixAnimSpeed(float radio)

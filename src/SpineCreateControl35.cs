@@ -166,6 +166,7 @@ public class SpineCreateControl35 : SpineControlBase
         
         spineAnimation.Initialize(true);
         Init();
+        SelectSkin(selectedSkin);
     }
 
     /// <summary>

@@ -153,6 +153,7 @@ public class SpineCreateControl36 : SpineControlBase
 
         spineAnimation.Initialize(true);
         Init();
+        SelectSkin(selectedSkin);
     }
 
     /// <summary>

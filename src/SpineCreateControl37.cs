@@ -147,6 +147,7 @@ public class SpineCreateControl37 : SpineControlBase
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
         Init();
+        SelectSkin(selectedSkin);
     }
 
     public override void FixAnimSpeed(float radio)

@@ -134,6 +134,7 @@ public class SpineCreateControl38 : SpineControlBase
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
         Init();
+        SelectSkin(selectedSkin);
     }
 
 

@@ -134,6 +134,7 @@ public class SpineCreateControl40 :SpineControlBase
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		spineAnimation.Initialize(true, false);
 		Init();
+		SelectSkin(selectedSkin);
 	}
 
 	/// <param name="radio"></param>

@@ -133,6 +133,7 @@ public class SpineCreateControl41 :SpineControlBase
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		spineAnimation.Initialize(true, false);
 		Init();
+		SelectSkin(selectedSkin);
 	}
 
 	/// <param name="radio"></param>

@@ -125,6 +125,7 @@ public class SpineCreateControl42 : SpineControlBase
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
         Init();
+        SelectSkin(selectedSkin);
     }
 
     public override void FixAnimSpeed(float radio)

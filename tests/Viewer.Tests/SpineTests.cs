@@ -171,6 +171,15 @@ namespace Viewer.Tests
             var renderer = control.curSpineAnimTF.GetComponent<MeshRenderer>();
             Assert.Equal("Spine/Skeleton Tint", renderer.sharedMaterial.shader.name);
             Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.On, renderer.shadowCastingMode);
+            Assert.Equal("alt", (string)Anim(control).skeleton.Skin.Name);
+
+            // The model rebuilt for a shader keeps the picked skin in the older runtimes too.
+            foreach (var version in new[] { "2.1", "3.4" })
+            {
+                control = Load(play, Hero(version));
+                play.Run("call SpineCreateControl SpineCreateControl.SelectSkin alt", "call SpineCreateControl SpineCreateControl.SelectShader \"Dark Circles\"");
+                Assert.Equal("alt", (string)Anim(control).skeleton.Skin.Name);
+            }
         }
 
         [Fact]
