@@ -114,6 +114,7 @@ public class SpineCreateControl30 : SpineControlBase
 
     public override void ResetAnim()
     {
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
         atlasAsset = AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAsset[] { atlasAsset };

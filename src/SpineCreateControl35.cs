@@ -154,6 +154,7 @@ public class SpineCreateControl35 : SpineControlBase
     public override void ResetAnim()
     {
 
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
         atlasAsset = AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
         
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);

@@ -143,6 +143,7 @@ public class SpineCreateControl36 : SpineControlBase
     public override void ResetAnim()
     {
 
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
         atlasAsset = AtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
 
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);

@@ -139,6 +139,7 @@ public class SpineCreateControl37 : SpineControlBase
     /// </summary>
     public override void ResetAnim()
     {
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson as TextAsset, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new SpineAtlasAsset[] {atlasAsset};

@@ -125,6 +125,7 @@ public class SpineCreateControl38 : SpineControlBase
 
     public override void ResetAnim()
     {
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
         // Rebuilds data from the current material so a new shader takes effect.
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson as TextAsset, atlasAsset, true, 0.01f);

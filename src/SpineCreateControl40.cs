@@ -126,6 +126,7 @@ public class SpineCreateControl40 :SpineControlBase
 
 	public override void ResetAnim()
 	{
+		SkeletonDataAsset.pachedBytes = bytes_Skel;
 		atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);  // Create runtime atlas asset.
 		runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);  // Create runtime SkeletonDataAsset.
 		runtimeSDA.atlasAssets = new SpineAtlasAsset[] { atlasAsset };

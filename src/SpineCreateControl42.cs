@@ -118,6 +118,7 @@ public class SpineCreateControl42 : SpineControlBase
 
     public override void ResetAnim()
     {
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAssetBase[] { atlasAsset };
