@@ -298,9 +298,9 @@ public class SpineCreateControl42 : SpineControlBase
         var repackedSkin = AtlasUtilities.GetRepackedSkin(skin, "Repacked skin", spineAnimation.SkeletonDataAsset.atlasAssets[0].PrimaryMaterial, out runtimeMaterial, out runtimeAtlas, maxAtlasSize: 1024, clearCache: false);
 
 
-        // Cleared only after GetRepackedSkin has read it. The skeleton then uses the repacked
-        // skin.
-        skin.Clear();
+        // Cleared only after GetRepackedSkin has read it, and only when it is not a skin of the
+        // skeleton data, which a later pick needs whole. The skeleton then uses the repacked skin.
+        if (spineAnimation.Skeleton.Data.FindSkin(skin.Name) != skin) skin.Clear();
         spineAnimation.Skeleton.Skin = repackedSkin;
 
         // 3 Refresh

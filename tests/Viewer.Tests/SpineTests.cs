@@ -151,6 +151,10 @@ namespace Viewer.Tests
             Assert.False(Anim(control).state.GetCurrent(0).Loop);
             Assert.Equal("alt", (string)Anim(control).skeleton.Skin.Name);
             Assert.Equal(1f, Bounds(control).extents.y, 3);
+            // Packed into one texture, the picked skin stays whole in the data for a later pick.
+            ((SpineCreateControl42)control).OptimizeSkin();
+            play.Run("call SpineCreateControl SpineCreateControl.SelectSkin default", "call SpineCreateControl SpineCreateControl.SelectSkin alt");
+            Assert.Equal(1f, Bounds(control).extents.y, 3);
 
             control.SetSpeed(2);
             Assert.Equal(2f, (float)Anim(control).timeScale);
