@@ -371,7 +371,7 @@ public class SpineControlBase
         // 2.375 after the 0.95 margin. A zero height gives infinity, which the next check turns
         // back to 1.
         var scale = 1 / Mathf.Abs(extentSS.y - extentSS_n.y); //缩放比
-        var bScale = curSpineAnimTF.transform.localScale.y;
+        var bScale = Mathf.Abs(curSpineAnimTF.transform.localScale.y);
 
         if (scale > 10)
         {

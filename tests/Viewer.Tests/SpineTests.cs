@@ -165,11 +165,14 @@ namespace Viewer.Tests
 
             control.FlipX();
             Assert.Equal(-1f, control.curSpineAnimTF.localScale.x);
+            control.FlipY();
             control.SetSize(0);
             play.Run("wait 0.1");
             var (min, max) = Viewport(control);
             Assert.Equal(0.95f, max.y - min.y, 2);
             Assert.Equal(0f, Spine.sizeScale);
+            // Fitting to the view drops both flips.
+            Assert.True(control.curSpineAnimTF.localScale.x > 0 && control.curSpineAnimTF.localScale.y > 0, control.curSpineAnimTF.localScale.ToString());
 
             play.Run("call SpineCreateControl SpineCreateControl.SelectShader \"Dark Circles\"", "call SpineCreateControl SpineCreateControl.SetShadows true");
             var renderer = control.curSpineAnimTF.GetComponent<MeshRenderer>();
