@@ -155,6 +155,8 @@ public class SpineCreateControl35 : SpineControlBase
     {
 
         SkeletonDataAsset.pachedBytes = bytes_Skel;
+        // The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+        var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         atlasAsset = AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
         
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
@@ -168,6 +170,7 @@ public class SpineCreateControl35 : SpineControlBase
         spineAnimation.Initialize(true);
         Init();
         SelectSkin(selectedSkin);
+        PlayAnim(playing);
     }
 
     /// <summary>

@@ -144,6 +144,8 @@ public class SpineCreateControl36 : SpineControlBase
     {
 
         SkeletonDataAsset.pachedBytes = bytes_Skel;
+        // The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+        var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         atlasAsset = AtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
 
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
@@ -155,6 +157,7 @@ public class SpineCreateControl36 : SpineControlBase
         spineAnimation.Initialize(true);
         Init();
         SelectSkin(selectedSkin);
+        PlayAnim(playing);
     }
 
     /// <summary>

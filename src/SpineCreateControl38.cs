@@ -126,6 +126,8 @@ public class SpineCreateControl38 : SpineControlBase
     public override void ResetAnim()
     {
         SkeletonDataAsset.pachedBytes = bytes_Skel;
+        // The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+        var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         // Rebuilds data from the current material so a new shader takes effect.
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson as TextAsset, atlasAsset, true, 0.01f);
@@ -136,6 +138,7 @@ public class SpineCreateControl38 : SpineControlBase
         spineAnimation.Initialize(true);
         Init();
         SelectSkin(selectedSkin);
+        PlayAnim(playing);
     }
 
 

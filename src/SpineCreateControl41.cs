@@ -126,6 +126,8 @@ public class SpineCreateControl41 :SpineControlBase
 	public override void ResetAnim()
 	{
 		SkeletonDataAsset.pachedBytes = bytes_Skel;
+		// The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+		var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
 		atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);  // Create runtime atlas asset.
 		runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);  // Create runtime SkeletonDataAsset.
 		runtimeSDA.atlasAssets = new SpineAtlasAsset[] { atlasAsset };
@@ -135,6 +137,7 @@ public class SpineCreateControl41 :SpineControlBase
 		spineAnimation.Initialize(true, false);
 		Init();
 		SelectSkin(selectedSkin);
+		PlayAnim(playing);
 	}
 
 	/// <param name="radio"></param>

@@ -119,6 +119,8 @@ public class SpineCreateControl42 : SpineControlBase
     public override void ResetAnim()
     {
         SkeletonDataAsset.pachedBytes = bytes_Skel;
+        // The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+        var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAssetBase[] { atlasAsset };
@@ -127,6 +129,7 @@ public class SpineCreateControl42 : SpineControlBase
         spineAnimation.Initialize(true);
         Init();
         SelectSkin(selectedSkin);
+        PlayAnim(playing);
     }
 
     public override void FixAnimSpeed(float radio)

@@ -179,6 +179,7 @@ namespace Viewer.Tests
             Assert.Equal("Spine/Skeleton Tint", renderer.sharedMaterial.shader.name);
             Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.On, renderer.shadowCastingMode);
             Assert.Equal("alt", (string)Anim(control).skeleton.Skin.Name);
+            Assert.Equal("walk", Track(control, 0));
 
             // The model rebuilt for a shader keeps the picked skin in the older runtimes too.
             foreach (var version in new[] { "2.1", "3.4" })
