@@ -193,7 +193,7 @@ public class SpineCreateControl34 : SpineControlBase
         if (name == "<setLoop>")
         {
             spineAnimation.AnimationName = "";    //先设为空，再设为需要的动画名字，为了解决播放同名动作（如果不希望播放同名动作，则删除这两行代码）
-            spineAnimation.AnimationName = anims2[0];
+            spineAnimation.AnimationName = anims2.Count > 0 ? anims2[0] : null;
         }
     }
 

@@ -224,7 +224,7 @@ public class SpineCreateControl35 : SpineControlBase
         // The "<setLoop>" marker plays the first animation under the current loop setting.
         if (name == "<setLoop>")
         {
-            name = anims2[0];
+            name = anims2.Count > 0 ? anims2[0] : null;
         }
         if (anims2.Contains(name))
             spineAnimation.state.SetAnimation(0, name, loopSingleAnim);

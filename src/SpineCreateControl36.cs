@@ -205,7 +205,7 @@ public class SpineCreateControl36 : SpineControlBase
         spineAnimation.state.SetEmptyAnimation(0, 0);
         if (name == "<setLoop>")
         {
-            name = anims2[0];
+            name = anims2.Count > 0 ? anims2[0] : null;
         }
         if (anims2.Contains(name))
             spineAnimation.state.SetAnimation(0, name, loopSingleAnim);

@@ -194,7 +194,7 @@ public class SpineCreateControl37 : SpineControlBase
         spineAnimation.state.SetEmptyAnimation(0, 0);
 
         // "<setLoop>" is a placeholder entry that maps to the first animation.
-        if (name == "<setLoop>") name = anims2[0];
+        if (name == "<setLoop>") name = anims2.Count > 0 ? anims2[0] : null;
 
         if (anims2.Contains(name)) spineAnimation.state.SetAnimation(0, name, loopSingleAnim);
     }

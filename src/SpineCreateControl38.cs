@@ -176,7 +176,7 @@ public class SpineCreateControl38 : SpineControlBase
         spineAnimation.state.SetEmptyAnimation(0, 0);
 
         // "<setLoop>" stands for the first animation.
-        if (name == "<setLoop>") name = anims2[0];
+        if (name == "<setLoop>") name = anims2.Count > 0 ? anims2[0] : null;
 
         if (anims2.Contains(name)) spineAnimation.state.SetAnimation(0, name, loopSingleAnim);
     }

@@ -173,7 +173,7 @@ public class SpineCreateControl41 :SpineControlBase
 		spineAnimation.state.SetEmptyAnimation(0, 0);
 		if (name == "<setLoop>")
 		{
-			name = anims2[0];
+			name = anims2.Count > 0 ? anims2[0] : null;
 		}
 		if (anims2.Contains(name))
 		{

@@ -82,13 +82,14 @@ namespace Viewer.Tests
             var (min, max) = Viewport(control);
             Assert.True(min.x >= 0 && min.y >= 0 && max.x <= 1 && max.y <= 1, $"{min} {max}");
 
-            // A skeleton without animations loads too, playing none.
+            // A skeleton without animations loads too, playing none, looped or not.
             var still = Hero(version);
             var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(still));
             json.Remove("animations");
             File.WriteAllText(still, json.ToString());
             control = Load(play, still);
             Assert.Empty(control.anims2);
+            control.SetSingleLoop(true);
         }
 
         [Fact]
