@@ -62,11 +62,10 @@ public class SpineCreateControl21 : SpineControlBase
 
         AnimSkinNameFilter();
 
-        // The same fallback applies to the animation, and an empty animation list would throw here
-        // too.
+        // The same fallback applies to the animation; with no animations, none is played.
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
         {
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         }
         else
         {
@@ -113,6 +112,7 @@ public class SpineCreateControl21 : SpineControlBase
 
     public override void ResetAnim()
     {
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
         atlasAsset = AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAsset[] { atlasAsset };
@@ -120,6 +120,7 @@ public class SpineCreateControl21 : SpineControlBase
 
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Reset();
+        SelectSkin(selectedSkin);
     }
 
     public override void FixAnimSpeed(float radio)
@@ -138,7 +139,7 @@ public class SpineCreateControl21 : SpineControlBase
         {
             if (AnimNames[i] != "<Empty>")
             {
-                spineAnimation.state.SetAnimation(i, "", false);
+                spineAnimation.state.ClearTrack(i);
                 spineAnimation.state.SetAnimation(i, AnimNames[i], loop);
             }
             else
@@ -174,13 +175,13 @@ public class SpineCreateControl21 : SpineControlBase
         if (string.IsNullOrEmpty(name))
             return;
 
+        spineAnimation.loop = loopSingleAnim;
+
         if (anims2.Contains(name))
         {
             spineAnimation.AnimationName = "";    //先设为空，再设为需要的动画名字，为了解决播放同名动作（如果不希望播放同名动作，则删除这两行代码）
             spineAnimation.AnimationName = name;
         }
-
-        spineAnimation.loop = loopSingleAnim;
 
 
         // "<setLoop>" is a marker rather than an animation name. It restarts the first animation
@@ -188,7 +189,7 @@ public class SpineCreateControl21 : SpineControlBase
         if (name == "<setLoop>")
         {
             spineAnimation.AnimationName = "";    //先设为空，再设为需要的动画名字，为了解决播放同名动作（如果不希望播放同名动作，则删除这两行代码）
-            spineAnimation.AnimationName = anims2[0];
+            spineAnimation.AnimationName = anims2.Count > 0 ? anims2[0] : null;
         }
     }
 
@@ -243,6 +244,7 @@ public class SpineCreateControl21 : SpineControlBase
         curAnimIndex = 0;
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
+        spineAnimation.state.Complete -= OnAnimationComplete;
         spineAnimation.state.Complete += OnAnimationComplete;
     }
 

@@ -62,11 +62,11 @@ public class SpineCreateControl30 : SpineControlBase
 
         AnimSkinNameFilter();
 
-        // Falls back to the first animation when none is chosen or the saved one is absent. An
-        // empty animation list would throw here.
+        // Falls back to the first animation when none is chosen or the saved one is absent; with
+        // no animations, none is played.
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
         {
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         }
         else
         {
@@ -114,6 +114,7 @@ public class SpineCreateControl30 : SpineControlBase
 
     public override void ResetAnim()
     {
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
         atlasAsset = AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAsset[] { atlasAsset };
@@ -123,6 +124,7 @@ public class SpineCreateControl30 : SpineControlBase
         spineAnimation.Initialize(true);
 
         Init();
+        SelectSkin(selectedSkin);
     }
 
     public override void FixAnimSpeed(float radio)
@@ -141,7 +143,7 @@ public class SpineCreateControl30 : SpineControlBase
         {
             if (AnimNames[i] != "<Empty>")
             {
-                spineAnimation.state.SetAnimation(i, "", false);
+                spineAnimation.state.ClearTrack(i);
                 spineAnimation.state.SetAnimation(i, AnimNames[i], loop);
             }
             else
@@ -177,13 +179,13 @@ public class SpineCreateControl30 : SpineControlBase
         if (string.IsNullOrEmpty(name))
             return;
 
+        spineAnimation.loop = loopSingleAnim;
+
         if (anims2.Contains(name))
         {
             spineAnimation.AnimationName = "";    //先设为空，再设为需要的动画名字，为了解决播放同名动作（如果不希望播放同名动作，则删除这两行代码）
             spineAnimation.AnimationName = name;
         }
-
-        spineAnimation.loop = loopSingleAnim;
 
 
         // "<setLoop>" is a marker rather than an animation name. It restarts the first animation
@@ -191,7 +193,7 @@ public class SpineCreateControl30 : SpineControlBase
         if (name == "<setLoop>")
         {
             spineAnimation.AnimationName = "";    //先设为空，再设为需要的动画名字，为了解决播放同名动作（如果不希望播放同名动作，则删除这两行代码）
-            spineAnimation.AnimationName = anims2[0];
+            spineAnimation.AnimationName = anims2.Count > 0 ? anims2[0] : null;
         }
     }
 
@@ -246,6 +248,7 @@ public class SpineCreateControl30 : SpineControlBase
         curAnimIndex = 0;
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 

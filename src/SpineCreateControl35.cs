@@ -91,11 +91,11 @@ public class SpineCreateControl35 : SpineControlBase
 
         AnimSkinNameFilter();
 
-        // anims2 and skins2 are indexed at 0 as the fallback, so a skeleton with no animations or
-        // skins, or a filter that empties them, throws here.
+        // anims2 and skins2 are indexed at 0 as the fallback (no animation is played when anims2 is
+        // empty), so a skeleton with no skins, or a filter that empties them, throws here.
         if (string.IsNullOrEmpty(this.selectedAnim) || !anims2.Contains(this.selectedAnim))
         {
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         }
         else
         {
@@ -154,6 +154,9 @@ public class SpineCreateControl35 : SpineControlBase
     public override void ResetAnim()
     {
 
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
+        // The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+        var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         atlasAsset = AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
         
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
@@ -166,6 +169,8 @@ public class SpineCreateControl35 : SpineControlBase
         
         spineAnimation.Initialize(true);
         Init();
+        SelectSkin(selectedSkin);
+        PlayAnim(playing);
     }
 
     /// <summary>
@@ -219,7 +224,7 @@ public class SpineCreateControl35 : SpineControlBase
         // The "<setLoop>" marker plays the first animation under the current loop setting.
         if (name == "<setLoop>")
         {
-            name = anims2[0];
+            name = anims2.Count > 0 ? anims2[0] : null;
         }
         if (anims2.Contains(name))
             spineAnimation.state.SetAnimation(0, name, loopSingleAnim);
@@ -296,6 +301,7 @@ public class SpineCreateControl35 : SpineControlBase
         PlayNextAnimation();
 
         // 连接到AnimationState的Complete事件
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 

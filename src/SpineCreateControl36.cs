@@ -88,7 +88,7 @@ public class SpineCreateControl36 : SpineControlBase
 
         if (string.IsNullOrEmpty(this.selectedAnim) || !anims2.Contains(this.selectedAnim))
         {
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         }
         else
         {
@@ -143,6 +143,9 @@ public class SpineCreateControl36 : SpineControlBase
     public override void ResetAnim()
     {
 
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
+        // The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+        var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         atlasAsset = AtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
 
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
@@ -153,6 +156,8 @@ public class SpineCreateControl36 : SpineControlBase
 
         spineAnimation.Initialize(true);
         Init();
+        SelectSkin(selectedSkin);
+        PlayAnim(playing);
     }
 
     /// <summary>
@@ -200,7 +205,7 @@ public class SpineCreateControl36 : SpineControlBase
         spineAnimation.state.SetEmptyAnimation(0, 0);
         if (name == "<setLoop>")
         {
-            name = anims2[0];
+            name = anims2.Count > 0 ? anims2[0] : null;
         }
         if (anims2.Contains(name))
             spineAnimation.state.SetAnimation(0, name, loopSingleAnim);
@@ -272,6 +277,7 @@ public class SpineCreateControl36 : SpineControlBase
         PlayNextAnimation();
 
         // 连接到AnimationState的Complete事件
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
@@ -436,9 +442,9 @@ public class SpineCreateControl36 : SpineControlBase
                 this.partGos = new List<GameObject>();
                 for (int i = 1; i < partRenders.Count; ++i)
                 {
-                    // The bound of slotList.Count skips the last part renderer, and slotList[i -
-                    // 1] names each part after the separator before it.
-                    if(i < slotList.Count)
+                    // Parts past the picked slots are skipped, and slotList[i - 1] names each part
+                    // after the separator before it.
+                    if(i - 1 < slotList.Count)
                     {
                         this.partGos.Add(partRenders[i].gameObject);
                         partRenders[i].gameObject.name = slotList[i - 1];

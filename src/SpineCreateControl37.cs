@@ -65,8 +65,8 @@ public class SpineCreateControl37 : SpineControlBase
 
         spineAnimation.loop = loopSingleAnim;
 
-        // Both name lists are rebuilt from the data on every load; anims2[0] and skins2[0] below
-        // throw if the filter leaves them empty.
+        // Both name lists are rebuilt from the data on every load; skins2[0] below throws if the
+        // filter leaves it empty (an empty anims2 plays no animation).
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
         skins = spineAnimation.skeleton.Data.Skins;
 
@@ -88,7 +88,7 @@ public class SpineCreateControl37 : SpineControlBase
         // A remembered selection survives reloads only if the new model still has that name;
         // otherwise the first entry is used.
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         else
             PlayAnim(selectedAnim);
 
@@ -139,6 +139,9 @@ public class SpineCreateControl37 : SpineControlBase
     /// </summary>
     public override void ResetAnim()
     {
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
+        // The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+        var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson as TextAsset, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new SpineAtlasAsset[] {atlasAsset};
@@ -147,6 +150,8 @@ public class SpineCreateControl37 : SpineControlBase
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
         Init();
+        SelectSkin(selectedSkin);
+        PlayAnim(playing);
     }
 
     public override void FixAnimSpeed(float radio)
@@ -189,7 +194,7 @@ public class SpineCreateControl37 : SpineControlBase
         spineAnimation.state.SetEmptyAnimation(0, 0);
 
         // "<setLoop>" is a placeholder entry that maps to the first animation.
-        if (name == "<setLoop>") name = anims2[0];
+        if (name == "<setLoop>") name = anims2.Count > 0 ? anims2[0] : null;
 
         if (anims2.Contains(name)) spineAnimation.state.SetAnimation(0, name, loopSingleAnim);
     }
@@ -247,6 +252,7 @@ public class SpineCreateControl37 : SpineControlBase
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
 
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
        
     }
@@ -421,7 +427,7 @@ public class SpineCreateControl37 : SpineControlBase
 
                 for (int i = 1; i < partRenders.Count ; ++i)
                 {
-                    if (i < newSlotNames.Count)
+                    if (i - 1 < newSlotNames.Count)
                     {
                         partGos.Add(partRenders[i].gameObject);
                         partRenders[i].gameObject.name = newSlotNames[i - 1];

@@ -57,8 +57,8 @@ public class SpineCreateControl38 : SpineControlBase
 
         var animState = spineAnimation.AnimationState;
         Spine.Skeleton skeleton = spineAnimation.Skeleton;
-        // Name lists are rebuilt per load; anims2[0] and skins2[0] below throw if they end up
-        // empty.
+        // Name lists are rebuilt per load; skins2[0] below throws if it ends up empty (an empty
+        // anims2 plays no animation).
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
         skins = spineAnimation.skeleton.Data.Skins;
 
@@ -82,7 +82,7 @@ public class SpineCreateControl38 : SpineControlBase
 
         // Keeps the previous selection only when the new model has it.
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         else
             PlayAnim(selectedAnim);
 
@@ -125,6 +125,9 @@ public class SpineCreateControl38 : SpineControlBase
 
     public override void ResetAnim()
     {
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
+        // The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+        var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         // Rebuilds data from the current material so a new shader takes effect.
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson as TextAsset, atlasAsset, true, 0.01f);
@@ -134,6 +137,8 @@ public class SpineCreateControl38 : SpineControlBase
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
         Init();
+        SelectSkin(selectedSkin);
+        PlayAnim(playing);
     }
 
 
@@ -171,7 +176,7 @@ public class SpineCreateControl38 : SpineControlBase
         spineAnimation.state.SetEmptyAnimation(0, 0);
 
         // "<setLoop>" stands for the first animation.
-        if (name == "<setLoop>") name = anims2[0];
+        if (name == "<setLoop>") name = anims2.Count > 0 ? anims2[0] : null;
 
         if (anims2.Contains(name)) spineAnimation.state.SetAnimation(0, name, loopSingleAnim);
     }
@@ -224,6 +229,7 @@ public class SpineCreateControl38 : SpineControlBase
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
 
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
@@ -391,7 +397,7 @@ public class SpineCreateControl38 : SpineControlBase
 
                 for (int i = 1; i < partRenders.Count ; ++i)
                 {
-                    if (i < newSlotNames.Count)
+                    if (i - 1 < newSlotNames.Count)
                     {
                         partGos.Add(partRenders[i].gameObject);
                         partRenders[i].gameObject.name = newSlotNames[i - 1];

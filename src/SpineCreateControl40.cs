@@ -82,7 +82,7 @@ public class SpineCreateControl40 :SpineControlBase
 
 		if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
 		{
-			PlayAnim(anims2[0]);
+			PlayAnim(anims2.Count > 0 ? anims2[0] : null);
 		}
 		else
 		{
@@ -126,6 +126,9 @@ public class SpineCreateControl40 :SpineControlBase
 
 	public override void ResetAnim()
 	{
+		SkeletonDataAsset.pachedBytes = bytes_Skel;
+		// The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+		var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
 		atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);  // Create runtime atlas asset.
 		runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);  // Create runtime SkeletonDataAsset.
 		runtimeSDA.atlasAssets = new SpineAtlasAsset[] { atlasAsset };
@@ -134,6 +137,8 @@ public class SpineCreateControl40 :SpineControlBase
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		spineAnimation.Initialize(true, false);
 		Init();
+		SelectSkin(selectedSkin);
+		PlayAnim(playing);
 	}
 
 	/// <param name="radio"></param>
@@ -169,7 +174,7 @@ public class SpineCreateControl40 :SpineControlBase
 		spineAnimation.state.SetEmptyAnimation(0, 0);
 		if (name == "<setLoop>")
 		{
-			name = anims2[0];
+			name = anims2.Count > 0 ? anims2[0] : null;
 		}
 		if (anims2.Contains(name))
 		{
@@ -227,6 +232,7 @@ public class SpineCreateControl40 :SpineControlBase
 		spineAnimation.AnimationName = "";
 		PlayNextAnimation();
 
+		spineAnimation.AnimationState.Complete -= OnAnimationComplete;
 		spineAnimation.AnimationState.Complete += OnAnimationComplete;
 	}
 
@@ -395,7 +401,7 @@ public class SpineCreateControl40 :SpineControlBase
 			partGos = new List<GameObject>();
 			for (int i = 1; i < skeletonPartsList.Count; i++)
 			{
-				if (i >= pickedSlotNames2.Count) { break; }
+				if (i - 1 >= pickedSlotNames2.Count) { break; }
 
 				partGos.Add(skeletonPartsList[i].gameObject);
 				skeletonPartsList[i].gameObject.name = pickedSlotNames2[i - 1];

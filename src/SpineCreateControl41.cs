@@ -81,7 +81,7 @@ public class SpineCreateControl41 :SpineControlBase
 
 		if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
 		{
-			PlayAnim(anims2[0]);
+			PlayAnim(anims2.Count > 0 ? anims2[0] : null);
 		}
 		else
 		{
@@ -125,6 +125,9 @@ public class SpineCreateControl41 :SpineControlBase
 
 	public override void ResetAnim()
 	{
+		SkeletonDataAsset.pachedBytes = bytes_Skel;
+		// The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+		var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
 		atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);  // Create runtime atlas asset.
 		runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);  // Create runtime SkeletonDataAsset.
 		runtimeSDA.atlasAssets = new SpineAtlasAsset[] { atlasAsset };
@@ -133,6 +136,8 @@ public class SpineCreateControl41 :SpineControlBase
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		spineAnimation.Initialize(true, false);
 		Init();
+		SelectSkin(selectedSkin);
+		PlayAnim(playing);
 	}
 
 	/// <param name="radio"></param>
@@ -168,7 +173,7 @@ public class SpineCreateControl41 :SpineControlBase
 		spineAnimation.state.SetEmptyAnimation(0, 0);
 		if (name == "<setLoop>")
 		{
-			name = anims2[0];
+			name = anims2.Count > 0 ? anims2[0] : null;
 		}
 		if (anims2.Contains(name))
 		{
@@ -226,6 +231,7 @@ public class SpineCreateControl41 :SpineControlBase
 		spineAnimation.AnimationName = "";
 		PlayNextAnimation();
 
+		spineAnimation.AnimationState.Complete -= OnAnimationComplete;
 		spineAnimation.AnimationState.Complete += OnAnimationComplete;
 	}
 
@@ -394,7 +400,7 @@ public class SpineCreateControl41 :SpineControlBase
 			partGos = new List<GameObject>();
 			for (int i = 1; i < skeletonPartsList.Count; i++)
 			{
-				if (i >= pickedSlotNames2.Count) { break; }
+				if (i - 1 >= pickedSlotNames2.Count) { break; }
 
 				partGos.Add(skeletonPartsList[i].gameObject);
 				skeletonPartsList[i].gameObject.name = pickedSlotNames2[i - 1];

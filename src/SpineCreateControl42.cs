@@ -74,7 +74,7 @@ public class SpineCreateControl42 : SpineControlBase
         {
             // Falls back to the first animation when none is selected or the saved name isn't in
             // this skeleton.
-            PlayAnim(anims2[0]);
+            PlayAnim(anims2.Count > 0 ? anims2[0] : null);
         }
         else
         {
@@ -118,6 +118,9 @@ public class SpineCreateControl42 : SpineControlBase
 
     public override void ResetAnim()
     {
+        SkeletonDataAsset.pachedBytes = bytes_Skel;
+        // The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
+        var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAssetBase[] { atlasAsset };
@@ -125,6 +128,8 @@ public class SpineCreateControl42 : SpineControlBase
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
         Init();
+        SelectSkin(selectedSkin);
+        PlayAnim(playing);
     }
 
     public override void FixAnimSpeed(float radio)
@@ -168,7 +173,7 @@ public class SpineCreateControl42 : SpineControlBase
         // "<setLoop>" is a placeholder for the first animation.
         if (name == "<setLoop>")
         {
-            name = anims2[0];
+            name = anims2.Count > 0 ? anims2[0] : null;
         }
         if (anims2.Contains(name))
         {
@@ -229,6 +234,7 @@ public class SpineCreateControl42 : SpineControlBase
         // PlayNextAnimation.
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
@@ -295,9 +301,9 @@ public class SpineCreateControl42 : SpineControlBase
         var repackedSkin = AtlasUtilities.GetRepackedSkin(skin, "Repacked skin", spineAnimation.SkeletonDataAsset.atlasAssets[0].PrimaryMaterial, out runtimeMaterial, out runtimeAtlas, maxAtlasSize: 1024, clearCache: false);
 
 
-        // Cleared only after GetRepackedSkin has read it. The skeleton then uses the repacked
-        // skin.
-        skin.Clear();
+        // Cleared only after GetRepackedSkin has read it, and only when it is not a skin of the
+        // skeleton data, which a later pick needs whole. The skeleton then uses the repacked skin.
+        if (spineAnimation.Skeleton.Data.FindSkin(skin.Name) != skin) skin.Clear();
         spineAnimation.Skeleton.Skin = repackedSkin;
 
         // 3 Refresh

@@ -81,6 +81,15 @@ namespace Viewer.Tests
             Assert.True(Bounds(control).size.y > 0);
             var (min, max) = Viewport(control);
             Assert.True(min.x >= 0 && min.y >= 0 && max.x <= 1 && max.y <= 1, $"{min} {max}");
+
+            // A skeleton without animations loads too, playing none, looped or not.
+            var still = Hero(version);
+            var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(still));
+            json.Remove("animations");
+            File.WriteAllText(still, json.ToString());
+            control = Load(play, still);
+            Assert.Empty(control.anims2);
+            control.SetSingleLoop(true);
         }
 
         [Fact]
@@ -114,6 +123,7 @@ namespace Viewer.Tests
             var unsupported = Path.Combine(dir, "hero.json");
             File.WriteAllText(unsupported, File.ReadAllText(unsupported).Replace("\"3.0.10\"", "\"2.0.0\""));
             var done = new List<string>();
+            Spine.EnterQueue(Path.Combine(dir, "missing.json"), () => done.Add("missing"));
             Spine.EnterQueue(unsupported, () => done.Add("old"));
             Spine.EnterQueue(Hero("3.8"), () => done.Add("hero"));
             Assert.True(play.Until(() => done.Count > 0, 2));
@@ -142,6 +152,10 @@ namespace Viewer.Tests
             Assert.False(Anim(control).state.GetCurrent(0).Loop);
             Assert.Equal("alt", (string)Anim(control).skeleton.Skin.Name);
             Assert.Equal(1f, Bounds(control).extents.y, 3);
+            // Packed into one texture, the picked skin stays whole in the data for a later pick.
+            ((SpineCreateControl42)control).OptimizeSkin();
+            play.Run("call SpineCreateControl SpineCreateControl.SelectSkin default", "call SpineCreateControl SpineCreateControl.SelectSkin alt");
+            Assert.Equal(1f, Bounds(control).extents.y, 3);
 
             control.SetSpeed(2);
             Assert.Equal(2f, (float)Anim(control).timeScale);
@@ -152,16 +166,29 @@ namespace Viewer.Tests
 
             control.FlipX();
             Assert.Equal(-1f, control.curSpineAnimTF.localScale.x);
+            control.FlipY();
             control.SetSize(0);
             play.Run("wait 0.1");
             var (min, max) = Viewport(control);
             Assert.Equal(0.95f, max.y - min.y, 2);
             Assert.Equal(0f, Spine.sizeScale);
+            // Fitting to the view drops both flips.
+            Assert.True(control.curSpineAnimTF.localScale.x > 0 && control.curSpineAnimTF.localScale.y > 0, control.curSpineAnimTF.localScale.ToString());
 
             play.Run("call SpineCreateControl SpineCreateControl.SelectShader \"Dark Circles\"", "call SpineCreateControl SpineCreateControl.SetShadows true");
             var renderer = control.curSpineAnimTF.GetComponent<MeshRenderer>();
             Assert.Equal("Spine/Skeleton Tint", renderer.sharedMaterial.shader.name);
             Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.On, renderer.shadowCastingMode);
+            Assert.Equal("alt", (string)Anim(control).skeleton.Skin.Name);
+            Assert.Equal("walk", Track(control, 0));
+
+            // The model rebuilt for a shader keeps the picked skin in the older runtimes too.
+            foreach (var version in new[] { "2.1", "3.4" })
+            {
+                control = Load(play, Hero(version));
+                play.Run("call SpineCreateControl SpineCreateControl.SelectSkin alt", "call SpineCreateControl SpineCreateControl.SelectShader \"Dark Circles\"");
+                Assert.Equal("alt", (string)Anim(control).skeleton.Skin.Name);
+            }
         }
 
         [Fact]
@@ -176,6 +203,19 @@ namespace Viewer.Tests
             Assert.False(Spine.IsAllAnimsFinished());
             play.Run("wait 2.5");
             Assert.True(Spine.IsAllAnimsFinished());
+
+            // Played all twice, each animation still plays in turn; then, with looping on, a picked animation loops.
+            foreach (var version in new[] { "2.1", "3.4", "4.2" })
+            {
+                control = Load(play, Hero(version));
+                control.SetSingleLoop(true);
+                play.Run("call SpineCreateControl SpineCreateControl.PlayAllAnims", "call SpineCreateControl SpineCreateControl.PlayAllAnims", "wait 1.5");
+                Assert.Equal("walk", Track(control, 0));
+                Assert.False(Spine.IsAllAnimsFinished());
+                play.Run("wait 2.5", "call SpineCreateControl SpineCreateControl.PlayAnim walk");
+                Assert.True(Spine.IsAllAnimsFinished());
+                Assert.True(Anim(control).state.GetCurrent(0).Loop);
+            }
         }
 
         [Fact]
@@ -194,6 +234,15 @@ namespace Viewer.Tests
             Assert.Equal("walk", Track(control, 0));
             Assert.Null(Track(control, 1));
             Assert.Equal("idle", Track(control, 2));
+
+            // The older runtimes' controllers clear a track before playing on it.
+            foreach (var version in new[] { "2.1", "3.0", "3.4" })
+            {
+                var old = Load(play, Hero(version));
+                old.CombineAnim(new List<string> { "walk", "<Empty>", "idle" });
+                Assert.Equal("walk", Track(old, 0));
+                Assert.Equal("idle", Track(old, 2));
+            }
         }
 
         [Fact]
@@ -208,6 +257,14 @@ namespace Viewer.Tests
             Assert.All(control.partGos, p => Assert.Same(control.curSpineAnimTF, p.transform.parent));
             var x = control.curSpineAnimTF.position.x;
             Assert.Equal(new[] { x - 1, x }, control.partGos.Select(p => p.transform.position.x));
+
+            // Picked slots (as tap areas pick them): the picked slot and the one after it each make a part.
+            foreach (var version in new[] { "3.6", "3.7", "3.8", "4.0", "4.1" })
+            {
+                control = Load(play, Hero(version));
+                control.ModelToParts(new List<string> { "cape" });
+                Assert.Equal(new[] { "cape", "body" }, control.partGos.Select(p => p.name));
+            }
         }
 
         [Fact]
