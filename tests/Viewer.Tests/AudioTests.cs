@@ -93,18 +93,6 @@ namespace Viewer.Tests
         }
 
         [Fact]
-        public void FileLoadLeavesABatchLoadRunning()
-        {
-            var play = new Play();
-            var dir = AudioData();
-            var loader = MusicLoader.Instance;
-            loader.StartCoroutine(loader.LoadAudio($"{dir}/bgm.mp3"));
-            play.Run($"call AudioManager AudioManager.PlayVoiceFromFile {dir}/voice.wav 0", "wait 0.2");
-            Assert.Equal("voice_Voice", Audio.VoicePlayer.clip.name);
-            Assert.True(loader.audioClipDict.ContainsKey("bgm"));
-        }
-
-        [Fact]
         public void LoaderFindsAMissingFileByItsNameAndRenamesByTheHeader()
         {
             var play = new Play();

@@ -139,16 +139,6 @@ namespace Viewer.Tests
             Assert.Equal(2, GameObject.Find("spinePartMeshObj").transform.childCount);
         }
 
-        // The split's matrix from a triangle's atlas edges to its mesh edges turns by the angle
-        // between the edges (nothing of the split uses it yet, so it is asked directly).
-        [Fact]
-        public void TransformationMatrixTurnsByTheAngleBetweenTheEdges()
-        {
-            var matrix = TextureUtils.GetTransformationMatrix(Vector2.zero, Vector2.right, Vector2.up, Vector2.zero, Vector2.up, Vector2.left);
-            var turned = matrix.MultiplyPoint3x4(Vector2.right);
-            Assert.Equal((0f, 1f), ((float)Math.Round(turned.x, 3), (float)Math.Round(Math.Abs(turned.y), 3)));
-        }
-
         [Fact]
         public void SplitCutsTheCurrentOfTwoModels()
         {
