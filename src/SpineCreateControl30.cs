@@ -137,8 +137,8 @@ public class SpineCreateControl30 : SpineControlBase
 
     public override void CombineAnim(List<string> AnimNames, bool loop = true)
     {
-        // The track index equals the list position, up to 8 tracks. An "<Empty>" entry leaves that
-        // track as it is.
+        // The track index equals the list position, up to 8 tracks. An "<Empty>" entry clears that
+        // track.
         for (int i = 0; i < AnimNames.Count && i < 8; i++)
         {
             if (AnimNames[i] != "<Empty>")
@@ -147,7 +147,10 @@ public class SpineCreateControl30 : SpineControlBase
                 spineAnimation.state.SetAnimation(i, AnimNames[i], loop);
             }
             else
+            {
+                spineAnimation.state.ClearTrack(i);
                 continue;
+            }
         }
     }
 

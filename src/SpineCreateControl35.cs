@@ -370,6 +370,7 @@ public class SpineCreateControl35 : SpineControlBase
         {
             if(AnimNames[i] == "<Empty>")
             {
+                spineAnimation.state.SetEmptyAnimation(i, 0);
                 continue;
             }
             //动画切换过渡设为0

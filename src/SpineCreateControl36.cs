@@ -362,6 +362,7 @@ public class SpineCreateControl36 : SpineControlBase
         {
             if (AnimNames[i] == "<Empty>")
             {
+                spineAnimation.state.SetEmptyAnimation(i, 0);
                 continue;
             }
             //动画切换过渡设为0

@@ -338,8 +338,8 @@ public class SpineCreateControl37 : SpineControlBase
         var skeleton = spineAnimation.Skeleton;
         var skeletonData = skeleton.Data;
 
-        // Layers at most eight animations, one per track by list position; "<Empty>" leaves that
-        // track as it is.
+        // Layers at most eight animations, one per track by list position; "<Empty>" empties that
+        // track.
         for (int i = 0; i < AnimNames.Count && i < 8; ++i)
         {
             if (AnimNames[i] != "<Empty>")
@@ -347,6 +347,8 @@ public class SpineCreateControl37 : SpineControlBase
                 spineAnimation.state.SetEmptyAnimation(i, 0);
                 spineAnimation.state.SetAnimation(i, AnimNames[i], loop);
             }
+            else
+                spineAnimation.state.SetEmptyAnimation(i, 0);
         }
     }
 

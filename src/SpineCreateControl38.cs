@@ -320,6 +320,8 @@ public class SpineCreateControl38 : SpineControlBase
                 spineAnimation.state.SetEmptyAnimation(i, 0);
                 spineAnimation.state.SetAnimation(i, AnimNames[i], loop);
             }
+            else
+                spineAnimation.state.SetEmptyAnimation(i, 0);
         }
     }
 

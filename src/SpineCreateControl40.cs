@@ -314,7 +314,7 @@ public class SpineCreateControl40 :SpineControlBase
 		for (int i = 0; i < AnimNames.Count; i++)
 		{
 			if (i >= 8) { break; }  // spine限制8轨叠加
-			if (AnimNames[i] == "<Empty>") continue;  //19116 <Empty> 预留的方位
+			if (AnimNames[i] == "<Empty>") { spineAnimation.state.SetEmptyAnimation(i, 0); continue; }  //19116 <Empty> 预留的方位，轨道置空
 			spineAnimation.state.SetEmptyAnimation(i, 0);
 			spineAnimation.state.SetAnimation(i, AnimNames[i], loop);
 		}

@@ -338,13 +338,15 @@ public class SpineCreateControl42 : SpineControlBase
         var skeletonData = skeleton.Data;
         for (int i = 0; i < AnimNames.Count; i++)
         {
-            // Entry i drives track i, and only tracks 0 to 7 are used. "<Empty>" entries and
-            // anything past index 7 leave their tracks as they were.
+            // Entry i drives track i, and only tracks 0 to 7 are used. "<Empty>" entries empty their
+            // tracks; anything past index 7 leaves its track as it was.
             if (AnimNames[i] != "<Empty>" && i < 8)
             {
                 spineAnimation.state.SetEmptyAnimation(i,0);
                 spineAnimation.state.SetAnimation(i, AnimNames[i], loop);
             }
+            else if (i < 8)
+                spineAnimation.state.SetEmptyAnimation(i, 0);
         }
     }
 

@@ -208,6 +208,11 @@ namespace Viewer.Tests
 
             play.Run("click ActionMaker/AddMixedSkin", "click ActionMaker/AddMixedAnim");
             Assert.Equal(new[] { "default alt _MIXSKIN", "idle walk _MIXANIM" }, Content("ActionMaker/Items").Cast<Transform>().Select(t => t.name));
+
+            // A group's "<Empty>" empties its track, which the first bar's walk held.
+            play.Run("click AdvanceAnimMixer/MixAnim", "wait 0.1", "toggle Mixer/Items/Content/AnimItem(Clone)[1] on", "call AdvanceAnimMixer AdvanceAnimMixer.OnAddEmptyPlaceholder",
+                "wait 0.1", "type Mixer/GroupName Still", "call AdvanceAnimMixer AdvanceAnimMixer.OnClickCreate", "wait 0.1");
+            Assert.Equal(new[] { "walk", "<empty>" }, new[] { 0, 1 }.Select(i => State.GetCurrent(i).Animation.Name));
         }
 
         [Fact]

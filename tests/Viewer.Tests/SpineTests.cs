@@ -232,16 +232,19 @@ namespace Viewer.Tests
 
             control.CombineAnim(new List<string> { "walk", "<Empty>", "idle" });
             Assert.Equal("walk", Track(control, 0));
-            Assert.Null(Track(control, 1));
+            Assert.Equal("<empty>", Track(control, 1));
             Assert.Equal("idle", Track(control, 2));
 
-            // The older runtimes' controllers clear a track before playing on it.
-            foreach (var version in new[] { "2.1", "3.0", "3.4" })
+            // Every version's controller plays each entry on its own track and empties the track
+            // of an "<Empty>" entry, which held walk (the older runtimes clear it).
+            foreach (var version in new[] { "2.1", "3.0", "3.4", "3.5", "3.7", "3.8", "4.0", "4.1", "4.2" })
             {
-                var old = Load(play, Hero(version));
-                old.CombineAnim(new List<string> { "walk", "<Empty>", "idle" });
-                Assert.Equal("walk", Track(old, 0));
-                Assert.Equal("idle", Track(old, 2));
+                var other = Load(play, Hero(version));
+                other.CombineAnim(new List<string> { "idle", "walk" });
+                other.CombineAnim(new List<string> { "walk", "<Empty>", "idle" });
+                Assert.Equal("walk", Track(other, 0));
+                Assert.Contains(Track(other, 1), new[] { null, "<empty>" });
+                Assert.Equal("idle", Track(other, 2));
             }
         }
 
