@@ -49,10 +49,6 @@ public class SpineControlBase
     public List<GameObject> partGos;
 
     // 以下是为switch skin item准备的数据结构
-    string s_______________________________; //将下面的代码折叠起来
-
-    string Mix_____________________;
-
     public Dictionary<List<string>, string> selectedMixSkinDict;
     public List<List<string>> mixedAnims;
 

@@ -48,7 +48,6 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
     [Header("")]
     public float process = 0;
     public string curSkelPath;
-    private string s________________ = "";
     public bool isCreateThumbnail;
     public SpineControlBase preControl;
     public SpineControlBase curControl;
@@ -67,18 +66,14 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
     private SpineCreateControl41 SpineCreateControl41;
     private SpineCreateControl42 SpineCreateControl42;
 
-    private string s_________________________l;
     public List<List<string>> mixedSkinGroups;
     public Dictionary<GameObject, string> selectedMixItemDict;
 
-    private string sound_______________;
     public AudioSource asVoice;
     public static Dictionary<string, AudioClip> audioClipDict = new Dictionary<string, AudioClip>();
     public Dictionary<string, byte[]> FileByteDict;
 
-    private string s_______________;
     public string version;
-    private string Queue____________________;
     bool isLoading = false;
     Action tmpCallback;
 

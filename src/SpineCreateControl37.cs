@@ -353,8 +353,6 @@ public class SpineCreateControl37 : SpineControlBase
     }
 
 
-    string ToParts_________________________;
-
     public override void ModelToParts(List<string> pickedSlotNames = null)
     {
         ExposedList<Slot> mySlots = spineAnimation.skeleton.Slots;

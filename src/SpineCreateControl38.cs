@@ -325,8 +325,6 @@ public class SpineCreateControl38 : SpineControlBase
         }
     }
 
-    string ToParts_________________________;
-
     public override void ModelToParts(List<string> pickedSlotNames = null)
     {
         ExposedList<Spine.Slot> mySlots = spineAnimation.skeleton.Slots;

@@ -322,7 +322,6 @@ public class SpineCreateControl40 :SpineControlBase
 
 	#endregion
 
-	private string ToParts_________________________;
 #if ToParts_MD
 	/// <summary>
 	/// 角色模型拆分部件(!!!每次调用都会拆分部件，只有Slots Change才能获得不同的部件)

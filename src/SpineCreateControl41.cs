@@ -321,7 +321,6 @@ public class SpineCreateControl41 :SpineControlBase
 
 	#endregion
 
-	private string ToParts_________________________;
 #if ToParts_MD
 	/// <summary>
 	/// 角色模型拆分部件(!!!每次调用都会拆分部件，只有Slots Change才能获得不同的部件)

@@ -20,7 +20,6 @@ public class SpineCreateControl42 : SpineControlBase
     public Material runtimeMaterial;
     public Texture2D runtimeAtlas;
     private Spine42.Skin characterSkin;
-    private string ToParts_________________________;
 
     public override void LoadSpine()
     {
