@@ -34,7 +34,7 @@ public class SpineCreateControl37 : SpineControlBase
                 
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         // 0.01 is the skeleton scale: a bone 200 units long in the file becomes 2 world units.
-        runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson as TextAsset, atlasAsset, true, 0.01f);
+        runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.GetSkeletonData(false);
 
         runtimeSDA.name = skeletonJson.name + "_SkeletonData";
@@ -143,7 +143,7 @@ public class SpineCreateControl37 : SpineControlBase
         // The rebuilt state plays only AnimationName, so the animation on track 0 is played again.
         var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
-        runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson as TextAsset, atlasAsset, true, 0.01f);
+        runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new SpineAtlasAsset[] {atlasAsset};
         runtimeSDA.GetSkeletonData(false);
 

@@ -30,7 +30,7 @@ public class SpineCreateControl38 : SpineControlBase
 
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         // Scale 0.01: 300 file units become 3 world units.
-        runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson as TextAsset, atlasAsset, true, 0.01f);
+        runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.GetSkeletonData(false);
 
         runtimeSDA.name = skeletonJson.name + "_SkeletonData";
@@ -130,7 +130,7 @@ public class SpineCreateControl38 : SpineControlBase
         var playing = spineAnimation.AnimationState.GetCurrent(0)?.Animation.Name;
         // Rebuilds data from the current material so a new shader takes effect.
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
-        runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson as TextAsset, atlasAsset, true, 0.01f);
+        runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new SpineAtlasAsset[] {atlasAsset};
         runtimeSDA.GetSkeletonData(false);
 
