@@ -152,8 +152,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
 
         if (string.IsNullOrEmpty(skelFile) || !File.Exists(skelFile))
         {
-            var str = skelFile + " is not available!";
-            onSkelAnimLoadedFail?.Invoke(str);
+            onSkelAnimLoadedFail?.Invoke(skelFile + " is not available!");
             return;
         }
 
