@@ -328,10 +328,10 @@ public class SpineControlBase
         FixAnimSpeed(radio);
     }
 
-    public void SetSingleLoop(bool b)
+    public void SetSingleLoop(bool loop)
     {
-        loopSingleAnim = b;
-        SpineCreateControl.Instance.loopSingleAnim = b;
+        loopSingleAnim = loop;
+        SpineCreateControl.Instance.loopSingleAnim = loop;
         if (anims2.Contains(selectedAnim))
         {
             PlayAnim(selectedAnim);
@@ -488,7 +488,7 @@ public class SpineControlBase
     {
     }
 
-    public virtual void CombineAnim(List<string> SkinNames, bool loop = true)
+    public virtual void CombineAnim(List<string> AnimNames, bool loop = true)
     {
     }
 
@@ -497,7 +497,7 @@ public class SpineControlBase
     }
 
     // 将模型分解为各个部件（clothes、hair、head等），curSpineAnimTF相关接下来会用。
-    public virtual void ModelToParts(List<string> slotNames = null)
+    public virtual void ModelToParts(List<string> pickedSlotNames = null)
     {
     }
 
@@ -565,7 +565,7 @@ public class SpineControlBase
         CombineSkin(skinsToApply);
     }
 
-    public void SwitchMixedSkinItem2(List<string> title, string curBarSelectedSkin)
+    public void SwitchMixedSkinItem2(List<string> mixGroup, string curBarSelectedSkin)
     {
         // 更新当前选择的皮肤字典
         if (selectedMixSkinDict == null)
@@ -573,7 +573,7 @@ public class SpineControlBase
             selectedMixSkinDict = new Dictionary<List<string>, string>();
         }
 
-        selectedMixSkinDict[title] = curBarSelectedSkin;
+        selectedMixSkinDict[mixGroup] = curBarSelectedSkin;
 
         // 收集所有应该被应用的皮肤
         List<string> skinsToApply = new List<string>();
