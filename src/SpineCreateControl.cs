@@ -949,9 +949,9 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         return ac;
     }
 
-    public byte[] GetFileBytes(string moc)
+    public byte[] GetFileBytes(string path)
     {
-        return FileByteDict[moc];
+        return FileByteDict[path];
     }
 
     public string GetVersion(string json, byte[] bytes)
