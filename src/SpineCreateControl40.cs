@@ -367,28 +367,28 @@ public class SpineCreateControl40 :SpineControlBase
 		{
 			GetSlotNames();
 
-			List<string> pickedSlotNames2 = new List<string>();
+			List<string> separatorSlotNames = new List<string>();
 			for (int i = 0; i < slotNames.Count; i++)
 			{
 				string slotName = slotNames[i];
 				if (pickedSlotNames.IndexOf(slotName) >= 0)
 				{
-					if (!pickedSlotNames2.Contains(slotName))
+					if (!separatorSlotNames.Contains(slotName))
 					{
-						pickedSlotNames2.Add(slotName);
+						separatorSlotNames.Add(slotName);
 					}
 					if (i + 1 < slotNames.Count)
 					{
-						string slotName2 = slotNames[i + 1];
-						if (!pickedSlotNames2.Contains(slotName2))
+						string nextSlotName = slotNames[i + 1];
+						if (!separatorSlotNames.Contains(nextSlotName))
 						{
-							pickedSlotNames2.Add(slotName2);
+							separatorSlotNames.Add(nextSlotName);
 						}
 					}
 				}
 			}
 
-			foreach (var slotName in pickedSlotNames2)
+			foreach (var slotName in separatorSlotNames)
 			{
 				Slot attachSlot = spineAnimation.skeleton.FindSlot(slotName);
 				spineAnimation.separatorSlots.Add(attachSlot);
@@ -400,10 +400,10 @@ public class SpineCreateControl40 :SpineControlBase
 			partGos = new List<GameObject>();
 			for (int i = 1; i < skeletonPartsList.Count; i++)
 			{
-				if (i - 1 >= pickedSlotNames2.Count) { break; }
+				if (i - 1 >= separatorSlotNames.Count) { break; }
 
 				partGos.Add(skeletonPartsList[i].gameObject);
-				skeletonPartsList[i].gameObject.name = pickedSlotNames2[i - 1];
+				skeletonPartsList[i].gameObject.name = separatorSlotNames[i - 1];
 			}
 		}
 	}
