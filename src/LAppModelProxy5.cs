@@ -258,8 +258,6 @@ public class LAppModelProxy5 : MonoSingleton<LAppModelProxy5>
         model.StartMotion(name);
     }
 
-    string sound_______________;
-
     public void PlaySound(string name)
     {
         model.StartVoice(LoadSound2(modelHomeDir + name));
