@@ -298,20 +298,20 @@ public class LAppModelProxy5 : MonoSingleton<LAppModelProxy5>
         // stem; otherwise the bytes come from the downloaded file data.
         if (!string.IsNullOrEmpty(Path.GetPathRoot(soundPath)))
         {
-            string str = Path.GetFileNameWithoutExtension(soundPath);
+            string soundFile = Path.GetFileNameWithoutExtension(soundPath);
             foreach (string item in config.currentModel.soundFiles)
             {
-                if (item.Contains(str))
+                if (item.Contains(soundFile))
                 {
-                    str = item;
+                    soundFile = item;
                 }
             }
 
-            if (!File.Exists(str))
+            if (!File.Exists(soundFile))
             {
                 return null;
             }
-            bytes = System.IO.File.ReadAllBytes(str);
+            bytes = System.IO.File.ReadAllBytes(soundFile);
         }
         else
         {
@@ -328,9 +328,9 @@ public class LAppModelProxy5 : MonoSingleton<LAppModelProxy5>
         return clip;
     }
 
-    public byte[] GetFileBytes(string moc)
+    public byte[] GetFileBytes(string fileName)
     {
         // Throws when the key is absent, or when no downloaded data has been loaded yet.
-        return FileByteDict[moc];
+        return FileByteDict[fileName];
     }
 }
