@@ -147,40 +147,40 @@ public class Live2DEv : MonoBehaviour
 
         // Points come as interleaved x,y pairs; the loop keeps the smallest and largest x and y.
         float[] pos = live2DModel.getTransformedPoints(index);
-        float lx = live2DModel.getCanvasWidth();
-        float ly = 0;
-        float rx = live2DModel.getCanvasHeight();
-        float ry = 0;
+        float minX = live2DModel.getCanvasWidth();
+        float maxX = 0;
+        float minY = live2DModel.getCanvasHeight();
+        float maxY = 0;
 
         for (int j = 0; j < pos.Length; j = j + 2)
         {
             float x = pos[j];
             float y = pos[j + 1];
-            if (x < lx)
+            if (x < minX)
             {
-                lx = x;
+                minX = x;
             }
 
-            if (x > ly)
+            if (x > maxX)
             {
-                ly = x;
+                maxX = x;
             }
 
-            if (y < rx)
+            if (y < minY)
             {
-                rx = y;
+                minY = y;
             }
 
-            if (y > ry)
+            if (y > maxY)
             {
-                ry = y;
+                maxY = y;
             }
         }
 
-        left = lx;
-        right = ly;
-        top = rx;
-        bottom = ry;
+        left = minX;
+        right = maxX;
+        top = minY;
+        bottom = maxY;
 
         return true;
     }
