@@ -434,8 +434,8 @@ public class Live2DModelCtrl : MonoBehaviour {
     public void Draw() {
         Matrix4x4 parent_ltwTranform =
             parent.transform.localToWorldMatrix * Matrix4x4.identity;
-        Matrix4x4 rotateZ90 = Matrix4x4.identity;
-        rotateZ90.SetTRS(Vector3.zero, Quaternion.Euler(90, 0, 0), Vector3.one);
+        Matrix4x4 rotateX90 = Matrix4x4.identity;
+        rotateX90.SetTRS(Vector3.zero, Quaternion.Euler(90, 0, 0), Vector3.one);
 
         Matrix4x4 scaleXY = Matrix4x4.identity;
         Vector3 scale = new Vector3(bounds.size.x / 2, -1, bounds.size.z / 2);
@@ -451,7 +451,7 @@ public class Live2DModelCtrl : MonoBehaviour {
         }
 
         //mul
-        Matrix4x4 m44 = parent_ltwTranform * scaleXY * rotateZ90 * m44ModelMatrix;
+        Matrix4x4 m44 = parent_ltwTranform * scaleXY * rotateX90 * m44ModelMatrix;
 
         GetLive2DModelUnity().setMatrix(m44);
         live2DModel.draw();
