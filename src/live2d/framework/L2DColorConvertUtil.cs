@@ -24,7 +24,7 @@ namespace live2d.framework
 
 			// Vector3.Angle returns degrees, about 54.74 here; it is stored negated in radians and
 			// converted back to degrees below.
-			float cosVal = -Vector3.Angle(orgColor, proc) / 180f * Mathf.PI;
+			float angle = -Vector3.Angle(orgColor, proc) / 180f * Mathf.PI;
 			
 			
 			float s;
@@ -36,9 +36,9 @@ namespace live2d.framework
 				s = 1 + 0.01f * sat;
 			}
 
-			rotateMat.multRotate( cosVal *180/Mathf.PI,axisProc);
+			rotateMat.multRotate( angle *180/Mathf.PI,axisProc);
 			rotateMat.multScale(1,s,s);
-			rotateMat.multRotate( -cosVal *180/Mathf.PI,axisProc);
+			rotateMat.multRotate( -angle *180/Mathf.PI,axisProc);
 			
 			
 			
