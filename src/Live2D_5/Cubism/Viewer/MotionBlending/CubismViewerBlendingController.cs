@@ -172,8 +172,6 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
             PlayButtonImage.sprite = _cubismViewerAnimator.IsPlaying ? PlayButtonStateStop : PlayButtonStatePlay;
 
             var motionsContentTF = MotionsContentTF;
-            if (motionsContentTF == null)
-                motionsContentTF = MotionsContentTF;
 
             if (motionsContentTF == null)
                 return;
