@@ -189,12 +189,12 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
             // Snapshot of the previous path order, used to carry each path's settings over to its
             // new index.
             var oldMotion3JsonPathes = Motion3JsonPathes.ToList();
-            var oldAnimatorMotionList = _cubismViewerAnimator.Motion3JsonPathes;
+            var animatorMotionList = _cubismViewerAnimator.Motion3JsonPathes;
             var oldWeights = _blendingMotionSettings.Weights.ToList();
             var weights = new List<float>();
             var oldBlendModes = _blendingMotionSettings.BlendModes.ToList();
             var blendModes = new List<int>();
-            for (int i = 0; i < oldAnimatorMotionList.Count; i++)
+            for (int i = 0; i < animatorMotionList.Count; i++)
             {
                 var newEntryObject = Instantiate(MotionEntry);
                 newEntryObject.transform.parent = motionsContentTF;
@@ -203,11 +203,11 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
                 var newEntry = newEntryObject.GetComponent<CubismViewerBlendingMotionEntry>();
                 newEntry.BlendingController = this;
                 newEntry.SetIndex(i);
-                newEntry.Motion3JsonPath = oldAnimatorMotionList[i];
-                var motionName = Path.GetFileName(oldAnimatorMotionList[i]).Replace(".motion3.json", "");
+                newEntry.Motion3JsonPath = animatorMotionList[i];
+                var motionName = Path.GetFileName(animatorMotionList[i]).Replace(".motion3.json", "");
                 newEntryObject.transform.Find("IsSelected/Label").GetComponent<Text>().text = motionName;
 
-                var index = oldMotion3JsonPathes.IndexOf(oldAnimatorMotionList[i]);
+                var index = oldMotion3JsonPathes.IndexOf(animatorMotionList[i]);
                 // A motion new to the list starts at full weight with blend mode 0, which is
                 // Overwrite.
                 if (index < 0)
@@ -227,10 +227,10 @@ namespace Live2D_5.Cubism.Viewer.MotionBlending
 
             // Adopts the animator's order, which keeps the weight and blend mode arrays aligned
             // with the entry indexes.
-            Motion3JsonPathes = oldAnimatorMotionList.ToArray();
+            Motion3JsonPathes = animatorMotionList.ToArray();
             _blendingMotionSettings.Weights = weights.ToArray();
             _blendingMotionSettings.BlendModes = blendModes.ToArray();
-            ((RectTransform)motionsContentTF).sizeDelta = new Vector2(((RectTransform)motionsContentTF).sizeDelta.x, 40.0f * oldAnimatorMotionList.Count);
+            ((RectTransform)motionsContentTF).sizeDelta = new Vector2(((RectTransform)motionsContentTF).sizeDelta.x, 40.0f * animatorMotionList.Count);
 
             SelectedMotionListController.InitializeSelectedMotionList(_blendingMotionSettings.SelectedMotionsList.Select(entries => entries.OptionName).ToArray());
             SelectedMotionListController.RecreateSelectedMotionsList();
