@@ -218,10 +218,10 @@ namespace Live2D_5.Cubism.Viewer.MotionSync
         /// <returns>パス</returns>
         private string FindMotionSyncFile()
         {
-            string moc3Path = this.Viewer.Model.jsonPath;
+            string model3JsonPath = this.Viewer.Model.jsonPath;
             // The model JSON at jsonPath is read, and only FileReferences.MotionSync is used. A
             // missing entry deserializes to null.
-            SerializableMotionSync serializable = JsonConvert.DeserializeObject<SerializableMotionSync>(File.ReadAllText(moc3Path));
+            SerializableMotionSync serializable = JsonConvert.DeserializeObject<SerializableMotionSync>(File.ReadAllText(model3JsonPath));
             String targetPath = serializable.FileReferences.MotionSync;
 
             // A missing or empty reference both count as no file. Otherwise the reference is
