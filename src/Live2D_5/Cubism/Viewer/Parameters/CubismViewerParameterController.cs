@@ -76,7 +76,7 @@ namespace Live2D_5.Cubism.Viewer.Parameters
         {
             _viewer = GameObject.Find("GameObject").GetComponent<CubismViewer>();
 
-            if (_viewer != null && _viewer != null)
+            if (_viewer != null)
             {
                 // viewerにモデル更新通知を登録
                 _viewer.OnNewModel += OnNewModel;
