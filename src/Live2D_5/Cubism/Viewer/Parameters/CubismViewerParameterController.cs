@@ -94,15 +94,15 @@ namespace Live2D_5.Cubism.Viewer.Parameters
         void OnStoreStates(CubismViewer sender, out object target, bool isPackaging)
         {
             OnEnable();
-            var transform = content;
-            if (transform == null)
+            var contentTransform = content;
+            if (contentTransform == null)
             {
                 target = null;
                 return;
             }
 
-            var arrays = transform.GetComponentsInChildren<CubismViewerParameterEntry>(true);
-            if (arrays.Length < 1)
+            var entries = contentTransform.GetComponentsInChildren<CubismViewerParameterEntry>(true);
+            if (entries.Length < 1)
             {
                 target = null;
                 return;
@@ -110,12 +110,12 @@ namespace Live2D_5.Cubism.Viewer.Parameters
 
             var parameters = new List<SerializableValues>();
 
-            for (var i = 0; i < arrays.Length; i++)
+            for (var i = 0; i < entries.Length; i++)
             {
                 var parameter = new SerializableValues
                 {
-                    Id = arrays[i].Parameter.Id,
-                    Value = arrays[i].Parameter.Value,
+                    Id = entries[i].Parameter.Id,
+                    Value = entries[i].Parameter.Value,
                 };
                 parameters.Add(parameter);
             }
