@@ -17,7 +17,6 @@ public class AdvanceAnimMixer : MonoBehaviour
     }
 
     public MixConfig mixConfig;
-    string mix_skin_____________________________;
     public GameObject textItemPrefab;
     public GameObject thumbnailPrefab;
     public GameObject pickedItemTemplate;
@@ -35,7 +34,6 @@ public class AdvanceAnimMixer : MonoBehaviour
     public GameObject ActionMaker;
 
     public Image bg;
-    string mix_Anim_____________________________;
     public GameObject AnimMixBar_T;
     void Start()
     {
@@ -739,7 +737,6 @@ public class AdvanceAnimMixer : MonoBehaviour
 
 
     public List<string> tapSlotNames;
-    string tap_____________________________;
     [Header("Tap area")]
     public Toggle pickSlotToggle;
     public Toggle displayAreaToggle;
@@ -1001,7 +998,6 @@ public class AdvanceAnimMixer : MonoBehaviour
         }
     }
 
-    string json_____________________;
     public void OnCreateJsonFile()
     {
         if (mixConfig == null)

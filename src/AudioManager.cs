@@ -23,7 +23,6 @@ public class AudioManager : MonoBehaviour
     private AudioClip curVoiceClip;
     private int curVoiceClipPrior;
 
-    private string bgm___________;
     private string defaultClipName = "bgm/Field2";
 
 

@@ -34,7 +34,6 @@ public class ListUIUtil : MonoBehaviour
 
     }
 
-    private string InputFieldHandler_______;
     public InputField inputField;
     private void Start()
     {

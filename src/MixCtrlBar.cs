@@ -47,7 +47,6 @@ public class MixCtrlBar : MonoBehaviour
     public Text itemName;
     [JsonIgnore]
     public Text typeText;
-    private string tapArea_____________________;
 
 
     [Header("")]

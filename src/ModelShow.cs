@@ -23,17 +23,13 @@ public class ModelShow : MonoBehaviour
     //用于区分切换角色是自动的还是手动的两个情况，可以是玩家切换角色，也可以是程序自动切换下一个角色
     private bool isSwitchRole;
 
-    private string Action___________________________;
     public GameObject skinPrefab;
     public GameObject animPrefab;
-
-    private string s___________________________;
 
     //--高级动作编辑器
     public GameObject AdvanceAnimMixerGo;
     private List<GameObject> EditPanels = new List<GameObject>();
 
-    private string roleInfo_______________________;
     //---角色简介相关UI
 
     [Header("role info")] public InputField inputField;
@@ -43,10 +39,8 @@ public class ModelShow : MonoBehaviour
     public Text RoleName;
     public Text RoleInformation;
 
-    private string so_______________________;
     private bool hideUI;
 
-    private string roleShowInfo_____________________;
     public RolePhaseInfo rolePhaseInfo;
 
     public GameObject SlotBtnPrefab1;
