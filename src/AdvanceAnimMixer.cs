@@ -132,8 +132,8 @@ public class AdvanceAnimMixer : MonoBehaviour
 
         bg.color = mixSkin.GetComponent<Image>().color;
         StopAllCoroutines();
-        StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList));
-        StartCoroutine(CreateExchangeListUI_1(thumbnailPrefab, mixConfig.itemList));
+        StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList));
+        StartCoroutine(CreateExchangeItemListUI(thumbnailPrefab, mixConfig.itemList));
     }
 
     IEnumerator CreateExchangeListUI0(GameObject sorTemplate, List<string> sorNames, GameObject desTemplate,
@@ -187,7 +187,7 @@ public class AdvanceAnimMixer : MonoBehaviour
     /// mixConfig.pickedList and redraws the picked list; sorNames is the same list object as
     /// mixConfig.itemList when called from OnMixSkin.
     /// </summary>
-    IEnumerator CreateExchangeListUI_1(GameObject sorTemplate, List<string> sorNames)
+    IEnumerator CreateExchangeItemListUI(GameObject sorTemplate, List<string> sorNames)
     {
         {
             Debug.Log(" CreateExchangeListUI_1");
@@ -214,7 +214,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                         // StopAllCoroutines also ends a thumbnail pass still running from this
                         // list, so thumbnails can be left half filled after a pick.
                         StopAllCoroutines();
-                        StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList));
+                        StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList));
                         Destroy(slotObj);
                         sorNames.Remove(item);
                     });
@@ -254,7 +254,7 @@ public class AdvanceAnimMixer : MonoBehaviour
     /// Builds the picked list. Clicking an entry moves the name back to mixConfig.itemList and
     /// rebuilds the pickable list with thumbnailPrefab, in both skin and animation mode.
     /// </summary>
-    IEnumerator CreateExchangeListUI_2(GameObject sorTemplate, List<string> sorNames)
+    IEnumerator CreateExchangePickedListUI(GameObject sorTemplate, List<string> sorNames)
     {
         {
             Transform parent2 = sorTemplate.transform.parent.Find("Content");
@@ -275,7 +275,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                     {
                         mixConfig.itemList.Add(item);
                         StopAllCoroutines();
-                        StartCoroutine(CreateExchangeListUI_1(thumbnailPrefab, mixConfig.itemList));
+                        StartCoroutine(CreateExchangeItemListUI(thumbnailPrefab, mixConfig.itemList));
                         Destroy(slotObj);
                         sorNames.Remove(item);
                     });
@@ -297,7 +297,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                 mixConfig.pickedList.Add("<Empty>");
             }
             StopAllCoroutines();
-            StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList));
+            StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList));
         }
     }
 
@@ -343,7 +343,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                 mixConfig.curSwitchItem = null;
                 mixConfig.pickedList = new List<string>();
                 StopAllCoroutines();
-                StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList)); // sub content
+                StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList)); // sub content
 
                 // The bar is added in the same frame, so the layout of the scroll area is rebuilt
                 // at once to size it without waiting for the next layout pass.
@@ -406,7 +406,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                 mixConfig.pickedList = new List<string>();
 
                 StopAllCoroutines();
-                StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList)); // sub content
+                StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList)); // sub content
             }
 
             var contentRectTrans = parent.parent.GetComponent<RectTransform>();
@@ -476,7 +476,7 @@ public class AdvanceAnimMixer : MonoBehaviour
             bg.color = mixAnim.GetComponent<Image>().color;
         }
         StopAllCoroutines();
-        StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList)); // sub content
+        StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList)); // sub content
         // Stopping coroutines first keeps an earlier list rebuild from adding entries after this
         // one clears the content.
         StartCoroutine(CreateListUI(textItemPrefab, mixConfig.itemList));
@@ -560,7 +560,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                 mixConfig.pickedList = new List<string>();
 
                 StopAllCoroutines();
-                StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList));
+                StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList));
             }
         }
     }
@@ -605,7 +605,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                 mixConfig.curSwitchItem = null;
                 mixConfig.pickedList = new List<string>();
 
-                StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList)); // sub content
+                StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList)); // sub content
             }
         }
     }
