@@ -191,8 +191,8 @@ public class AdvanceAnimMixer : MonoBehaviour
     {
         {
             Debug.Log(" CreateExchangeListUI_1");
-            Transform parent2 = sorTemplate.transform.parent.Find("Content");
-            RemoveAllChildren(parent2.gameObject);
+            Transform parent = sorTemplate.transform.parent.Find("Content");
+            RemoveAllChildren(parent.gameObject);
             // Destroyed children stay in the hierarchy until the frame ends, so the wait keeps old
             // and new entries from being laid out together.
             yield return new WaitForEndOfFrame();
@@ -201,7 +201,7 @@ public class AdvanceAnimMixer : MonoBehaviour
             {
                 foreach (string item in sorNames)
                 {
-                    GameObject slotObj = Instantiate(sorTemplate, parent2);
+                    GameObject slotObj = Instantiate(sorTemplate, parent);
                     slotObj.SetActive(true);
 
                     slotObj.GetComponentInChildren<Text>().text = item;
@@ -257,8 +257,8 @@ public class AdvanceAnimMixer : MonoBehaviour
     IEnumerator CreateExchangePickedListUI(GameObject sorTemplate, List<string> sorNames)
     {
         {
-            Transform parent2 = sorTemplate.transform.parent.Find("Content");
-            RemoveAllChildren(parent2.gameObject);
+            Transform parent = sorTemplate.transform.parent.Find("Content");
+            RemoveAllChildren(parent.gameObject);
 
             yield return new WaitForEndOfFrame();
 
@@ -266,7 +266,7 @@ public class AdvanceAnimMixer : MonoBehaviour
             {
                 foreach (string item in sorNames)
                 {
-                    GameObject slotObj = Instantiate(sorTemplate, parent2);
+                    GameObject slotObj = Instantiate(sorTemplate, parent);
                     slotObj.SetActive(true);
 
                     slotObj.GetComponentInChildren<Text>().text = item;
@@ -516,8 +516,8 @@ public class AdvanceAnimMixer : MonoBehaviour
     IEnumerator CreatePickedListUI(GameObject sorTemplate, List<string> sorNames)
     {
         {
-            Transform parent2 = sorTemplate.transform.parent.Find("Content");
-            RemoveAllChildren(parent2.gameObject);
+            Transform parent = sorTemplate.transform.parent.Find("Content");
+            RemoveAllChildren(parent.gameObject);
 
             yield return new WaitForEndOfFrame();
 
@@ -525,7 +525,7 @@ public class AdvanceAnimMixer : MonoBehaviour
             {
                 foreach (string item in sorNames)
                 {
-                    GameObject slotObj = Instantiate(sorTemplate, parent2);
+                    GameObject slotObj = Instantiate(sorTemplate, parent);
                     slotObj.SetActive(true);
 
                     slotObj.GetComponentInChildren<Text>().text = item;
