@@ -591,15 +591,15 @@ public class AdvanceAnimMixer : MonoBehaviour
                     curBar.GetComponent<Image>().color = new Color(255, 254, 225);
                     curBar.GetComponent<Button>().onClick.AddListener(() =>
                     {
-                        List<string> allSkins = new List<string>();
+                        List<string> allAnims = new List<string>();
                         foreach (string item in curBar.mixConfig.pickedList)
                         {
                             if (item != "<Empty>")
                             {
-                                allSkins.Add(item);
+                                allAnims.Add(item);
                             }
                         }
-                        SpineCreateControl.Instance.curControl.CombineAnim(allSkins);
+                        SpineCreateControl.Instance.curControl.CombineAnim(allAnims);
                     });
                 }
                 mixConfig.curSwitchItem = null;
