@@ -83,7 +83,7 @@ public class AudioManager : MonoBehaviour
     /// <returns></returns>
     public float PlayVoiceFromFile(string ClipName,int prior)
     {
-        float  clayTiem = -1f;
+        float  clipLength = -1f;
         if (!clipDictionary.ContainsKey(Path.GetFileNameWithoutExtension(ClipName) + "_Voice"))
         {
             if (isTest) 
@@ -103,7 +103,7 @@ public class AudioManager : MonoBehaviour
                 {
                     Debug.Log("PlayVoiceFromFile: IsVoiceEnd(curVoiceClip) || prior > curVoiceClipPrior");
                 }
-                clayTiem = clip.length;
+                clipLength = clip.length;
                 VoicePlayer.Stop();
                 VoicePlayer.clip = clip;
                 VoicePlayer.loop = false;
@@ -112,7 +112,7 @@ public class AudioManager : MonoBehaviour
                 curVoiceClipPrior = prior;
             }
         }
-        return clayTiem;
+        return clipLength;
     }
     /// <summary>
     /// 从文件加载SE
@@ -140,7 +140,7 @@ public class AudioManager : MonoBehaviour
     /// <returns></returns>
     public float PlayBGMFromFile(string ClipName)
     {
-        float clayTiem = -1f;
+        float clipLength = -1f;
         if (!clipDictionary.ContainsKey(Path.GetFileNameWithoutExtension(ClipName) + "_BGM"))
         {
             MonoSingleton<MusicLoader>.Instance.LoadMusic(ClipName, Path.GetFileNameWithoutExtension(ClipName) + "_BGM", 0);
@@ -152,9 +152,9 @@ public class AudioManager : MonoBehaviour
             BGMPlayer.clip = clip;
             BGMPlayer.loop = true;
             BGMPlayer.Play();
-            clayTiem = clip.length;
+            clipLength = clip.length;
         }
-        return clayTiem;
+        return clipLength;
     }
     /// <summary>
     /// 音频加载成功之后的操作
