@@ -427,8 +427,7 @@ public class ActionMaker : MonoBehaviour
         Dictionary<string, string> stateDict = new Dictionary<string, string>();
         stateDict.Add(typeName, itemName);
 
-        string jsonData = JsonConvert.SerializeObject(stateDict);
-        return jsonData;
+        return JsonConvert.SerializeObject(stateDict);
     }
     /// <summary>
     /// Reads back only the first pair. A JSON null or an empty object leaves both outputs as "".

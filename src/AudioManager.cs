@@ -225,13 +225,11 @@ public class AudioManager : MonoBehaviour
     }
     private AudioClip LoadMusic(string clipName)
     {
-        AudioClip clip =  Resources.Load<AudioClip>(clipName);
-        return clip;
+        return Resources.Load<AudioClip>(clipName);
     }
     private AudioClip LoadMusic1(string ClipName)
     {
-        AudioClip clip = Resources.Load<AudioClip>("AudioClip/" + ClipName);
-        return clip;
+        return Resources.Load<AudioClip>("AudioClip/" + ClipName);
     }
     public void PlayBGM(string ClipName)
     {

@@ -24,8 +24,7 @@ public class ModelCfg
     public ModelCfg Copy()
     {
         string jsonString = JsonConvert.SerializeObject(this, Formatting.Indented, new Vector3Converter());
-        ModelCfg copiedObj = JsonConvert.DeserializeObject<ModelCfg>(jsonString, new Vector3Converter());
-        return copiedObj;
+        return JsonConvert.DeserializeObject<ModelCfg>(jsonString, new Vector3Converter());
     }
 
 
@@ -81,8 +80,7 @@ public class ModelCfg
         string path = GetCfgFilePath();
         if (!File.Exists(path)) return null;
         string jsonString = File.ReadAllText(path);
-        ModelCfg loadedObj = JsonConvert.DeserializeObject<ModelCfg>(jsonString, new Vector3Converter());
-        return loadedObj;
+        return JsonConvert.DeserializeObject<ModelCfg>(jsonString, new Vector3Converter());
     }
 
     /// <summary>
@@ -190,8 +188,7 @@ public class ModelCfg
     public string SerializeModelCfg()
     {
        
-        string jsonString = JsonConvert.SerializeObject(this, Formatting.Indented, new Vector3Converter());
-        return jsonString;
+        return JsonConvert.SerializeObject(this, Formatting.Indented, new Vector3Converter());
         
     }
 
@@ -200,9 +197,7 @@ public class ModelCfg
         // 从文件中读取 JSON 字符串
         string jsonString = File.ReadAllText("path/to/your/json/file.json");
 
-        ModelCfg loadedObj = JsonConvert.DeserializeObject<ModelCfg>(jsonString);
-
-        return loadedObj;
+        return JsonConvert.DeserializeObject<ModelCfg>(jsonString);
     }
 
     public void WriterExample()

@@ -495,11 +495,9 @@ public class ModelShow : MonoBehaviour
         
         // For "Models/Hero/hero.skel" this gives "Models/Hero/hero.cfg.json", one file per model
         // file.
-        var cfgFilePath = Path.Combine(
+        return Path.Combine(
             Path.GetDirectoryName(mocFile),
             Path.GetFileNameWithoutExtension(mocFile) + ".cfg.json");
-
-        return cfgFilePath;
     }
 
     /// <summary>

@@ -92,7 +92,6 @@ public class RolePhaseInfo
         }
 
         string jsonData = File.ReadAllText(filePath);
-        RolePhaseInfo loadedInfo = JsonConvert.DeserializeObject<RolePhaseInfo>(jsonData);
-        return loadedInfo;
+        return JsonConvert.DeserializeObject<RolePhaseInfo>(jsonData);
     }
 }
