@@ -60,7 +60,7 @@ public class AudioManager : MonoBehaviour
         // A null path falls back to the built-in resource clip.
         if (ClipName == null)
         {
-            PlayBGM("bgm/Field2");
+            PlayBGM(defaultClipName);
         }
         else 
         {
