@@ -227,7 +227,7 @@ public class AudioManager : MonoBehaviour
     {
         return Resources.Load<AudioClip>(clipName);
     }
-    private AudioClip LoadMusic1(string ClipName)
+    private AudioClip LoadMusicFromAudioClipFolder(string ClipName)
     {
         return Resources.Load<AudioClip>("AudioClip/" + ClipName);
     }
