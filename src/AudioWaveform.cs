@@ -34,10 +34,10 @@ public class AudioWaveform : MonoBehaviour
         // once every 0.1 s with the defaults.
         if (Time.time % (updateInterval / 1000f) < Time.deltaTime)
         {
-            UpdateWaveform1();
+            UpdateWaveform();
         }
     }
-    void UpdateWaveform1()
+    void UpdateWaveform()
     {
         audioSource.GetOutputData(samples, 0);
 
