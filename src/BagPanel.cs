@@ -47,9 +47,9 @@ public class BagPanel : MonoBehaviour
 		// Fixed pool of 4×4×2 = 32 slots; indices beyond what the pool covers stay empty.
 		this.MaxPoolCount = this.rowCount * this.rowCount * 2;
 		// Viewport is sized to show rowCount rows of prefab height plus spacing.
-		this.scrollRect.sizeDelta = new Vector2(this.scrollRect.rect.width, (this.itemPrefab.GetComponent<RectTransform>().rect.height + (float)this.downOffset) * (float)this.rowCount);
+		this.scrollRect.sizeDelta = new Vector2(this.scrollRect.rect.width, (this.itemPrefab.GetComponent<RectTransform>().rect.height + this.downOffset) * this.rowCount);
 		// Content height is the row count times 45; 20 items in rows of 4 give 5 rows, 225 units.
-		this.bgContent.sizeDelta = new Vector2(this.bgContent.sizeDelta.x, Mathf.Ceil((float)this.count / (float)this.rowCount) * (this.itemWidth + (float)this.downOffset));
+		this.bgContent.sizeDelta = new Vector2(this.bgContent.sizeDelta.x, Mathf.Ceil((float)this.count / this.rowCount) * (this.itemWidth + this.downOffset));
 		this.contentHeight = this.scrollRect.rect.height;
 		this.itemPool = new List<GameObject>(this.MaxPoolCount);
 		this.InitPool();
@@ -64,8 +64,8 @@ public class BagPanel : MonoBehaviour
 	private void UpdateData()
 	{
 		// Rows are 45 units apart; scrolled 100 units gives row 2, StartIndex 8.
-		this.startRaw = (int)(this.bgContent.anchoredPosition.y / (this.itemWidth + (float)this.downOffset));
-		this.endRaw = (int)((this.bgContent.anchoredPosition.y + this.contentHeight) / (this.itemWidth + (float)this.downOffset));
+		this.startRaw = (int)(this.bgContent.anchoredPosition.y / (this.itemWidth + this.downOffset));
+		this.endRaw = (int)((this.bgContent.anchoredPosition.y + this.contentHeight) / (this.itemWidth + this.downOffset));
 		this.StartIndex = Mathf.Clamp(this.startRaw * this.rowCount, 0, this.count);
 		// Capped at count − 1 so AddShow never asks for an index past the last item.
 		this.EndIndex = Mathf.Clamp(this.endRaw * this.rowCount + this.rowCount - 1, 0, this.count - 1);
@@ -94,7 +94,7 @@ public class BagPanel : MonoBehaviour
 			if (keyValuePair.Key < this.StartIndex || keyValuePair.Key > this.EndIndex)
 			{
 				list.Add(keyValuePair.Key);
-				keyValuePair.Value.gameObject.SetActive(false);
+				keyValuePair.Value.SetActive(false);
 			}
 		}
 		foreach (int num in list)
@@ -125,9 +125,9 @@ public class BagPanel : MonoBehaviour
 		foreach (GameObject gameObject in this.itemPool)
 		{
 			// An inactive slot counts as free; activating it claims it.
-			if (!gameObject.gameObject.activeInHierarchy)
+			if (!gameObject.activeInHierarchy)
 			{
-				return gameObject.gameObject;
+				return gameObject;
 			}
 		}
 		return null;
