@@ -18,9 +18,9 @@ public class BagPanel : MonoBehaviour
 
 	private int rowCount = 4;
 
-	private int startRaw;
+	private int startRow;
 
-	private int endRaw;
+	private int endRow;
 
 	private float contentHeight;
 
@@ -64,11 +64,11 @@ public class BagPanel : MonoBehaviour
 	private void UpdateData()
 	{
 		// Rows are 45 units apart; scrolled 100 units gives row 2, StartIndex 8.
-		this.startRaw = (int)(this.bgContent.anchoredPosition.y / (this.itemWidth + this.downOffset));
-		this.endRaw = (int)((this.bgContent.anchoredPosition.y + this.contentHeight) / (this.itemWidth + this.downOffset));
-		this.StartIndex = Mathf.Clamp(this.startRaw * this.rowCount, 0, this.count);
+		this.startRow = (int)(this.bgContent.anchoredPosition.y / (this.itemWidth + this.downOffset));
+		this.endRow = (int)((this.bgContent.anchoredPosition.y + this.contentHeight) / (this.itemWidth + this.downOffset));
+		this.StartIndex = Mathf.Clamp(this.startRow * this.rowCount, 0, this.count);
 		// Capped at count − 1 so AddShow never asks for an index past the last item.
-		this.EndIndex = Mathf.Clamp(this.endRaw * this.rowCount + this.rowCount - 1, 0, this.count - 1);
+		this.EndIndex = Mathf.Clamp(this.endRow * this.rowCount + this.rowCount - 1, 0, this.count - 1);
 		// Hide first, so slots freed by scrolling are back in the pool before new indices claim
 		// them.
 		this.ClearHide();
