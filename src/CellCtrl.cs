@@ -100,11 +100,11 @@ public class CellCtrl : MonoBehaviour
     /// Highlight and background are applied on every call, even when the message has not changed;
     /// everything after the equality check runs only for a new path.
     /// </summary>
-    public void UpdateContent(string message, bool b)
+    public void UpdateContent(string message, bool selected)
     {
         if (isDebug == true)
         {
-            Debug.Log("cellCtl.UpdateContent()   selected: " + b.ToString());
+            Debug.Log("cellCtl.UpdateContent()   selected: " + selected.ToString());
         }
         if (bg != null)
         {
@@ -112,11 +112,11 @@ public class CellCtrl : MonoBehaviour
         }
         if (highLightOutLine != null)
         {
-            highLightOutLine.enabled = b;
+            highLightOutLine.enabled = selected;
         }
         if (highLightGO != null)
         {
-            highLightGO.SetActive(b);
+            highLightGO.SetActive(selected);
         }
         
         // Returning here means a repeated path never rebuilds the thumbnail or resets item info.
@@ -137,7 +137,7 @@ public class CellCtrl : MonoBehaviour
         // item.
         if (message.Contains("--") == false)
         {
-            CreateThumbnail(message, b);
+            CreateThumbnail(message, selected);
         }
         //1-6-5为model选择进行处理
         if (itemBase != null)
@@ -162,7 +162,7 @@ public class CellCtrl : MonoBehaviour
     /// Same work as CreateThumbnail, but delayed by one second. It runs only if started as a
     /// coroutine.
     /// </summary>
-    private IEnumerator CreateThumbnail0(string message, bool b)
+    private IEnumerator CreateThumbnail0(string message, bool selected)
     {
         yield return new WaitForSeconds(1f);
         if (cellCtroller == null)
@@ -190,7 +190,7 @@ public class CellCtrl : MonoBehaviour
     /// <summary>
     /// Passing titleText lets the thumbnail hide the title; passing null leaves it visible.
     /// </summary>
-    void CreateThumbnail(string message, bool b)
+    void CreateThumbnail(string message, bool selected)
     {
         if (createThumbnail == null)
         {
