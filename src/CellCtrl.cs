@@ -162,7 +162,7 @@ public class CellCtrl : MonoBehaviour
     /// Same work as CreateThumbnail, but delayed by one second. It runs only if started as a
     /// coroutine.
     /// </summary>
-    private IEnumerator CreateThumbnail0(string message, bool selected)
+    private IEnumerator CreateThumbnailAfterDelay(string message, bool selected)
     {
         yield return new WaitForSeconds(1f);
         if (cellCtroller == null)
