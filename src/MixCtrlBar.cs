@@ -109,7 +109,7 @@ public class MixCtrlBar : MonoBehaviour
         MonoSingleton<SpineCreateControl>.Instance.curControl.OnSwitchMixedSkinItem(mixCtrlBarInfo.mixedGroup, curItemName);
     }
 
-    private void Start1()
+    private void AddClickListeners()
     {
         var combinedButton = GetComponent<Button>();
         combinedButton?.onClick.AddListener(() =>
