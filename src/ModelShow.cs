@@ -154,7 +154,7 @@ public class ModelShow : MonoBehaviour
     /// </summary>
     /// <param name="sorTemplate"></param>
     /// <param name="item"></param>
-    private void CreatePickedListUI1(GameObject sorTemplate, string item)
+    private void CreatePickedItemUI(GameObject sorTemplate, string item)
     {
         var contentParent = sorTemplate.transform.parent.Find("Content");
         var slotObj = Instantiate(sorTemplate, contentParent);
@@ -966,7 +966,7 @@ public class ModelShow : MonoBehaviour
         if(!pickedRoles.Contains(itemName))
         {
             pickedRoles.Add(itemName);
-            CreatePickedListUI1(pickedItemTemplate, itemName);
+            CreatePickedItemUI(pickedItemTemplate, itemName);
         }
         // The returned action does nothing. The listeners that call this ignore the return value.
         return () => { };
