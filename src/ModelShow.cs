@@ -608,7 +608,7 @@ public class ModelShow : MonoBehaviour
     private void ApplyTheDataFromThePreviousStage()
     {
         CreateRoleShowInfo();
-        LoadRoleShowInfoSetp2(GetCfgFilePath());
+        LoadRoleShowInfoFromFile(GetCfgFilePath());
     }
 
     public void LoadRoleShowInfo()
@@ -631,10 +631,10 @@ public class ModelShow : MonoBehaviour
         //刷新动作列表的时候，先清空已选择的动作
         ActionMaker.Instance.CreateUIList(actionListPrefab, null, ItemType.EMPTY,true);
 
-        LoadRoleShowInfoSetp2(file);
+        LoadRoleShowInfoFromFile(file);
     }
 
-    private void LoadRoleShowInfoSetp2(string file)
+    private void LoadRoleShowInfoFromFile(string file)
     {
         if (rolePhaseInfo == null)
         {
