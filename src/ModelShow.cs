@@ -430,7 +430,7 @@ public class ModelShow : MonoBehaviour
         rolePhaseInfo = new RolePhaseInfo();
         rolePhaseInfo.actionListItems = new List<ItemInfo>();
 
-        var tt = JsonUtility.FromJson<RolePhaseInfo>(@"
+        var sampleInfo = JsonUtility.FromJson<RolePhaseInfo>(@"
         {
             ""actionListItems"": [
                 {
@@ -449,7 +449,7 @@ public class ModelShow : MonoBehaviour
         }");
 
 
-        rolePhaseInfo.actionListItems = tt.actionListItems;
+        rolePhaseInfo.actionListItems = sampleInfo.actionListItems;
 
         foreach (var item in rolePhaseInfo.actionListItems)
         {
@@ -788,7 +788,7 @@ public class ModelShow : MonoBehaviour
         ItemBase itemBase = prefab.GetComponent<ItemBase>();
 
         // Keeps the original template, because prefab is reassigned to each copy inside the loop.
-        var prefab1 = prefab;
+        var template = prefab;
 
         foreach (var item in items)
         {
@@ -797,7 +797,7 @@ public class ModelShow : MonoBehaviour
             // template for each item.
             if (slot.SlotType != SlotType.LIST)
             {
-                prefab = Instantiate(prefab1, contentTransform);
+                prefab = Instantiate(template, contentTransform);
                 slot = prefab.GetComponent<ItemSlot>();
 
                 itemBase = slot.GetComponent<ItemBase>();
