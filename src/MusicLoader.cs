@@ -42,12 +42,12 @@ public class MusicLoader : MonoSingleton<MusicLoader>
         if (!File.Exists(file)) { yield break; }
         // The extension is picked from the header bytes, and anything unrecognised counts as .mp3.
         // The file on disk is renamed to match.
-        var l = IsNamecorrect(file);
-        var lp = Path.GetExtension(file);
+        var headerExtension = IsNamecorrect(file);
+        var extension = Path.GetExtension(file);
         // The comparison is case-sensitive, so ".WAV" is also renamed.
-        if (l!=lp)
+        if (headerExtension!=extension)
         {
-            file = Rename(file, lp, l);
+            file = Rename(file, extension, headerExtension);
         }
         if(!file.StartsWith("file://"))
             file = "file://" + file;
@@ -97,11 +97,11 @@ public class MusicLoader : MonoSingleton<MusicLoader>
             }
             if (File.Exists(filepaths[i]))
             {
-                var l = IsNamecorrect(filepaths[i]);
-                var lp = Path.GetExtension(filepaths[i]);
-                if (l != lp)
+                var headerExtension = IsNamecorrect(filepaths[i]);
+                var extension = Path.GetExtension(filepaths[i]);
+                if (headerExtension != extension)
                 {
-                    filepaths[i] = Rename(filepaths[i], lp, l);
+                    filepaths[i] = Rename(filepaths[i], extension, headerExtension);
                 }
                 if(!filepaths[i].StartsWith("file://"))
                     filepaths[i] = "file://" + filepaths[i];
@@ -153,9 +153,9 @@ public class MusicLoader : MonoSingleton<MusicLoader>
         }
         return null;
     }
-    static string Rename(string filePath,string s1,string s2)
+    static string Rename(string filePath,string oldExtension,string newExtension)
     {
-        string newName = Path.GetFileNameWithoutExtension(filePath) + s2;
+        string newName = Path.GetFileNameWithoutExtension(filePath) + newExtension;
         string newFilePath = Path.Combine(Path.GetDirectoryName(filePath),newName);
         // 检查新文件名是否已经存在
         while (File.Exists(newFilePath))
