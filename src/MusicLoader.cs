@@ -69,23 +69,23 @@ public class MusicLoader : MonoSingleton<MusicLoader>
             }
         }
     }
-    public IEnumerator LoadAudio(string filepaths1)
+    public IEnumerator LoadAudio(string filePath)
     {
         // Waits one frame before starting the batch load.
         yield return 0;
-        string[] filepaths = new string[] { filepaths1 };
+        string[] filepaths = new string[] { filePath };
         StartCoroutine(LoadAudios(filepaths));
     }
     public void ResetAudioClipDictionary()
     {
         audioClipDict = new Dictionary<string, AudioClip>();
     }
-    public IEnumerator LoadAudios(string[] filepaths1)
+    public IEnumerator LoadAudios(string[] sourcePaths)
     {
         audioClipList = new List<AudioClip>();
         // Works on a copy so the caller's array keeps its original paths.
-        string[] filepaths = new string[filepaths1.Length];
-        Array.Copy(filepaths1, filepaths, filepaths.Length);
+        string[] filepaths = new string[sourcePaths.Length];
+        Array.Copy(sourcePaths, filepaths, filepaths.Length);
         for (int i = 0;i<filepaths.Length;i++)
         {
             yield return 0;
