@@ -434,19 +434,19 @@ public class ActionMaker : MonoBehaviour
     /// </summary>
     private static void FromDictionary(string stateJson, out string typeName, out string itemName)
     {
-        Dictionary<string, string> anotherObject = JsonConvert.DeserializeObject<Dictionary<string, string>>(stateJson);
+        Dictionary<string, string> stateDict = JsonConvert.DeserializeObject<Dictionary<string, string>>(stateJson);
         typeName = "";
         itemName = "";
-        if (anotherObject != null && anotherObject.Count > 0)
+        if (stateDict != null && stateDict.Count > 0)
         {
-            foreach (var item in anotherObject.Keys)
+            foreach (var item in stateDict.Keys)
             {
                 typeName = item;
                 break;
             }
             if (typeName != null)
             {
-                itemName = anotherObject[typeName];
+                itemName = stateDict[typeName];
             }
         }
     }
