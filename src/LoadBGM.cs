@@ -10,11 +10,11 @@ using System;
 /// </summary>
 public class LoadBGM : MonoBehaviour
 {
-    string a = "path/to/your/oggfile.ogg";
+    string oggFilePath = "path/to/your/oggfile.ogg";
 
     void Start()
     {
-        StartCoroutine(LoadMusic(a));
+        StartCoroutine(LoadMusic(oggFilePath));
     }
 
     IEnumerator LoadMusic(string filePath)
