@@ -427,27 +427,26 @@ public class ActionMaker : MonoBehaviour
         Dictionary<string, string> stateDict = new Dictionary<string, string>();
         stateDict.Add(typeName, itemName);
 
-        string jsonData = JsonConvert.SerializeObject(stateDict);
-        return jsonData;
+        return JsonConvert.SerializeObject(stateDict);
     }
     /// <summary>
     /// Reads back only the first pair. A JSON null or an empty object leaves both outputs as "".
     /// </summary>
     private static void FromDictionary(string stateJson, out string typeName, out string itemName)
     {
-        Dictionary<string, string> anotherObject = JsonConvert.DeserializeObject<Dictionary<string, string>>(stateJson);
+        Dictionary<string, string> stateDict = JsonConvert.DeserializeObject<Dictionary<string, string>>(stateJson);
         typeName = "";
         itemName = "";
-        if (anotherObject != null && anotherObject.Count > 0)
+        if (stateDict != null && stateDict.Count > 0)
         {
-            foreach (var item in anotherObject.Keys)
+            foreach (var item in stateDict.Keys)
             {
                 typeName = item;
                 break;
             }
             if (typeName != null)
             {
-                itemName = anotherObject[typeName];
+                itemName = stateDict[typeName];
             }
         }
     }

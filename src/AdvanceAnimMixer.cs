@@ -17,7 +17,6 @@ public class AdvanceAnimMixer : MonoBehaviour
     }
 
     public MixConfig mixConfig;
-    string mix_skin_____________________________;
     public GameObject textItemPrefab;
     public GameObject thumbnailPrefab;
     public GameObject pickedItemTemplate;
@@ -35,7 +34,6 @@ public class AdvanceAnimMixer : MonoBehaviour
     public GameObject ActionMaker;
 
     public Image bg;
-    string mix_Anim_____________________________;
     public GameObject AnimMixBar_T;
     void Start()
     {
@@ -134,8 +132,8 @@ public class AdvanceAnimMixer : MonoBehaviour
 
         bg.color = mixSkin.GetComponent<Image>().color;
         StopAllCoroutines();
-        StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList));
-        StartCoroutine(CreateExchangeListUI_1(thumbnailPrefab, mixConfig.itemList));
+        StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList));
+        StartCoroutine(CreateExchangeItemListUI(thumbnailPrefab, mixConfig.itemList));
     }
 
     IEnumerator CreateExchangeListUI0(GameObject sorTemplate, List<string> sorNames, GameObject desTemplate,
@@ -189,12 +187,12 @@ public class AdvanceAnimMixer : MonoBehaviour
     /// mixConfig.pickedList and redraws the picked list; sorNames is the same list object as
     /// mixConfig.itemList when called from OnMixSkin.
     /// </summary>
-    IEnumerator CreateExchangeListUI_1(GameObject sorTemplate, List<string> sorNames)
+    IEnumerator CreateExchangeItemListUI(GameObject sorTemplate, List<string> sorNames)
     {
         {
             Debug.Log(" CreateExchangeListUI_1");
-            Transform parent2 = sorTemplate.transform.parent.Find("Content");
-            RemoveAllChildren(parent2.gameObject);
+            Transform parent = sorTemplate.transform.parent.Find("Content");
+            RemoveAllChildren(parent.gameObject);
             // Destroyed children stay in the hierarchy until the frame ends, so the wait keeps old
             // and new entries from being laid out together.
             yield return new WaitForEndOfFrame();
@@ -203,7 +201,7 @@ public class AdvanceAnimMixer : MonoBehaviour
             {
                 foreach (string item in sorNames)
                 {
-                    GameObject slotObj = Instantiate(sorTemplate, parent2);
+                    GameObject slotObj = Instantiate(sorTemplate, parent);
                     slotObj.SetActive(true);
 
                     slotObj.GetComponentInChildren<Text>().text = item;
@@ -216,7 +214,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                         // StopAllCoroutines also ends a thumbnail pass still running from this
                         // list, so thumbnails can be left half filled after a pick.
                         StopAllCoroutines();
-                        StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList));
+                        StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList));
                         Destroy(slotObj);
                         sorNames.Remove(item);
                     });
@@ -256,11 +254,11 @@ public class AdvanceAnimMixer : MonoBehaviour
     /// Builds the picked list. Clicking an entry moves the name back to mixConfig.itemList and
     /// rebuilds the pickable list with thumbnailPrefab, in both skin and animation mode.
     /// </summary>
-    IEnumerator CreateExchangeListUI_2(GameObject sorTemplate, List<string> sorNames)
+    IEnumerator CreateExchangePickedListUI(GameObject sorTemplate, List<string> sorNames)
     {
         {
-            Transform parent2 = sorTemplate.transform.parent.Find("Content");
-            RemoveAllChildren(parent2.gameObject);
+            Transform parent = sorTemplate.transform.parent.Find("Content");
+            RemoveAllChildren(parent.gameObject);
 
             yield return new WaitForEndOfFrame();
 
@@ -268,7 +266,7 @@ public class AdvanceAnimMixer : MonoBehaviour
             {
                 foreach (string item in sorNames)
                 {
-                    GameObject slotObj = Instantiate(sorTemplate, parent2);
+                    GameObject slotObj = Instantiate(sorTemplate, parent);
                     slotObj.SetActive(true);
 
                     slotObj.GetComponentInChildren<Text>().text = item;
@@ -277,7 +275,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                     {
                         mixConfig.itemList.Add(item);
                         StopAllCoroutines();
-                        StartCoroutine(CreateExchangeListUI_1(thumbnailPrefab, mixConfig.itemList));
+                        StartCoroutine(CreateExchangeItemListUI(thumbnailPrefab, mixConfig.itemList));
                         Destroy(slotObj);
                         sorNames.Remove(item);
                     });
@@ -299,7 +297,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                 mixConfig.pickedList.Add("<Empty>");
             }
             StopAllCoroutines();
-            StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList));
+            StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList));
         }
     }
 
@@ -345,7 +343,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                 mixConfig.curSwitchItem = null;
                 mixConfig.pickedList = new List<string>();
                 StopAllCoroutines();
-                StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList)); // sub content
+                StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList)); // sub content
 
                 // The bar is added in the same frame, so the layout of the scroll area is rebuilt
                 // at once to size it without waiting for the next layout pass.
@@ -408,7 +406,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                 mixConfig.pickedList = new List<string>();
 
                 StopAllCoroutines();
-                StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList)); // sub content
+                StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList)); // sub content
             }
 
             var contentRectTrans = parent.parent.GetComponent<RectTransform>();
@@ -478,7 +476,7 @@ public class AdvanceAnimMixer : MonoBehaviour
             bg.color = mixAnim.GetComponent<Image>().color;
         }
         StopAllCoroutines();
-        StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList)); // sub content
+        StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList)); // sub content
         // Stopping coroutines first keeps an earlier list rebuild from adding entries after this
         // one clears the content.
         StartCoroutine(CreateListUI(textItemPrefab, mixConfig.itemList));
@@ -518,8 +516,8 @@ public class AdvanceAnimMixer : MonoBehaviour
     IEnumerator CreatePickedListUI(GameObject sorTemplate, List<string> sorNames)
     {
         {
-            Transform parent2 = sorTemplate.transform.parent.Find("Content");
-            RemoveAllChildren(parent2.gameObject);
+            Transform parent = sorTemplate.transform.parent.Find("Content");
+            RemoveAllChildren(parent.gameObject);
 
             yield return new WaitForEndOfFrame();
 
@@ -527,7 +525,7 @@ public class AdvanceAnimMixer : MonoBehaviour
             {
                 foreach (string item in sorNames)
                 {
-                    GameObject slotObj = Instantiate(sorTemplate, parent2);
+                    GameObject slotObj = Instantiate(sorTemplate, parent);
                     slotObj.SetActive(true);
 
                     slotObj.GetComponentInChildren<Text>().text = item;
@@ -562,7 +560,7 @@ public class AdvanceAnimMixer : MonoBehaviour
                 mixConfig.pickedList = new List<string>();
 
                 StopAllCoroutines();
-                StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList));
+                StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList));
             }
         }
     }
@@ -593,21 +591,21 @@ public class AdvanceAnimMixer : MonoBehaviour
                     curBar.GetComponent<Image>().color = new Color(255, 254, 225);
                     curBar.GetComponent<Button>().onClick.AddListener(() =>
                     {
-                        List<string> allSkins = new List<string>();
+                        List<string> allAnims = new List<string>();
                         foreach (string item in curBar.mixConfig.pickedList)
                         {
                             if (item != "<Empty>")
                             {
-                                allSkins.Add(item);
+                                allAnims.Add(item);
                             }
                         }
-                        SpineCreateControl.Instance.curControl.CombineAnim(allSkins);
+                        SpineCreateControl.Instance.curControl.CombineAnim(allAnims);
                     });
                 }
                 mixConfig.curSwitchItem = null;
                 mixConfig.pickedList = new List<string>();
 
-                StartCoroutine(CreateExchangeListUI_2(pickedItemTemplate, mixConfig.pickedList)); // sub content
+                StartCoroutine(CreateExchangePickedListUI(pickedItemTemplate, mixConfig.pickedList)); // sub content
             }
         }
     }
@@ -739,7 +737,6 @@ public class AdvanceAnimMixer : MonoBehaviour
 
 
     public List<string> tapSlotNames;
-    string tap_____________________________;
     [Header("Tap area")]
     public Toggle pickSlotToggle;
     public Toggle displayAreaToggle;
@@ -1001,7 +998,6 @@ public class AdvanceAnimMixer : MonoBehaviour
         }
     }
 
-    string json_____________________;
     public void OnCreateJsonFile()
     {
         if (mixConfig == null)

@@ -23,7 +23,6 @@ public class AudioManager : MonoBehaviour
     private AudioClip curVoiceClip;
     private int curVoiceClipPrior;
 
-    private string bgm___________;
     private string defaultClipName = "bgm/Field2";
 
 
@@ -61,7 +60,7 @@ public class AudioManager : MonoBehaviour
         // A null path falls back to the built-in resource clip.
         if (ClipName == null)
         {
-            PlayBGM("bgm/Field2");
+            PlayBGM(defaultClipName);
         }
         else 
         {
@@ -84,7 +83,7 @@ public class AudioManager : MonoBehaviour
     /// <returns></returns>
     public float PlayVoiceFromFile(string ClipName,int prior)
     {
-        float  clayTiem = -1f;
+        float  clipLength = -1f;
         if (!clipDictionary.ContainsKey(Path.GetFileNameWithoutExtension(ClipName) + "_Voice"))
         {
             if (isTest) 
@@ -104,7 +103,7 @@ public class AudioManager : MonoBehaviour
                 {
                     Debug.Log("PlayVoiceFromFile: IsVoiceEnd(curVoiceClip) || prior > curVoiceClipPrior");
                 }
-                clayTiem = clip.length;
+                clipLength = clip.length;
                 VoicePlayer.Stop();
                 VoicePlayer.clip = clip;
                 VoicePlayer.loop = false;
@@ -113,7 +112,7 @@ public class AudioManager : MonoBehaviour
                 curVoiceClipPrior = prior;
             }
         }
-        return clayTiem;
+        return clipLength;
     }
     /// <summary>
     /// 从文件加载SE
@@ -141,7 +140,7 @@ public class AudioManager : MonoBehaviour
     /// <returns></returns>
     public float PlayBGMFromFile(string ClipName)
     {
-        float clayTiem = -1f;
+        float clipLength = -1f;
         if (!clipDictionary.ContainsKey(Path.GetFileNameWithoutExtension(ClipName) + "_BGM"))
         {
             MonoSingleton<MusicLoader>.Instance.LoadMusic(ClipName, Path.GetFileNameWithoutExtension(ClipName) + "_BGM", 0);
@@ -153,9 +152,9 @@ public class AudioManager : MonoBehaviour
             BGMPlayer.clip = clip;
             BGMPlayer.loop = true;
             BGMPlayer.Play();
-            clayTiem = clip.length;
+            clipLength = clip.length;
         }
-        return clayTiem;
+        return clipLength;
     }
     /// <summary>
     /// 音频加载成功之后的操作
@@ -226,13 +225,11 @@ public class AudioManager : MonoBehaviour
     }
     private AudioClip LoadMusic(string clipName)
     {
-        AudioClip clip =  Resources.Load<AudioClip>(clipName);
-        return clip;
+        return Resources.Load<AudioClip>(clipName);
     }
-    private AudioClip LoadMusic1(string ClipName)
+    private AudioClip LoadMusicFromAudioClipFolder(string ClipName)
     {
-        AudioClip clip = Resources.Load<AudioClip>("AudioClip/" + ClipName);
-        return clip;
+        return Resources.Load<AudioClip>("AudioClip/" + ClipName);
     }
     public void PlayBGM(string ClipName)
     {

@@ -47,7 +47,6 @@ public class MixCtrlBar : MonoBehaviour
     public Text itemName;
     [JsonIgnore]
     public Text typeText;
-    private string tapArea_____________________;
 
 
     [Header("")]
@@ -110,7 +109,7 @@ public class MixCtrlBar : MonoBehaviour
         MonoSingleton<SpineCreateControl>.Instance.curControl.OnSwitchMixedSkinItem(mixCtrlBarInfo.mixedGroup, curItemName);
     }
 
-    private void Start1()
+    private void AddClickListeners()
     {
         var combinedButton = GetComponent<Button>();
         combinedButton?.onClick.AddListener(() =>

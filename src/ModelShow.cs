@@ -23,17 +23,13 @@ public class ModelShow : MonoBehaviour
     //用于区分切换角色是自动的还是手动的两个情况，可以是玩家切换角色，也可以是程序自动切换下一个角色
     private bool isSwitchRole;
 
-    private string Action___________________________;
     public GameObject skinPrefab;
     public GameObject animPrefab;
-
-    private string s___________________________;
 
     //--高级动作编辑器
     public GameObject AdvanceAnimMixerGo;
     private List<GameObject> EditPanels = new List<GameObject>();
 
-    private string roleInfo_______________________;
     //---角色简介相关UI
 
     [Header("role info")] public InputField inputField;
@@ -43,10 +39,8 @@ public class ModelShow : MonoBehaviour
     public Text RoleName;
     public Text RoleInformation;
 
-    private string so_______________________;
     private bool hideUI;
 
-    private string roleShowInfo_____________________;
     public RolePhaseInfo rolePhaseInfo;
 
     public GameObject SlotBtnPrefab1;
@@ -160,7 +154,7 @@ public class ModelShow : MonoBehaviour
     /// </summary>
     /// <param name="sorTemplate"></param>
     /// <param name="item"></param>
-    private void CreatePickedListUI1(GameObject sorTemplate, string item)
+    private void CreatePickedItemUI(GameObject sorTemplate, string item)
     {
         var contentParent = sorTemplate.transform.parent.Find("Content");
         var slotObj = Instantiate(sorTemplate, contentParent);
@@ -436,7 +430,7 @@ public class ModelShow : MonoBehaviour
         rolePhaseInfo = new RolePhaseInfo();
         rolePhaseInfo.actionListItems = new List<ItemInfo>();
 
-        var tt = JsonUtility.FromJson<RolePhaseInfo>(@"
+        var sampleInfo = JsonUtility.FromJson<RolePhaseInfo>(@"
         {
             ""actionListItems"": [
                 {
@@ -455,7 +449,7 @@ public class ModelShow : MonoBehaviour
         }");
 
 
-        rolePhaseInfo.actionListItems = tt.actionListItems;
+        rolePhaseInfo.actionListItems = sampleInfo.actionListItems;
 
         foreach (var item in rolePhaseInfo.actionListItems)
         {
@@ -501,11 +495,9 @@ public class ModelShow : MonoBehaviour
         
         // For "Models/Hero/hero.skel" this gives "Models/Hero/hero.cfg.json", one file per model
         // file.
-        var cfgFilePath = Path.Combine(
+        return Path.Combine(
             Path.GetDirectoryName(mocFile),
             Path.GetFileNameWithoutExtension(mocFile) + ".cfg.json");
-
-        return cfgFilePath;
     }
 
     /// <summary>
@@ -616,7 +608,7 @@ public class ModelShow : MonoBehaviour
     private void ApplyTheDataFromThePreviousStage()
     {
         CreateRoleShowInfo();
-        LoadRoleShowInfoSetp2(GetCfgFilePath());
+        LoadRoleShowInfoFromFile(GetCfgFilePath());
     }
 
     public void LoadRoleShowInfo()
@@ -639,10 +631,10 @@ public class ModelShow : MonoBehaviour
         //刷新动作列表的时候，先清空已选择的动作
         ActionMaker.Instance.CreateUIList(actionListPrefab, null, ItemType.EMPTY,true);
 
-        LoadRoleShowInfoSetp2(file);
+        LoadRoleShowInfoFromFile(file);
     }
 
-    private void LoadRoleShowInfoSetp2(string file)
+    private void LoadRoleShowInfoFromFile(string file)
     {
         if (rolePhaseInfo == null)
         {
@@ -796,7 +788,7 @@ public class ModelShow : MonoBehaviour
         ItemBase itemBase = prefab.GetComponent<ItemBase>();
 
         // Keeps the original template, because prefab is reassigned to each copy inside the loop.
-        var prefab1 = prefab;
+        var template = prefab;
 
         foreach (var item in items)
         {
@@ -805,7 +797,7 @@ public class ModelShow : MonoBehaviour
             // template for each item.
             if (slot.SlotType != SlotType.LIST)
             {
-                prefab = Instantiate(prefab1, contentTransform);
+                prefab = Instantiate(template, contentTransform);
                 slot = prefab.GetComponent<ItemSlot>();
 
                 itemBase = slot.GetComponent<ItemBase>();
@@ -974,7 +966,7 @@ public class ModelShow : MonoBehaviour
         if(!pickedRoles.Contains(itemName))
         {
             pickedRoles.Add(itemName);
-            CreatePickedListUI1(pickedItemTemplate, itemName);
+            CreatePickedItemUI(pickedItemTemplate, itemName);
         }
         // The returned action does nothing. The listeners that call this ignore the return value.
         return () => { };
