@@ -27,9 +27,6 @@ public class FileCtrl : MonoSingleton<FileCtrl>
     public Sprite lpkIcon;
     object modelList;
     public Toggle isShowModelTree;
-    string t2_______________________;
-
-    string s________________ = "";
     Coroutine playAllCharactersRoutine;
     void Start()
     {

@@ -649,7 +649,6 @@ public class FileOrganizer : MonoBehaviour
     }
 
     public string scanDir;
-    private string scan_________________________ = "";
     [Header("scan")]
     public Action OnScanCompelted;
     public float process = 1f;

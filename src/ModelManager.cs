@@ -26,17 +26,14 @@ public class ModelManager : MonoBehaviour
     public Action OnLoadingStart;
 
     public Dictionary<string, SpineControlBase> CtrlDict = new Dictionary<string, SpineControlBase>();
-    private string LoadModel___________________;
 
 
-    private string ControllerMgr________________;
     int controllerID = 0;
     public bool TemporarilyUsed;
 
     public float process;
     public bool isTest = true;
     private string LeadingRoleID;
-    private string Queue_Task___________________;
     public Dictionary<string, ModelCfg> LoadingTaskDict;
     public bool stopLoading;
     public Queue<(LoadModelCfg, Action)> loadQueue = new Queue<(LoadModelCfg, Action)>();

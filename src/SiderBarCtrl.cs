@@ -16,7 +16,6 @@ public class SiderBarCtrl : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
     public Texture2D customCursorTexture; // 自定义鼠标样式
 
     private int isLeftOrRight = 0; // -1 为左边
-    string expend____________________;
     /// <summary>
     /// Exactly one handle must be assigned. With neither or both, isLeftOrRight stays 0 and every
     /// drag and click handler does nothing.

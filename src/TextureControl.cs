@@ -706,7 +706,6 @@ public class TextureControl : MonoSingleton<TextureControl>
     /// <summary>
     /// 显示出截取法得到的网格区域
     /// </summary>
-    private string s__________________________________ = "";
     Vector3 pointA, pointB, pointC;
     private void OnDrawGizmos1(Vector3 pointA, Vector3 pointB, Vector3 pointC, Transform transform)
     {
@@ -736,7 +735,6 @@ public class TextureControl : MonoSingleton<TextureControl>
     }
 
     //显示区域
-    private string demon____________________________ = "";
     GameObject demonstrateObj;
     public void OnShowTexture(GameObject imageObject)
     {
@@ -1022,7 +1020,6 @@ public class TextureControl : MonoSingleton<TextureControl>
         captureCamera.orthographicSize = v.bounds.extents.y;
         return TextureUtils.TakeTransparentScreenshot(captureCamera, width, height, go);
     }
-    private string thumbneil_________________________;
     private GameObject goForThumbnail;
     public GameObject CopyMeshToNewGameObject(GameObject obj, Mesh mesh, Material[] materials, string name = "tmpGo")
     {

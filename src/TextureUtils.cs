@@ -310,8 +310,6 @@ public class TextureUtils
         return texture;
     }
 
-    private string demonstrate = "__________________________________";
-
     public static Texture2D TakeTransparentScreenshot(Camera cam, int width, int height, GameObject obj)
     {
         cam.gameObject.SetActive(true);
