@@ -44,9 +44,9 @@ public class FileOrganizer : MonoBehaviour
     {
         // Each finished edit appends a new pattern even if it repeats an earlier one, so
         // duplicates are scanned twice; the scan lists each file once.
-        allowedStrInput?.onEndEdit.AddListener(OnEndEdit);
-        splitStrInput?.onEndEdit.AddListener(OnEndEdit1);
-        outputPathInput?.onEndEdit.AddListener(OnEndEdit2);
+        allowedStrInput?.onEndEdit.AddListener(OnAllowedStrEndEdit);
+        splitStrInput?.onEndEdit.AddListener(OnSplitStrEndEdit);
+        outputPathInput?.onEndEdit.AddListener(OnOutputPathEndEdit);
         // The split index starts at 0, so grouping uses the text before the first separator unless
         // the user changes it.
         splitIndexInput.text = "0";
@@ -62,19 +62,19 @@ public class FileOrganizer : MonoBehaviour
         OnValueChanged();
     }
 
-    private void OnEndEdit(string input)
+    private void OnAllowedStrEndEdit(string input)
     {
         CopyItem(scanStrPrefab, input);
         allowedStrings.Add(input);
     }
 
-    private void OnEndEdit1(string input)
+    private void OnSplitStrEndEdit(string input)
     {
         CopyItem(splitStrPrefab, input);
         splitStrings.Add(input);
     }
 
-    private void OnEndEdit2(string input)
+    private void OnOutputPathEndEdit(string input)
     {
         // outPath is only read when organizing, so a new output path takes effect on the next
         // preview or move.
