@@ -751,12 +751,12 @@ public class FileOrganizer : MonoBehaviour
             var dirs = Directory.GetDirectories(rootDir);
             // Progress starts at 0.1 and reaches about 1 in equal steps. With 3 subfolders each
             // step is 0.225 and the total is 0.775, then it is set to 1.
-            float pro = 0.9f / (dirs.Length + 1);
+            float progressStep = 0.9f / (dirs.Length + 1);
             foreach (var item in dirs)
             {
-                var arr0 = ScanAllowedFile(item, allowedStrings, renameStrings, SearchOption.AllDirectories);
-                process += pro;
-                foundFiles = foundFiles.Concat(arr0).ToArray();
+                var folderFiles = ScanAllowedFile(item, allowedStrings, renameStrings, SearchOption.AllDirectories);
+                process += progressStep;
+                foundFiles = foundFiles.Concat(folderFiles).ToArray();
             }
         }
 
