@@ -64,10 +64,10 @@ public class FileCtrl : MonoSingleton<FileCtrl>
     /// <summary>
     /// Only a full config change rebuilds the trees; other changes just keep the new config.
     /// </summary>
-    void EventHandler(ViewerConfig arg0, Live2DViewerConfigChangeType arg1)
+    void EventHandler(ViewerConfig newConfig, Live2DViewerConfigChangeType changeType)
     {
-        config = arg0;
-        if (arg1 == Live2DViewerConfigChangeType.ALL)
+        config = newConfig;
+        if (changeType == Live2DViewerConfigChangeType.ALL)
         {
             Init();
             ShownFiletree(isShowModelTree);
@@ -123,29 +123,29 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             {
                 if (toggleSetting_ToggleIsOn)
                 {
-                    string a = Path.GetFileName(treeNode.text.text);
+                    string fileName = Path.GetFileName(treeNode.text.text);
 
-                    if (a.Contains(".moc") || a.Contains(".moc3"))
+                    if (fileName.Contains(".moc") || fileName.Contains(".moc3"))
                     {
                         treeNode.togImg.sprite = live2dIcon;
                     }
-                    else if (a.Contains(".skel") || a.Contains(".skel.bytes"))
+                    else if (fileName.Contains(".skel") || fileName.Contains(".skel.bytes"))
                     {
                         treeNode.togImg.sprite = spineIcon;
                     }
-                    else if (a.Contains(".json"))
+                    else if (fileName.Contains(".json"))
                     {
                         treeNode.togImg.sprite = spineJsonIcon;
                     }
-                    else if (a.Contains(".lpk") || a.Contains(".wpk"))
+                    else if (fileName.Contains(".lpk") || fileName.Contains(".wpk"))
                     {
                         treeNode.togImg.sprite = lpkIcon;
                     }
                     treeNode.togImg.gameObject.SetActive(true);
 
                     string txt = treeNode.text.text;
-                    string b = Path.GetFileNameWithoutExtension(txt);
-                    txt = Path.Combine(Path.GetDirectoryName(txt), b);
+                    string nameWithoutExtension = Path.GetFileNameWithoutExtension(txt);
+                    txt = Path.Combine(Path.GetDirectoryName(txt), nameWithoutExtension);
                     treeNode.text.text = txt;
                 }
                 else
