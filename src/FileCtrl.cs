@@ -274,7 +274,7 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             }
         }
 
-        UITree.Inject(MotionsG, 1, nodeCallback1());
+        UITree.Inject(MotionsG, 1, relatedFileNodeCallback());
     }
 
     public void PopulateRelatedFile(UITree UITree, string json)
@@ -405,9 +405,9 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             MotionsG.AddChild(SoundG_NotInJson);
         }
 
-        UITree.Inject(MotionsG, 1, nodeCallback1());
+        UITree.Inject(MotionsG, 1, relatedFileNodeCallback());
     }
-    private Action<UITreeNode, bool> nodeCallback1()
+    private Action<UITreeNode, bool> relatedFileNodeCallback()
     {
         return delegate (UITreeNode treeNode, bool toggleSetting_ToggleIsOn)
         {
@@ -416,14 +416,14 @@ public class FileCtrl : MonoSingleton<FileCtrl>
                 string state = treeNode.treeData.state;
                 // The state "{}" marks a group node, which has no files to decorate or play.
                 if (state == "{}") return;
-                string txt = FromDictionary(state, "motionFile");
-                string txt2 = FromDictionary(state, "soundFile");
-                string txt3 = FromDictionary(state, "text");
+                string motionFile = FromDictionary(state, "motionFile");
+                string soundFile = FromDictionary(state, "soundFile");
+                string text = FromDictionary(state, "text");
                 // With no motion file the node gets the missing icon only when the model's motion
                 // list is loaded; otherwise it is left plain.
-                if (string.IsNullOrEmpty(txt))
+                if (string.IsNullOrEmpty(motionFile))
                 {
-                    if (config.currentModel.motionFiles != null && !config.currentModel.motionFiles.Contains(Path.GetFileNameWithoutExtension(txt)))
+                    if (config.currentModel.motionFiles != null && !config.currentModel.motionFiles.Contains(Path.GetFileNameWithoutExtension(motionFile)))
                     {
                         treeNode.togImg.gameObject.SetActive(true);
                         treeNode.togImg.sprite = treeNode.missIcon;
@@ -436,12 +436,12 @@ public class FileCtrl : MonoSingleton<FileCtrl>
                 }
                 // The sound icon is shown only when the sound name is absent from the model's
                 // loaded sound list.
-                if (txt2 != null && config.currentModel.soundFiles != null && !config.currentModel.soundFiles.Contains(Path.GetFileNameWithoutExtension(txt2)))
+                if (soundFile != null && config.currentModel.soundFiles != null && !config.currentModel.soundFiles.Contains(Path.GetFileNameWithoutExtension(soundFile)))
                 {
                     treeNode.icon1.gameObject.SetActive(true);
                     treeNode.icon1.sprite = treeNode.soundIcon;
                 }
-                if (txt3 != null)
+                if (text != null)
                 {
                     treeNode.icon2.gameObject.SetActive(true);
                     treeNode.icon2.sprite = treeNode.textIcon;
@@ -451,14 +451,14 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             {
                 string state = treeNode.treeData.state;
                 if (state == "{}") return;
-                string txt = FromDictionary(state, "motionFile");
+                string motionFile = FromDictionary(state, "motionFile");
                 string wavFile = FromDictionary(state, "soundFile");
-                string txt3 = FromDictionary(state, "text");
+                string text = FromDictionary(state, "text");
                 // Selecting a node sends all three values, nulls included, so the previous sound
                 // or text is replaced.
-                ConfigController.Instance.OnSelectMotion(txt);
+                ConfigController.Instance.OnSelectMotion(motionFile);
                 ConfigController.Instance.OnSelectSound(wavFile);
-                ConfigController.Instance.OnSelectText(txt3);
+                ConfigController.Instance.OnSelectText(text);
             }
 
         };
