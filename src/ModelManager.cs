@@ -405,7 +405,7 @@ public class ModelManager : MonoBehaviour
         OnLoadingFininshed += UpdateModelState;
         LoadModel(loadingCfg);
     }
-    IEnumerator lp(float waitTime)
+    IEnumerator ProcessNextQueueItemAfter(float waitTime)
     {
         yield return new WaitForSeconds(waitTime);
         ProcessNextQueueItem();
@@ -420,7 +420,7 @@ public class ModelManager : MonoBehaviour
         isLoading = false;
         if (b && tmpCallback != null)
             tmpCallback();
-        StartCoroutine(lp(0.5f));
+        StartCoroutine(ProcessNextQueueItemAfter(0.5f));
 
     }
 
