@@ -196,8 +196,6 @@ public class ModelManager : MonoBehaviour
         // through this path.
         if (CtrlDict.Keys.Contains(controllerId))
         {
-            SpineControlBase newCtrl = CtrlDict[controllerId];
-
             if (curControl != null)
                 curControl.DeHightlight();
 
