@@ -352,15 +352,15 @@ public class ModelManager : MonoBehaviour
     /// </summary>
     public void LoadModel_EnterQueue(string modelFile, Action callback, bool isAdd = false, bool isTemporarilyUsed = false, bool isImmediate = false)
     {
-        LoadModelCfg m_LoadModelCfg = new LoadModelCfg()
+        LoadModelCfg loadingCfg = new LoadModelCfg()
         {
             modelFile = modelFile,
             taskType = isTemporarilyUsed ? global::LoadModelCfg.TaskType.SCREENSHOT : global::LoadModelCfg.TaskType.LOAD,
             modelType = global::LoadModelCfg.ModelType.SPINE,
             isAdd = isAdd
         };
-        if (LoadingFaileds != null && LoadingFaileds.Contains(m_LoadModelCfg.modelFile)) return;
-        LoadModel_EnterQueue(m_LoadModelCfg, callback, isImmediate);
+        if (LoadingFaileds != null && LoadingFaileds.Contains(loadingCfg.modelFile)) return;
+        LoadModel_EnterQueue(loadingCfg, callback, isImmediate);
 
     }
     // 将spine模型加载任务放入队列
