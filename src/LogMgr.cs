@@ -25,7 +25,7 @@ public class LogMgr : MonoBehaviour
 
     private float maxWidth = 51f;
 
-    private float fadeTime1 = 3f;
+    private float logFadeTime = 3f;
     public bool isShowLogInDialogue = true;
 
     public GameObject logBarPrefab;
@@ -141,7 +141,7 @@ public class LogMgr : MonoBehaviour
         CreateLogListUI(log, Color.white);
     }
 
-    public void CreateLogListUI(string log, Color color1)
+    public void CreateLogListUI(string log, Color color)
     {
         if (string.IsNullOrEmpty(log))
         {
@@ -162,9 +162,9 @@ public class LogMgr : MonoBehaviour
         Text textComponent = slotObj.GetComponentInChildren<Text>();
         if (textComponent != null)
         {
-            textComponent.color = color1;
+            textComponent.color = color;
             textComponent.text = log;
-            // Each entry stays for 8 s, fades over fadeTime1 (3 s) and is then destroyed.
+            // Each entry stays for 8 s, fades over logFadeTime (3 s) and is then destroyed.
             StartCoroutine(FadeOutDialogue(slotObj, 8f));
         }
         else
@@ -196,7 +196,7 @@ public class LogMgr : MonoBehaviour
         yield return new WaitForSeconds(waitTime);
 
         float elapsedTime = 0f;
-        while (elapsedTime < fadeTime1)
+        while (elapsedTime < logFadeTime)
         {
             // A destroyed object compares equal to null in Unity, so an entry removed elsewhere
             // ends the fade quietly.
@@ -206,7 +206,7 @@ public class LogMgr : MonoBehaviour
                 yield break;
             }
 
-            float alpha = 1 - (elapsedTime / fadeTime1);
+            float alpha = 1 - (elapsedTime / logFadeTime);
             txt.color = new Color(originalColor.r, originalColor.g, originalColor.b, alpha);
             elapsedTime += Time.deltaTime;
             yield return null;
