@@ -245,13 +245,13 @@ public class TextureControl : MonoSingleton<TextureControl>
         int vertexIndex = 0;
 
         float zDistanceFactor = 0f;//minZ 为0
-        var _repeatMat = skelAnimTF.GetComponent<MeshRenderer>();
-        if (_repeatMat == null)
+        var skelRenderer = skelAnimTF.GetComponent<MeshRenderer>();
+        if (skelRenderer == null)
         {
-            _repeatMat = GetComponentInChildren<MeshRenderer>();
+            skelRenderer = GetComponentInChildren<MeshRenderer>();
         }
 
-        var ms = _repeatMat.materials;
+        var ms = skelRenderer.materials;
         //遍历组件
         int i = 0;
         foreach (var slot in drawOrder)
