@@ -641,7 +641,7 @@ public class TextureControl : MonoSingleton<TextureControl>
                 Vector3 p1 = uv1 * texSize / 100f;
                 Vector3 p2 = uv2 * texSize / 100f;
                 TextureUtils.CreateTriangleMesh(p0, p1, p2, name + "part_" + (t / 3).ToString(), transform);
-                OnDrawGizmos1(p0, p1, p2, obj.transform);
+                RecordGizmoTriangle(p0, p1, p2, obj.transform);
             }
             // Only the first triangle sets the matrix and the angle, so the whole part is rotated
             // by the angle between its first UV edge and its first vertex edge.
@@ -707,7 +707,7 @@ public class TextureControl : MonoSingleton<TextureControl>
     /// 显示出截取法得到的网格区域
     /// </summary>
     Vector3 pointA, pointB, pointC;
-    private void OnDrawGizmos1(Vector3 pointA, Vector3 pointB, Vector3 pointC, Transform transform)
+    private void RecordGizmoTriangle(Vector3 pointA, Vector3 pointB, Vector3 pointC, Transform transform)
     {
         this.pointA = pointA + transform.position;
         this.pointB = pointB + transform.position;
@@ -715,7 +715,7 @@ public class TextureControl : MonoSingleton<TextureControl>
     }
 
     /// <summary>
-    /// Both gizmo methods draw the last triangle recorded by OnDrawGizmos1. Until one is recorded,
+    /// Both gizmo methods draw the last triangle recorded by RecordGizmoTriangle. Until one is recorded,
     /// all three points are the origin.
     /// </summary>
     void OnDrawGizmos() //deselected
