@@ -49,8 +49,8 @@ public class TextureControl : MonoSingleton<TextureControl>
 
         if (spinePartMeshObj != null)
         {
-            MeshFilter[] arr = spinePartMeshObj.transform.GetComponentsInChildren<MeshFilter>(true);
-            foreach (MeshFilter item in arr)
+            MeshFilter[] meshFilters = spinePartMeshObj.transform.GetComponentsInChildren<MeshFilter>(true);
+            foreach (MeshFilter item in meshFilters)
             {
                 Destroy(item.gameObject);
             }
@@ -458,11 +458,11 @@ public class TextureControl : MonoSingleton<TextureControl>
             Vector3 spinePartMeshObjPos = spinePartMeshObj.transform.position;
             meshPartObj.transform.position = new Vector3(spinePartMeshObjPos.x, spinePartMeshObjPos.y, spinePartMeshObjPos.z);
             meshPartObj.transform.parent = spinePartMeshObj.transform;
-            var ms = meshPartObj.AddComponent<MeshRenderer>();
-            ms.material = partMaterial;
-            var id = meshPartObj.AddComponent<MeshFilter>();
-            id.sharedMesh = partMesh;
-            id.mesh.name = partName;
+            var meshRenderer = meshPartObj.AddComponent<MeshRenderer>();
+            meshRenderer.material = partMaterial;
+            var meshFilter = meshPartObj.AddComponent<MeshFilter>();
+            meshFilter.sharedMesh = partMesh;
+            meshFilter.mesh.name = partName;
 
             meshsObj.Add(meshPartObj);
         }
@@ -1005,9 +1005,9 @@ public class TextureControl : MonoSingleton<TextureControl>
     }
     public Texture2D CreateThumbnailForGameObject(GameObject go, int width, int height)
     {
-        MeshRenderer v = go.GetComponent<MeshRenderer>();
-        float x = v.bounds.center.x;
-        float y = v.bounds.center.y;
+        MeshRenderer meshRenderer = go.GetComponent<MeshRenderer>();
+        float x = meshRenderer.bounds.center.x;
+        float y = meshRenderer.bounds.center.y;
         if (captureCamera == null)
         {
             captureCamera = new GameObject("CaptureCamera").AddComponent<Camera>();
@@ -1017,7 +1017,7 @@ public class TextureControl : MonoSingleton<TextureControl>
         captureCamera.orthographic = true;
         // orthographicSize is half the bounds height, so the whole object fits vertically. The
         // horizontal fit depends on the width-to-height ratio passed in.
-        captureCamera.orthographicSize = v.bounds.extents.y;
+        captureCamera.orthographicSize = meshRenderer.bounds.extents.y;
         return TextureUtils.TakeTransparentScreenshot(captureCamera, width, height, go);
     }
     private GameObject goForThumbnail;
@@ -1030,19 +1030,19 @@ public class TextureControl : MonoSingleton<TextureControl>
         obj.name = mesh.name;
         Vector3 spinePartMeshObjPos = SliceMeshToObjPos;
         obj.transform.position = new Vector3(spinePartMeshObjPos.x, spinePartMeshObjPos.y, spinePartMeshObjPos.z);
-        MeshRenderer v = obj.GetComponent<MeshRenderer>();
-        if (v == null)
+        MeshRenderer meshRenderer = obj.GetComponent<MeshRenderer>();
+        if (meshRenderer == null)
         {
-            v = obj.AddComponent<MeshRenderer>();
+            meshRenderer = obj.AddComponent<MeshRenderer>();
         }
-        MeshFilter o = obj.GetComponent<MeshFilter>();
-        if (o == null)
+        MeshFilter meshFilter = obj.GetComponent<MeshFilter>();
+        if (meshFilter == null)
         {
-            o = obj.AddComponent<MeshFilter>();
+            meshFilter = obj.AddComponent<MeshFilter>();
         }
-        v.materials = materials;
-        o.sharedMesh = mesh;
-        o.mesh.name = mesh.name;
+        meshRenderer.materials = materials;
+        meshFilter.sharedMesh = mesh;
+        meshFilter.mesh.name = mesh.name;
         return obj;
     }
 
@@ -1059,14 +1059,14 @@ public class TextureControl : MonoSingleton<TextureControl>
             );
         // With no current control, obj is null and the GetComponent call throws.
         GameObject obj = SpineCreateControl.Instance.curControl?.curSpineAnimTF.gameObject;
-        MeshRenderer v = obj.GetComponent<MeshRenderer>();
-        var aa = v.bounds.center;
-        float bounds_x = v.bounds.center.x;
-        float bounds_y = v.bounds.center.y;
-        if (v.bounds.extents.x == 0) return;
+        MeshRenderer meshRenderer = obj.GetComponent<MeshRenderer>();
+        var aa = meshRenderer.bounds.center;
+        float bounds_x = meshRenderer.bounds.center.x;
+        float bounds_y = meshRenderer.bounds.center.y;
+        if (meshRenderer.bounds.extents.x == 0) return;
         // Height keeps the model's aspect ratio: extents of 4 by 6 at width 800 give a height of
         // 1200. The return above avoids dividing by zero.
-        int height = (int)(width / v.bounds.extents.x * v.bounds.extents.y);
+        int height = (int)(width / meshRenderer.bounds.extents.x * meshRenderer.bounds.extents.y);
         AudioManager.Instance.PlaySE("se/AutomaticDoor_1");
         CreateScreenShot(obj, obj.GetComponent<MeshFilter>().mesh, width, height, path);
     }
