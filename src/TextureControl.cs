@@ -438,11 +438,9 @@ public class TextureControl : MonoSingleton<TextureControl>
             vlist.Add(new Vector3(tempVertices[i], tempVertices[i + 1], z));
             uvlist.Add(new Vector2(meshUVs[i], meshUVs[i + 1]));
         }
-        int[] ts = triangles;
-
         Mesh mesh = new Mesh();
         mesh.SetVertices(vlist);
-        mesh.SetTriangles(ts, 0);
+        mesh.SetTriangles(triangles, 0);
         mesh.SetUVs(0, uvlist);
         CreateGameObjectAddMesh(mesh, sharedMaterial, attachmentName);
     }
@@ -833,8 +831,7 @@ public class TextureControl : MonoSingleton<TextureControl>
 
         var sourceImages = SpineCreateControl.Instance.curControl.textures2;
         string name = sourceImages[0].name;
-        var te = TextureUtils.PremultiplyAlpha(sourceImages[0]);
-        sourceImages[0] = te;
+        sourceImages[0] = TextureUtils.PremultiplyAlpha(sourceImages[0]);
         sourceImages[0].name = name;
 
         if (imageObject != null)//纹理和区域图片同步
@@ -855,8 +852,7 @@ public class TextureControl : MonoSingleton<TextureControl>
 
         var sourceImages = SpineCreateControl.Instance.curControl.textures2;
         string name = sourceImages[0].name;
-        var te = TextureUtils.StraightAlpha(sourceImages[0]);
-        sourceImages[0] = te;
+        sourceImages[0] = TextureUtils.StraightAlpha(sourceImages[0]);
         sourceImages[0].name = name;
         if (imageObject != null)//纹理和区域图片同步
         {
@@ -1060,7 +1056,6 @@ public class TextureControl : MonoSingleton<TextureControl>
         // With no current control, obj is null and the GetComponent call throws.
         GameObject obj = SpineCreateControl.Instance.curControl?.curSpineAnimTF.gameObject;
         MeshRenderer meshRenderer = obj.GetComponent<MeshRenderer>();
-        var aa = meshRenderer.bounds.center;
         float bounds_x = meshRenderer.bounds.center.x;
         float bounds_y = meshRenderer.bounds.center.y;
         if (meshRenderer.bounds.extents.x == 0) return;
