@@ -143,11 +143,9 @@ public class HookLateUpdata : MonoBehaviour
             meshVertices.Add(new Vector3(tempVertices[i], tempVertices[i + 1], z));
             meshUv.Add(new Vector2(meshUVs[i], meshUVs[i + 1]));
         }
-        int[] meshTriangles = triangles;
-
         Mesh mesh = new Mesh();
         mesh.SetVertices(meshVertices);
-        mesh.SetTriangles(meshTriangles, 0);
+        mesh.SetTriangles(triangles, 0);
         mesh.SetUVs(0, meshUv);
 
         hook(mesh, sharedMaterial, attachmentName);
