@@ -43,9 +43,9 @@ public class TextureControl : MonoSingleton<TextureControl>
 
     List<GameObject> meshsObj = new List<GameObject>();
     public Vector3 SliceMeshToObjPos = new Vector3(-80, 0, 0);
-    public void OnSplitTexture(bool b)
+    public void OnSplitTexture(bool byScreenShot)
     {
-        isSliceByScreenShotOrVertices = b;
+        isSliceByScreenShotOrVertices = byScreenShot;
 
         if (spinePartMeshObj != null)
         {
