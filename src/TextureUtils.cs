@@ -28,11 +28,8 @@ public class TextureUtils
                 if (pixelColor.a == 0)
                 {
                     // Fully transparent pixels should be fully black (premultiply alpha effect)
-                    int a;
                     // The chained assignments set r, g and b to 0; alpha is already 0.
-                    byte a1 = (byte)(a = 0);
-                    pixelColor.b = (byte)a;
-                    pixelColor.r = (pixelColor.g = a1);
+                    pixelColor.r = pixelColor.g = pixelColor.b = 0;
                 }
                 else
                 {
