@@ -623,8 +623,8 @@ public class TextureUtils
     {
         Texture2D result = new Texture2D((int)targetWidth, (int)targetHeight, source.format, false);
 
-        float texelX = 1f / (float)targetWidth;
-        float texelY = 1f / (float)targetHeight;
+        float texelX = 1f / targetWidth;
+        float texelY = 1f / targetHeight;
 
         for (int dy = 0; dy < result.height; dy++)
         {
