@@ -465,8 +465,8 @@ public class TextureUtils
         obj.name = name;
 
         // 设置GameObject的位置到父节点位置的右侧
-        var col = parent.position;
-        obj.transform.position = new Vector3(col.x + 8, col.y, col.z);
+        var parentPosition = parent.position;
+        obj.transform.position = new Vector3(parentPosition.x + 8, parentPosition.y, parentPosition.z);
         // Assigning parent keeps the world position, so the object stays 8 units along +x from the
         // parent.
         obj.transform.parent = parent;
