@@ -27,8 +27,7 @@ public class JSONSpliter
     {
         foreach (var key in jsonPartDict.Keys)
         {
-            string k0 = key; 
-            string mergeJsonPath = Path.Combine(outputPath, $"{ k0}.atlas.txt");
+            string mergeJsonPath = Path.Combine(outputPath, $"{key}.atlas.txt");
             string directoryPath = Path.GetDirectoryName(mergeJsonPath);
 
             if (!Directory.Exists(directoryPath))
