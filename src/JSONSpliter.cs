@@ -92,7 +92,7 @@ public class JSONSpliter
         return matchingTexts;
     }
 
-    private List<string> SearchMatchingTexts1(JToken jsonData, string searchFeature)
+    private List<string> SearchMatchingProperties(JToken jsonData, string searchFeature)
     {
         List<string> matchingTexts = new List<string>();
         SearchRecursive(jsonData, searchFeature, matchingTexts);
