@@ -248,21 +248,21 @@ public class RepairJsonFile
         if (jsonString != null)
         {
             string folderName = Path.GetFileNameWithoutExtension(outpath);
-            string directoryPath = Path.Combine(Path.GetDirectoryName(outpath), folderName, Path.GetFileName(outpath));
-            string directory = Path.GetDirectoryName(directoryPath);
+            string filePath = Path.Combine(Path.GetDirectoryName(outpath), folderName, Path.GetFileName(outpath));
+            string directory = Path.GetDirectoryName(filePath);
             if (!Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory);
             }
 
-            if (!File.Exists(directoryPath))
+            if (!File.Exists(filePath))
             {
                 byte[] jsonBytes = new System.Text.UTF8Encoding(false).GetBytes(jsonString);
-                File.WriteAllBytes(directoryPath, jsonBytes);
+                File.WriteAllBytes(filePath, jsonBytes);
                 // Logging is skipped when no LogMgr instance exists.
                 if (LogMgr.Instance != null)
                 {
-                    LogMgr.Instance.CreateLogListUI("repaired  data saved to file: " + directoryPath);
+                    LogMgr.Instance.CreateLogListUI("repaired  data saved to file: " + filePath);
                 }
             }
         }
