@@ -234,8 +234,7 @@ public class RepairJsonFile
             SaveRepairedFile(jsonString, outpath);
         }
         // The TextAsset wraps the repaired text in memory; nothing is loaded from disk.
-        TextAsset textAsset = new TextAsset(jsonString);
-        return textAsset;
+        return new TextAsset(jsonString);
     }
 
     /// <summary>
