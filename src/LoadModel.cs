@@ -338,10 +338,9 @@ public class LoadModel : MonoBehaviour
             string newAtlasPath = itemName;
             if (altsText !=null)
             {
-                string itemname= itemName;
                  // The split text is written to disk so the later steps have a real atlas file
                  // path. Path.Combine with "out-" makes it a folder.
-                 string filePath=Path.Combine(Path.GetDirectoryName(model), "out-", itemname + ".atlas.txt");
+                 string filePath=Path.Combine(Path.GetDirectoryName(model), "out-", itemName + ".atlas.txt");
                   FileHelper.SaveFile(filePath,altsText);
                 newAtlasPath =filePath;
             }
