@@ -143,17 +143,17 @@ public class LoadModel : MonoBehaviour
             sizes = SpineCreateControl.Instance.GetAtlasPages(path, text, out _, out pages, true);
 
 
-            string v = "required Texture:\r\n";
+            string requiredText = "required Texture:\r\n";
             for (int i = 0; i < pages.Count; i++)
             {
-                v += $"    {pages[i]}";  
+                requiredText += $"    {pages[i]}";  
                 if (i < sizes.Count)
                 {
-                    v += $"    {sizes[i]}\r\n";
+                    requiredText += $"    {sizes[i]}\r\n";
                 }
             }
 
-            requiredTexture.text = v;
+            requiredTexture.text = requiredText;
             selectedTextures.text = "selected Textures:\r\n";
             textures=new List<string>();
         }
@@ -265,12 +265,12 @@ public class LoadModel : MonoBehaviour
         }
         else
         {
-            var jl = new JSONSpliter();
-            fileNames = jl.SplitJSON(path, atlasFeature);
+            var splitter = new JSONSpliter();
+            fileNames = splitter.SplitJSON(path, atlasFeature);
 
             // When this is filled, each name looks up its atlas text from memory instead of
             // reading a file.
-            altaFileDict = jl.jsonPartDict;
+            altaFileDict = splitter.jsonPartDict;
         }
 
         CreateListItemUI(atlasListPreb, fileNames.ToList(), null, (go, item) =>
@@ -390,8 +390,8 @@ public class LoadModel : MonoBehaviour
         {
             filteredFiles.Add($"-----Size {item}");
 
-            var temp = new List<string>(foundFiles);
-            foreach (var file in temp)
+            var remainingFiles = new List<string>(foundFiles);
+            foreach (var file in remainingFiles)
             {
                 if (GetFileSize(file) == item)
                 {
