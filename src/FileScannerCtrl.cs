@@ -85,11 +85,9 @@ public class FileScannerCtrl : MonoBehaviour
     {
         // Adds to both lists together so the index pairing stays aligned; an empty rename field
         // means no rename.
-        string[] add = new string[] { scanStr.text };
-        allowedStrings = allowedStrings.Concat(add).ToArray();
-        string[] add1 = new string[] { renameStr.text };
+        allowedStrings = allowedStrings.Concat(new string[] { scanStr.text }).ToArray();
         // A preset leaves fewer renames than patterns: empty renames fill the gap first.
-        renameStrings = renameStrings.Concat(new string[allowedStrings.Length - 1 - renameStrings.Length]).Concat(add1).ToArray();
+        renameStrings = renameStrings.Concat(new string[allowedStrings.Length - 1 - renameStrings.Length]).Concat(new string[] { renameStr.text }).ToArray();
 
         ConfigController.Instance.allowedStrings = allowedStrings;
         ConfigController.Instance.renameStrings = renameStrings;
