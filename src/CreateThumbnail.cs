@@ -13,12 +13,11 @@ public class CreateThumbnail : MonoBehaviour
     public void Init(string model)
     {
         if (isDebug) Debug.Log("CreateThumbnail. Init_____");
-        CreateThumbnail self = this;
         // The thumbnail is built only when the queued model load runs the callback, not during
         // Init.
         SpineCreateControl.Instance.EnterQueue(model, () =>
         {
-            self.CreateAndSetThumbnail();
+            CreateAndSetThumbnail();
         }, true);
     }
     /// <summary>
