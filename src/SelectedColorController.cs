@@ -62,7 +62,7 @@ public class SelectedColorController : MonoBehaviour
 	{
 		// The slider shows transparency, while the swatch is drawn opaque so the hue stays
 		// visible.
-		this.slider.value = (float)rgba.a;
+		this.slider.value = rgba.a;
 		this.colorImage.color = new Color(rgba.r, rgba.g, rgba.b, 1f);
 	}
 }
