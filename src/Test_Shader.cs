@@ -15,13 +15,13 @@ public class Test_Shader : MonoBehaviour
     {
         // Runs once at startup; the StraightAlpha result is encoded to PNG and written into
         // outputFolder.
-        var down = TextureUtils.StraightAlpha(text);
+        var straightTexture = TextureUtils.StraightAlpha(text);
         var output = outputFolder + @"\" + @"outTexture.png";
         // File.WriteAllBytes does not create folders, so the directory is made first when missing.
         if (!Directory.Exists(Path.GetDirectoryName(output)))
         {
             Directory.CreateDirectory(Path.GetDirectoryName(output));
         }
-        File.WriteAllBytes(output, down.EncodeToPNG());
+        File.WriteAllBytes(output, straightTexture.EncodeToPNG());
     }
 }
