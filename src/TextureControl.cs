@@ -543,9 +543,9 @@ public class TextureControl : MonoSingleton<TextureControl>
             //取消显示其它物体
 
             Texture2D output = TextureUtils.TakeTransparentScreenshot(captureCamera, (int)((boundMaxX - boundMinX) * 100), (int)((boundMaxY - boundMinY) * 100), item);
-            var _OutputTexture = new OutputTexture();
-            _OutputTexture.tex = output;
-            outputTextures.Add(_OutputTexture);
+            var outputTexture = new OutputTexture();
+            outputTexture.tex = output;
+            outputTextures.Add(outputTexture);
             await _SaveFileAsync(output, Path.Combine(outputDictinary, item.GetComponent<MeshFilter>().mesh.name + ".png"));
         }
 
@@ -678,13 +678,13 @@ public class TextureControl : MonoSingleton<TextureControl>
         int vertexMaxX = (int)(Mathf.Max(vertices.Select(vertex => vertex.x).ToArray()) * 100f);
         int vertexMinY = (int)(Mathf.Min(vertices.Select(vertex => vertex.y).ToArray()) * 100f);
         int vertexMaxY = (int)(Mathf.Max(vertices.Select(vertex => vertex.y).ToArray()) * 100f);
-        var _OutputTexture = new OutputTexture();
-        _OutputTexture.tex = output;
-        _OutputTexture.minX = vertexMinX;
-        _OutputTexture.maxX = vertexMaxX;
-        _OutputTexture.minY = vertexMinY;
-        _OutputTexture.maxY = vertexMaxY;
-        outputTextures.Add(_OutputTexture);
+        var outputTexture = new OutputTexture();
+        outputTexture.tex = output;
+        outputTexture.minX = vertexMinX;
+        outputTexture.maxX = vertexMaxX;
+        outputTexture.minY = vertexMinY;
+        outputTexture.maxY = vertexMaxY;
+        outputTextures.Add(outputTexture);
         output.Apply();
         return output;
     }
