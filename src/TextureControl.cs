@@ -742,7 +742,7 @@ public class TextureControl : MonoSingleton<TextureControl>
         Texture2D combinedImage = sourceImages[0];
 
         //创建mesh 并且匹配尺寸
-        var M = TextureUtils.CreatRectangeMesh(combinedImage.width / 100f, combinedImage.height / 100f, -1);
+        var rectangleMesh = TextureUtils.CreatRectangeMesh(combinedImage.width / 100f, combinedImage.height / 100f, -1);
 
         // Components made with new are not attached to any object. The renderer used below is
         // always fetched from demonstrateObj.
@@ -761,7 +761,7 @@ public class TextureControl : MonoSingleton<TextureControl>
         }
         meshRenderer = demonstrateObj.GetComponent<MeshRenderer>();
         var objOutMash = demonstrateObj.GetComponent<MeshFilter>();
-        objOutMash.sharedMesh = M;
+        objOutMash.sharedMesh = rectangleMesh;
         objOutMash.mesh.name = "demostate";
         meshRenderer.material = material;
         meshRenderer.material.mainTexture = combinedImage;//
