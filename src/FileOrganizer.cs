@@ -230,10 +230,10 @@ public class FileOrganizer : MonoBehaviour
     {
         System.Action<UITreeNode, bool> nodeCallback()
         {
-            return MyUnityAction;
+            return IgnoreNode;
         }
 
-        void MyUnityAction(UITreeNode treeNode, bool toggleSetting_ToggleIsOn)
+        void IgnoreNode(UITreeNode treeNode, bool toggleSetting_ToggleIsOn)
         {
         }
         UITree.PopulateList(files, nodeCallback(), root);
