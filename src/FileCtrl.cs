@@ -27,9 +27,6 @@ public class FileCtrl : MonoSingleton<FileCtrl>
     public Sprite lpkIcon;
     object modelList;
     public Toggle isShowModelTree;
-    string t2_______________________;
-
-    string s________________ = "";
     Coroutine playAllCharactersRoutine;
     void Start()
     {
@@ -67,10 +64,10 @@ public class FileCtrl : MonoSingleton<FileCtrl>
     /// <summary>
     /// Only a full config change rebuilds the trees; other changes just keep the new config.
     /// </summary>
-    void EventHandler(ViewerConfig arg0, Live2DViewerConfigChangeType arg1)
+    void EventHandler(ViewerConfig newConfig, Live2DViewerConfigChangeType changeType)
     {
-        config = arg0;
-        if (arg1 == Live2DViewerConfigChangeType.ALL)
+        config = newConfig;
+        if (changeType == Live2DViewerConfigChangeType.ALL)
         {
             Init();
             ShownFiletree(isShowModelTree);
@@ -126,29 +123,29 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             {
                 if (toggleSetting_ToggleIsOn)
                 {
-                    string a = Path.GetFileName(treeNode.text.text);
+                    string fileName = Path.GetFileName(treeNode.text.text);
 
-                    if (a.Contains(".moc") || a.Contains(".moc3"))
+                    if (fileName.Contains(".moc") || fileName.Contains(".moc3"))
                     {
                         treeNode.togImg.sprite = live2dIcon;
                     }
-                    else if (a.Contains(".skel") || a.Contains(".skel.bytes"))
+                    else if (fileName.Contains(".skel") || fileName.Contains(".skel.bytes"))
                     {
                         treeNode.togImg.sprite = spineIcon;
                     }
-                    else if (a.Contains(".json"))
+                    else if (fileName.Contains(".json"))
                     {
                         treeNode.togImg.sprite = spineJsonIcon;
                     }
-                    else if (a.Contains(".lpk") || a.Contains(".wpk"))
+                    else if (fileName.Contains(".lpk") || fileName.Contains(".wpk"))
                     {
                         treeNode.togImg.sprite = lpkIcon;
                     }
                     treeNode.togImg.gameObject.SetActive(true);
 
                     string txt = treeNode.text.text;
-                    string b = Path.GetFileNameWithoutExtension(txt);
-                    txt = Path.Combine(Path.GetDirectoryName(txt), b);
+                    string nameWithoutExtension = Path.GetFileNameWithoutExtension(txt);
+                    txt = Path.Combine(Path.GetDirectoryName(txt), nameWithoutExtension);
                     treeNode.text.text = txt;
                 }
                 else
@@ -277,7 +274,7 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             }
         }
 
-        UITree.Inject(MotionsG, 1, nodeCallback1());
+        UITree.Inject(MotionsG, 1, relatedFileNodeCallback());
     }
 
     public void PopulateRelatedFile(UITree UITree, string json)
@@ -408,9 +405,9 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             MotionsG.AddChild(SoundG_NotInJson);
         }
 
-        UITree.Inject(MotionsG, 1, nodeCallback1());
+        UITree.Inject(MotionsG, 1, relatedFileNodeCallback());
     }
-    private Action<UITreeNode, bool> nodeCallback1()
+    private Action<UITreeNode, bool> relatedFileNodeCallback()
     {
         return delegate (UITreeNode treeNode, bool toggleSetting_ToggleIsOn)
         {
@@ -419,14 +416,14 @@ public class FileCtrl : MonoSingleton<FileCtrl>
                 string state = treeNode.treeData.state;
                 // The state "{}" marks a group node, which has no files to decorate or play.
                 if (state == "{}") return;
-                string txt = FromDictionary(state, "motionFile");
-                string txt2 = FromDictionary(state, "soundFile");
-                string txt3 = FromDictionary(state, "text");
+                string motionFile = FromDictionary(state, "motionFile");
+                string soundFile = FromDictionary(state, "soundFile");
+                string text = FromDictionary(state, "text");
                 // With no motion file the node gets the missing icon only when the model's motion
                 // list is loaded; otherwise it is left plain.
-                if (string.IsNullOrEmpty(txt))
+                if (string.IsNullOrEmpty(motionFile))
                 {
-                    if (config.currentModel.motionFiles != null && !config.currentModel.motionFiles.Contains(Path.GetFileNameWithoutExtension(txt)))
+                    if (config.currentModel.motionFiles != null && !config.currentModel.motionFiles.Contains(Path.GetFileNameWithoutExtension(motionFile)))
                     {
                         treeNode.togImg.gameObject.SetActive(true);
                         treeNode.togImg.sprite = treeNode.missIcon;
@@ -439,12 +436,12 @@ public class FileCtrl : MonoSingleton<FileCtrl>
                 }
                 // The sound icon is shown only when the sound name is absent from the model's
                 // loaded sound list.
-                if (txt2 != null && config.currentModel.soundFiles != null && !config.currentModel.soundFiles.Contains(Path.GetFileNameWithoutExtension(txt2)))
+                if (soundFile != null && config.currentModel.soundFiles != null && !config.currentModel.soundFiles.Contains(Path.GetFileNameWithoutExtension(soundFile)))
                 {
                     treeNode.icon1.gameObject.SetActive(true);
                     treeNode.icon1.sprite = treeNode.soundIcon;
                 }
-                if (txt3 != null)
+                if (text != null)
                 {
                     treeNode.icon2.gameObject.SetActive(true);
                     treeNode.icon2.sprite = treeNode.textIcon;
@@ -454,14 +451,14 @@ public class FileCtrl : MonoSingleton<FileCtrl>
             {
                 string state = treeNode.treeData.state;
                 if (state == "{}") return;
-                string txt = FromDictionary(state, "motionFile");
+                string motionFile = FromDictionary(state, "motionFile");
                 string wavFile = FromDictionary(state, "soundFile");
-                string txt3 = FromDictionary(state, "text");
+                string text = FromDictionary(state, "text");
                 // Selecting a node sends all three values, nulls included, so the previous sound
                 // or text is replaced.
-                ConfigController.Instance.OnSelectMotion(txt);
+                ConfigController.Instance.OnSelectMotion(motionFile);
                 ConfigController.Instance.OnSelectSound(wavFile);
-                ConfigController.Instance.OnSelectText(txt3);
+                ConfigController.Instance.OnSelectText(text);
             }
 
         };

@@ -44,9 +44,9 @@ public class FileOrganizer : MonoBehaviour
     {
         // Each finished edit appends a new pattern even if it repeats an earlier one, so
         // duplicates are scanned twice; the scan lists each file once.
-        allowedStrInput?.onEndEdit.AddListener(OnEndEdit);
-        splitStrInput?.onEndEdit.AddListener(OnEndEdit1);
-        outputPathInput?.onEndEdit.AddListener(OnEndEdit2);
+        allowedStrInput?.onEndEdit.AddListener(OnAllowedStrEndEdit);
+        splitStrInput?.onEndEdit.AddListener(OnSplitStrEndEdit);
+        outputPathInput?.onEndEdit.AddListener(OnOutputPathEndEdit);
         // The split index starts at 0, so grouping uses the text before the first separator unless
         // the user changes it.
         splitIndexInput.text = "0";
@@ -62,19 +62,19 @@ public class FileOrganizer : MonoBehaviour
         OnValueChanged();
     }
 
-    private void OnEndEdit(string input)
+    private void OnAllowedStrEndEdit(string input)
     {
         CopyItem(scanStrPrefab, input);
         allowedStrings.Add(input);
     }
 
-    private void OnEndEdit1(string input)
+    private void OnSplitStrEndEdit(string input)
     {
         CopyItem(splitStrPrefab, input);
         splitStrings.Add(input);
     }
 
-    private void OnEndEdit2(string input)
+    private void OnOutputPathEndEdit(string input)
     {
         // outPath is only read when organizing, so a new output path takes effect on the next
         // preview or move.
@@ -230,10 +230,10 @@ public class FileOrganizer : MonoBehaviour
     {
         System.Action<UITreeNode, bool> nodeCallback()
         {
-            return MyUnityAction;
+            return IgnoreNode;
         }
 
-        void MyUnityAction(UITreeNode treeNode, bool toggleSetting_ToggleIsOn)
+        void IgnoreNode(UITreeNode treeNode, bool toggleSetting_ToggleIsOn)
         {
         }
         UITree.PopulateList(files, nodeCallback(), root);
@@ -649,7 +649,6 @@ public class FileOrganizer : MonoBehaviour
     }
 
     public string scanDir;
-    private string scan_________________________ = "";
     [Header("scan")]
     public Action OnScanCompelted;
     public float process = 1f;
@@ -752,12 +751,12 @@ public class FileOrganizer : MonoBehaviour
             var dirs = Directory.GetDirectories(rootDir);
             // Progress starts at 0.1 and reaches about 1 in equal steps. With 3 subfolders each
             // step is 0.225 and the total is 0.775, then it is set to 1.
-            float pro = 0.9f / (dirs.Length + 1);
+            float progressStep = 0.9f / (dirs.Length + 1);
             foreach (var item in dirs)
             {
-                var arr0 = ScanAllowedFile(item, allowedStrings, renameStrings, SearchOption.AllDirectories);
-                process += pro;
-                foundFiles = foundFiles.Concat(arr0).ToArray();
+                var folderFiles = ScanAllowedFile(item, allowedStrings, renameStrings, SearchOption.AllDirectories);
+                process += progressStep;
+                foundFiles = foundFiles.Concat(folderFiles).ToArray();
             }
         }
 

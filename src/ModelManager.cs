@@ -26,17 +26,14 @@ public class ModelManager : MonoBehaviour
     public Action OnLoadingStart;
 
     public Dictionary<string, SpineControlBase> CtrlDict = new Dictionary<string, SpineControlBase>();
-    private string LoadModel___________________;
 
 
-    private string ControllerMgr________________;
     int controllerID = 0;
     public bool TemporarilyUsed;
 
     public float process;
     public bool isTest = true;
     private string LeadingRoleID;
-    private string Queue_Task___________________;
     public Dictionary<string, ModelCfg> LoadingTaskDict;
     public bool stopLoading;
     public Queue<(LoadModelCfg, Action)> loadQueue = new Queue<(LoadModelCfg, Action)>();
@@ -199,8 +196,6 @@ public class ModelManager : MonoBehaviour
         // through this path.
         if (CtrlDict.Keys.Contains(controllerId))
         {
-            SpineControlBase newCtrl = CtrlDict[controllerId];
-
             if (curControl != null)
                 curControl.DeHightlight();
 
@@ -357,15 +352,15 @@ public class ModelManager : MonoBehaviour
     /// </summary>
     public void LoadModel_EnterQueue(string modelFile, Action callback, bool isAdd = false, bool isTemporarilyUsed = false, bool isImmediate = false)
     {
-        LoadModelCfg m_LoadModelCfg = new LoadModelCfg()
+        LoadModelCfg loadingCfg = new LoadModelCfg()
         {
             modelFile = modelFile,
             taskType = isTemporarilyUsed ? global::LoadModelCfg.TaskType.SCREENSHOT : global::LoadModelCfg.TaskType.LOAD,
             modelType = global::LoadModelCfg.ModelType.SPINE,
             isAdd = isAdd
         };
-        if (LoadingFaileds != null && LoadingFaileds.Contains(m_LoadModelCfg.modelFile)) return;
-        LoadModel_EnterQueue(m_LoadModelCfg, callback, isImmediate);
+        if (LoadingFaileds != null && LoadingFaileds.Contains(loadingCfg.modelFile)) return;
+        LoadModel_EnterQueue(loadingCfg, callback, isImmediate);
 
     }
     // 将spine模型加载任务放入队列
@@ -408,7 +403,7 @@ public class ModelManager : MonoBehaviour
         OnLoadingFininshed += UpdateModelState;
         LoadModel(loadingCfg);
     }
-    IEnumerator lp(float waitTime)
+    IEnumerator ProcessNextQueueItemAfter(float waitTime)
     {
         yield return new WaitForSeconds(waitTime);
         ProcessNextQueueItem();
@@ -423,7 +418,7 @@ public class ModelManager : MonoBehaviour
         isLoading = false;
         if (b && tmpCallback != null)
             tmpCallback();
-        StartCoroutine(lp(0.5f));
+        StartCoroutine(ProcessNextQueueItemAfter(0.5f));
 
     }
 

@@ -43,14 +43,14 @@ public class TextureControl : MonoSingleton<TextureControl>
 
     List<GameObject> meshsObj = new List<GameObject>();
     public Vector3 SliceMeshToObjPos = new Vector3(-80, 0, 0);
-    public void OnSplitTexture(bool b)
+    public void OnSplitTexture(bool byScreenShot)
     {
-        isSliceByScreenShotOrVertices = b;
+        isSliceByScreenShotOrVertices = byScreenShot;
 
         if (spinePartMeshObj != null)
         {
-            MeshFilter[] arr = spinePartMeshObj.transform.GetComponentsInChildren<MeshFilter>(true);
-            foreach (MeshFilter item in arr)
+            MeshFilter[] meshFilters = spinePartMeshObj.transform.GetComponentsInChildren<MeshFilter>(true);
+            foreach (MeshFilter item in meshFilters)
             {
                 Destroy(item.gameObject);
             }
@@ -245,13 +245,13 @@ public class TextureControl : MonoSingleton<TextureControl>
         int vertexIndex = 0;
 
         float zDistanceFactor = 0f;//minZ 为0
-        var _repeatMat = skelAnimTF.GetComponent<MeshRenderer>();
-        if (_repeatMat == null)
+        var skelRenderer = skelAnimTF.GetComponent<MeshRenderer>();
+        if (skelRenderer == null)
         {
-            _repeatMat = GetComponentInChildren<MeshRenderer>();
+            skelRenderer = GetComponentInChildren<MeshRenderer>();
         }
 
-        var ms = _repeatMat.materials;
+        var ms = skelRenderer.materials;
         //遍历组件
         int i = 0;
         foreach (var slot in drawOrder)
@@ -438,11 +438,9 @@ public class TextureControl : MonoSingleton<TextureControl>
             vlist.Add(new Vector3(tempVertices[i], tempVertices[i + 1], z));
             uvlist.Add(new Vector2(meshUVs[i], meshUVs[i + 1]));
         }
-        int[] ts = triangles;
-
         Mesh mesh = new Mesh();
         mesh.SetVertices(vlist);
-        mesh.SetTriangles(ts, 0);
+        mesh.SetTriangles(triangles, 0);
         mesh.SetUVs(0, uvlist);
         CreateGameObjectAddMesh(mesh, sharedMaterial, attachmentName);
     }
@@ -458,11 +456,11 @@ public class TextureControl : MonoSingleton<TextureControl>
             Vector3 spinePartMeshObjPos = spinePartMeshObj.transform.position;
             meshPartObj.transform.position = new Vector3(spinePartMeshObjPos.x, spinePartMeshObjPos.y, spinePartMeshObjPos.z);
             meshPartObj.transform.parent = spinePartMeshObj.transform;
-            var ms = meshPartObj.AddComponent<MeshRenderer>();
-            ms.material = partMaterial;
-            var id = meshPartObj.AddComponent<MeshFilter>();
-            id.sharedMesh = partMesh;
-            id.mesh.name = partName;
+            var meshRenderer = meshPartObj.AddComponent<MeshRenderer>();
+            meshRenderer.material = partMaterial;
+            var meshFilter = meshPartObj.AddComponent<MeshFilter>();
+            meshFilter.sharedMesh = partMesh;
+            meshFilter.mesh.name = partName;
 
             meshsObj.Add(meshPartObj);
         }
@@ -545,9 +543,9 @@ public class TextureControl : MonoSingleton<TextureControl>
             //取消显示其它物体
 
             Texture2D output = TextureUtils.TakeTransparentScreenshot(captureCamera, (int)((boundMaxX - boundMinX) * 100), (int)((boundMaxY - boundMinY) * 100), item);
-            var _OutputTexture = new OutputTexture();
-            _OutputTexture.tex = output;
-            outputTextures.Add(_OutputTexture);
+            var outputTexture = new OutputTexture();
+            outputTexture.tex = output;
+            outputTextures.Add(outputTexture);
             await _SaveFileAsync(output, Path.Combine(outputDictinary, item.GetComponent<MeshFilter>().mesh.name + ".png"));
         }
 
@@ -641,7 +639,7 @@ public class TextureControl : MonoSingleton<TextureControl>
                 Vector3 p1 = uv1 * texSize / 100f;
                 Vector3 p2 = uv2 * texSize / 100f;
                 TextureUtils.CreateTriangleMesh(p0, p1, p2, name + "part_" + (t / 3).ToString(), transform);
-                OnDrawGizmos1(p0, p1, p2, obj.transform);
+                RecordGizmoTriangle(p0, p1, p2, obj.transform);
             }
             // Only the first triangle sets the matrix and the angle, so the whole part is rotated
             // by the angle between its first UV edge and its first vertex edge.
@@ -680,13 +678,13 @@ public class TextureControl : MonoSingleton<TextureControl>
         int vertexMaxX = (int)(Mathf.Max(vertices.Select(vertex => vertex.x).ToArray()) * 100f);
         int vertexMinY = (int)(Mathf.Min(vertices.Select(vertex => vertex.y).ToArray()) * 100f);
         int vertexMaxY = (int)(Mathf.Max(vertices.Select(vertex => vertex.y).ToArray()) * 100f);
-        var _OutputTexture = new OutputTexture();
-        _OutputTexture.tex = output;
-        _OutputTexture.minX = vertexMinX;
-        _OutputTexture.maxX = vertexMaxX;
-        _OutputTexture.minY = vertexMinY;
-        _OutputTexture.maxY = vertexMaxY;
-        outputTextures.Add(_OutputTexture);
+        var outputTexture = new OutputTexture();
+        outputTexture.tex = output;
+        outputTexture.minX = vertexMinX;
+        outputTexture.maxX = vertexMaxX;
+        outputTexture.minY = vertexMinY;
+        outputTexture.maxY = vertexMaxY;
+        outputTextures.Add(outputTexture);
         output.Apply();
         return output;
     }
@@ -706,9 +704,8 @@ public class TextureControl : MonoSingleton<TextureControl>
     /// <summary>
     /// 显示出截取法得到的网格区域
     /// </summary>
-    private string s__________________________________ = "";
     Vector3 pointA, pointB, pointC;
-    private void OnDrawGizmos1(Vector3 pointA, Vector3 pointB, Vector3 pointC, Transform transform)
+    private void RecordGizmoTriangle(Vector3 pointA, Vector3 pointB, Vector3 pointC, Transform transform)
     {
         this.pointA = pointA + transform.position;
         this.pointB = pointB + transform.position;
@@ -716,7 +713,7 @@ public class TextureControl : MonoSingleton<TextureControl>
     }
 
     /// <summary>
-    /// Both gizmo methods draw the last triangle recorded by OnDrawGizmos1. Until one is recorded,
+    /// Both gizmo methods draw the last triangle recorded by RecordGizmoTriangle. Until one is recorded,
     /// all three points are the origin.
     /// </summary>
     void OnDrawGizmos() //deselected
@@ -736,7 +733,6 @@ public class TextureControl : MonoSingleton<TextureControl>
     }
 
     //显示区域
-    private string demon____________________________ = "";
     GameObject demonstrateObj;
     public void OnShowTexture(GameObject imageObject)
     {
@@ -746,7 +742,7 @@ public class TextureControl : MonoSingleton<TextureControl>
         Texture2D combinedImage = sourceImages[0];
 
         //创建mesh 并且匹配尺寸
-        var M = TextureUtils.CreatRectangeMesh(combinedImage.width / 100f, combinedImage.height / 100f, -1);
+        var rectangleMesh = TextureUtils.CreatRectangeMesh(combinedImage.width / 100f, combinedImage.height / 100f, -1);
 
         // Components made with new are not attached to any object. The renderer used below is
         // always fetched from demonstrateObj.
@@ -765,7 +761,7 @@ public class TextureControl : MonoSingleton<TextureControl>
         }
         meshRenderer = demonstrateObj.GetComponent<MeshRenderer>();
         var objOutMash = demonstrateObj.GetComponent<MeshFilter>();
-        objOutMash.sharedMesh = M;
+        objOutMash.sharedMesh = rectangleMesh;
         objOutMash.mesh.name = "demostate";
         meshRenderer.material = material;
         meshRenderer.material.mainTexture = combinedImage;//
@@ -835,8 +831,7 @@ public class TextureControl : MonoSingleton<TextureControl>
 
         var sourceImages = SpineCreateControl.Instance.curControl.textures2;
         string name = sourceImages[0].name;
-        var te = TextureUtils.PremultiplyAlpha(sourceImages[0]);
-        sourceImages[0] = te;
+        sourceImages[0] = TextureUtils.PremultiplyAlpha(sourceImages[0]);
         sourceImages[0].name = name;
 
         if (imageObject != null)//纹理和区域图片同步
@@ -857,8 +852,7 @@ public class TextureControl : MonoSingleton<TextureControl>
 
         var sourceImages = SpineCreateControl.Instance.curControl.textures2;
         string name = sourceImages[0].name;
-        var te = TextureUtils.StraightAlpha(sourceImages[0]);
-        sourceImages[0] = te;
+        sourceImages[0] = TextureUtils.StraightAlpha(sourceImages[0]);
         sourceImages[0].name = name;
         if (imageObject != null)//纹理和区域图片同步
         {
@@ -1007,9 +1001,9 @@ public class TextureControl : MonoSingleton<TextureControl>
     }
     public Texture2D CreateThumbnailForGameObject(GameObject go, int width, int height)
     {
-        MeshRenderer v = go.GetComponent<MeshRenderer>();
-        float x = v.bounds.center.x;
-        float y = v.bounds.center.y;
+        MeshRenderer meshRenderer = go.GetComponent<MeshRenderer>();
+        float x = meshRenderer.bounds.center.x;
+        float y = meshRenderer.bounds.center.y;
         if (captureCamera == null)
         {
             captureCamera = new GameObject("CaptureCamera").AddComponent<Camera>();
@@ -1019,10 +1013,9 @@ public class TextureControl : MonoSingleton<TextureControl>
         captureCamera.orthographic = true;
         // orthographicSize is half the bounds height, so the whole object fits vertically. The
         // horizontal fit depends on the width-to-height ratio passed in.
-        captureCamera.orthographicSize = v.bounds.extents.y;
+        captureCamera.orthographicSize = meshRenderer.bounds.extents.y;
         return TextureUtils.TakeTransparentScreenshot(captureCamera, width, height, go);
     }
-    private string thumbneil_________________________;
     private GameObject goForThumbnail;
     public GameObject CopyMeshToNewGameObject(GameObject obj, Mesh mesh, Material[] materials, string name = "tmpGo")
     {
@@ -1033,19 +1026,19 @@ public class TextureControl : MonoSingleton<TextureControl>
         obj.name = mesh.name;
         Vector3 spinePartMeshObjPos = SliceMeshToObjPos;
         obj.transform.position = new Vector3(spinePartMeshObjPos.x, spinePartMeshObjPos.y, spinePartMeshObjPos.z);
-        MeshRenderer v = obj.GetComponent<MeshRenderer>();
-        if (v == null)
+        MeshRenderer meshRenderer = obj.GetComponent<MeshRenderer>();
+        if (meshRenderer == null)
         {
-            v = obj.AddComponent<MeshRenderer>();
+            meshRenderer = obj.AddComponent<MeshRenderer>();
         }
-        MeshFilter o = obj.GetComponent<MeshFilter>();
-        if (o == null)
+        MeshFilter meshFilter = obj.GetComponent<MeshFilter>();
+        if (meshFilter == null)
         {
-            o = obj.AddComponent<MeshFilter>();
+            meshFilter = obj.AddComponent<MeshFilter>();
         }
-        v.materials = materials;
-        o.sharedMesh = mesh;
-        o.mesh.name = mesh.name;
+        meshRenderer.materials = materials;
+        meshFilter.sharedMesh = mesh;
+        meshFilter.mesh.name = mesh.name;
         return obj;
     }
 
@@ -1062,14 +1055,13 @@ public class TextureControl : MonoSingleton<TextureControl>
             );
         // With no current control, obj is null and the GetComponent call throws.
         GameObject obj = SpineCreateControl.Instance.curControl?.curSpineAnimTF.gameObject;
-        MeshRenderer v = obj.GetComponent<MeshRenderer>();
-        var aa = v.bounds.center;
-        float bounds_x = v.bounds.center.x;
-        float bounds_y = v.bounds.center.y;
-        if (v.bounds.extents.x == 0) return;
+        MeshRenderer meshRenderer = obj.GetComponent<MeshRenderer>();
+        float bounds_x = meshRenderer.bounds.center.x;
+        float bounds_y = meshRenderer.bounds.center.y;
+        if (meshRenderer.bounds.extents.x == 0) return;
         // Height keeps the model's aspect ratio: extents of 4 by 6 at width 800 give a height of
         // 1200. The return above avoids dividing by zero.
-        int height = (int)(width / v.bounds.extents.x * v.bounds.extents.y);
+        int height = (int)(width / meshRenderer.bounds.extents.x * meshRenderer.bounds.extents.y);
         AudioManager.Instance.PlaySE("se/AutomaticDoor_1");
         CreateScreenShot(obj, obj.GetComponent<MeshFilter>().mesh, width, height, path);
     }

@@ -28,11 +28,8 @@ public class TextureUtils
                 if (pixelColor.a == 0)
                 {
                     // Fully transparent pixels should be fully black (premultiply alpha effect)
-                    int a;
                     // The chained assignments set r, g and b to 0; alpha is already 0.
-                    byte a1 = (byte)(a = 0);
-                    pixelColor.b = (byte)a;
-                    pixelColor.r = (pixelColor.g = a1);
+                    pixelColor.r = pixelColor.g = pixelColor.b = 0;
                 }
                 else
                 {
@@ -310,8 +307,6 @@ public class TextureUtils
         return texture;
     }
 
-    private string demonstrate = "__________________________________";
-
     public static Texture2D TakeTransparentScreenshot(Camera cam, int width, int height, GameObject obj)
     {
         cam.gameObject.SetActive(true);
@@ -470,8 +465,8 @@ public class TextureUtils
         obj.name = name;
 
         // 设置GameObject的位置到父节点位置的右侧
-        var col = parent.position;
-        obj.transform.position = new Vector3(col.x + 8, col.y, col.z);
+        var parentPosition = parent.position;
+        obj.transform.position = new Vector3(parentPosition.x + 8, parentPosition.y, parentPosition.z);
         // Assigning parent keeps the world position, so the object stays 8 units along +x from the
         // parent.
         obj.transform.parent = parent;
@@ -628,8 +623,8 @@ public class TextureUtils
     {
         Texture2D result = new Texture2D((int)targetWidth, (int)targetHeight, source.format, false);
 
-        float texelX = 1f / (float)targetWidth;
-        float texelY = 1f / (float)targetHeight;
+        float texelX = 1f / targetWidth;
+        float texelY = 1f / targetHeight;
 
         for (int dy = 0; dy < result.height; dy++)
         {
