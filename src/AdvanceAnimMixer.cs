@@ -190,7 +190,7 @@ public class AdvanceAnimMixer : MonoBehaviour
     IEnumerator CreateExchangeItemListUI(GameObject sorTemplate, List<string> sorNames)
     {
         {
-            Debug.Log(" CreateExchangeListUI_1");
+            Debug.Log(" CreateExchangeItemListUI");
             Transform parent = sorTemplate.transform.parent.Find("Content");
             RemoveAllChildren(parent.gameObject);
             // Destroyed children stay in the hierarchy until the frame ends, so the wait keeps old
